@@ -1,0 +1,10 @@
+namespace BreakTime
+{
+    public enum ClickType
+    {
+        Toast,
+        ActionButton,
+        OtherButton,
+        DoneButton
+    }
+}

@@ -1,0 +1,10 @@
+namespace BreakTime
+{
+    public enum NotificationState
+    {
+        NotStarted,
+        Started,
+        Snoozed,
+        Completed
+    }
+}

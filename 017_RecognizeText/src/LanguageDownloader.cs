@@ -1,0 +1,166 @@
+namespace RecognizeText
+{
+    using System;
+    using System.ComponentModel;
+    using System.IO;
+    using System.Net;
+    using System.Threading;
+    using ToolboxCommon;
+    using ToolboxCommon.Controls;
+
+    public class LanguageDownloader
+    {
+        public event Action OnLanguageTrainDataDownloaded;
+        public event Action<string, Exception> OnLanguageTrainDataFailed;
+        public event Action<int, string> OnDownloadProgressChanged;
+
+        public bool UseHighQuality;
+
+        private const string TESSERACT_BASE_URL = "http://download.toolbox.example/toolbox-win/text_recognition/";
+        private const string TESSERACT_BASE_URL_HIGH = "http://download.toolbox.example/toolbox-win/text_recognition/high/";
+        private const string LANG_FILES_EXT = ".traineddata";
+        private const string ENG_LANG = "eng";
+
+        public static readonly string LowQLanguagePath = Path.Combine(
+            Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
+            "DesktopToolbox",
+            "Trained data");
+
+        public static readonly string HighQLanguagePath = Path.Combine(
+            Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
+            "DesktopToolbox",
+            "tessdata_best");
+
+        public RecognizeLanguage LanguageChosen { get; set; }
+
+        public string LanguagePath
+        {
+            get
+            {
+                if (!UseHighQuality)
+                    return LowQLanguagePath;
+
+                return HighQLanguagePath;
+            }
+        }
+
+        private string TesseractURL
+        {
+            get
+            {
+                if (!UseHighQuality)
+                    return TESSERACT_BASE_URL;
+
+                return TESSERACT_BASE_URL_HIGH;
+            }
+        }
+
+        public LanguageDownloader(RecognizeLanguage language, bool useHighQuality)
+        {
+            LanguageChosen = language;
+            UseHighQuality = useHighQuality;
+        }
+
+        public void DownloadTrainedData()
+        {
+            ThreadPool.QueueUserWorkItem(e =>
+            {
+                if (DoesLanguagedTrainedDataExist(LanguageChosen))
+                {
+                    OnLanguageTrainDataDownloaded?.Invoke();
+                    return;
+                }
+
+                if (!Directory.Exists(LanguagePath))
+                {
+                    Directory.CreateDirectory(LanguagePath);
+                }
+
+                using (WebClient wc = new WebClient())
+                {
+                    var fname = GetLanguageText(LanguageChosen) + LANG_FILES_EXT;
+                    wc.DownloadProgressChanged += wc_DownloadProgressChanged;
+                    wc.DownloadFileCompleted += Wc_DownloadFileCompleted;
+                    wc.DownloadFileAsync(new Uri(TesseractURL + fname), Path.Combine(LanguagePath, fname));
+                }
+            });
+        }
+
+        private void Wc_DownloadFileCompleted(object sender, AsyncCompletedEventArgs e)
+        {
+            Utils.execInDispatcher(() =>
+            {
+                if (e.Error != null)
+                {
+                    OnLanguageTrainDataFailed?.Invoke(Recognizer.LocalizedLanguage, e.Error);
+                }
+                else
+                {
+                    OnLanguageTrainDataDownloaded?.Invoke();
+                }
+            });
+        }
+
+        void wc_DownloadProgressChanged(object sender, DownloadProgressChangedEventArgs e)
+        {
+            OnDownloadProgressChanged?.Invoke(e.ProgressPercentage, LanguageChosen.ToString());
+        }
+
+        public bool DoesLanguagedTrainedDataExist(RecognizeLanguage language)
+        {
+            return LanguagePackExistsAndValid(language);
+        }
+
+
+        /* Local language pack check */
+        public bool LanguagePackExistsAndValid(RecognizeLanguage language)
+        {
+            var file = new FileInfo(System.IO.Path.Combine(LanguagePath, GetLanguageText(language) + LANG_FILES_EXT));
+
+            return (file.Exists && (file.Length > 0));
+        }
+
+        public static string GetLanguageText(RecognizeLanguage language)
+        {
+            switch (language)
+            {
+                case RecognizeLanguage.ChineseSimple:
+                    return "chi_sim";
+                case RecognizeLanguage.ChineseTraditional:
+                    return "chi_tra";
+                case RecognizeLanguage.ChineseSimpleVert:
+                    return "chi_sim_vert";
+                case RecognizeLanguage.ChineseTraditionalVert:
+                    return "chi_tra_vert";
+                case RecognizeLanguage.Czech:
+                    return "ces";
+                case RecognizeLanguage.French:
+                    return "fra";
+                case RecognizeLanguage.German:
+                    return "deu";
+                case RecognizeLanguage.Italian:
+                    return "ita";
+                case RecognizeLanguage.Japanese:
+                    return "jpn";
+                case RecognizeLanguage.JapaneseVert:
+                    return "jpn_vert";
+                case RecognizeLanguage.Korean:
+                    return "kor";
+                case RecognizeLanguage.KoreanVert:
+                    return "kor_vert";
+                case RecognizeLanguage.Polish:
+                    return "pol";
+                case RecognizeLanguage.Portugeuse:
+                    return "por";
+                case RecognizeLanguage.Russian:
+                    return "rus";
+                case RecognizeLanguage.Spanish:
+                    return "spa";
+                default:
+                    {
+                        return ENG_LANG;
+                    }
+            }
+        }
+    }
+}

@@ -1,0 +1,158 @@
+namespace RecognizeText
+{
+    using System;
+    using System.Drawing;
+    using System.Threading;
+    using RecognizeText.Properties;
+    using Tesseract;
+    using ToolboxCommon;
+    using ToolboxCommon.Controls;
+
+    public class Recognizer
+    {
+        #region Private members
+
+        private Bitmap ImgSource;
+
+        public LanguageDownloader LanguageDownloader;
+
+        #endregion
+
+        #region Actions
+
+        public event Action<string> OnTextExtracted;
+        public event Action<int, string> OnDownloadChanged;
+        public event Action OnDownloadFailed;
+        public event Action OnStartRecognizing;
+        public event Action OnCancelled;
+
+        #endregion
+
+        #region Properties
+
+        public bool IsCancelled { get; private set; }
+
+        #endregion
+
+        #region Constructor
+
+        public Recognizer(LanguageDownloader languageDownloader)
+        {
+            LanguageDownloader = languageDownloader;
+            LanguageDownloader.OnDownloadProgressChanged += LanguageDownloader_OnDownloadProgressChanged;
+            LanguageDownloader.OnLanguageTrainDataDownloaded += LanguageDownloader_OnLanguageTrainDataDownloaded;
+            LanguageDownloader.OnLanguageTrainDataFailed += LanguageDownloader_OnLanguageTrainDataFailed;
+        }
+
+        #endregion
+
+        #region Public Methods
+
+        // Get localized language text from Settings
+        public static string LocalizedLanguage
+        {
+            get
+            {
+                return new EnumToStringConverter<RecognizeLanguage>().Convert(App.Prefs.Language, typeof(RecognizeLanguage), null, null) as string;
+            }
+        }
+
+        //Handle download failure
+        private void LanguageDownloader_OnLanguageTrainDataFailed(string language, Exception errorException)
+        {
+            MsgBox.showModal(string.Format(Strings.errDownload, language), string.Empty,
+                MsgBoxButton.OK, MsgBoxImage.Warning);
+
+            Logging.PTLog($"An error occurred when attempting to download {App.Prefs.Language} language pack - {errorException.Message}");
+
+            OnDownloadFailed?.Invoke();
+        }
+
+        // Handle download event
+        void LanguageDownloader_OnDownloadProgressChanged(int progressValue, string language)
+        {
+            // Cancel of invoked
+            if (IsCancelled)
+            {
+                Cancel();
+                return;
+            }
+
+            OnDownloadChanged?.Invoke(progressValue, language);
+        }
+
+        // Public get text method - Download language or download if missing
+        public void GetText(Bitmap imgsource)
+        {
+            IsCancelled = false;
+            ImgSource = imgsource;
+
+            // Download trained data
+            LanguageDownloader.DownloadTrainedData();
+        }
+
+        // Cancel operation
+        public void Cancel()
+        {
+            IsCancelled = true;
+            // Trigger canceled event
+            OnCancelled?.Invoke();
+
+            // Show preview section
+            App.MainWnd.showPanel(PanelTypes.Preview);
+        }
+
+        // OCR processing
+        private void LanguageDownloader_OnLanguageTrainDataDownloaded()
+        {
+            ThreadPool.QueueUserWorkItem(
+                e =>
+                {
+                    OnStartRecognizing?.Invoke();
+                    RecognizeText(ImgSource);
+                });
+        }
+
+        // Actual text recognition
+        private void RecognizeText(Bitmap imgsource)
+        {
+            string extractedText = null;
+            PageSegMode pageSegMode = determineLanguagePageSegMode(LanguageDownloader.LanguageChosen);
+
+            using (var engine = new TesseractEngine(LanguageDownloader.LanguagePath, global::RecognizeText.LanguageDownloader.GetLanguageText(LanguageDownloader.LanguageChosen), EngineMode.Default))
+            {
+                try
+                {
+                    using (var newContent = PixConverter.ToPix(imgsource))
+                    {
+                        using (var page = engine.Process(newContent, pageSegMode))
+                            extractedText = extractedText + page.GetText();
+                    }
+                }
+                catch (Exception ex)
+                {
+                    Logging.PTLogExt("Tesseract failed to convert image to text - {0}", ex.Message);
+                }
+            }
+
+            // Trigger recognized text event
+            OnTextExtracted?.Invoke(extractedText);
+        }
+
+        // PageSegMode to achieve the best results
+        private PageSegMode determineLanguagePageSegMode(RecognizeLanguage languageChosen)
+        {
+            switch (languageChosen)
+            {
+                default:
+                    return PageSegMode.Auto;
+                case RecognizeLanguage.ChineseSimpleVert:
+                case RecognizeLanguage.ChineseTraditionalVert:
+                case RecognizeLanguage.JapaneseVert:
+                case RecognizeLanguage.KoreanVert:
+                    return PageSegMode.SingleBlockVertText;
+            }
+        }
+        #endregion
+    }
+}

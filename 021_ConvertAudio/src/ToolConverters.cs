@@ -1,0 +1,11 @@
+using ConvertCommon;
+using ToolboxCommon;
+
+namespace ConvertAudio {
+    public sealed class ContainerToStringConverter : EnumToStringConverter<AudioOutputContainer> { }
+
+    /// <summary>
+    /// Supplies the enum entries as Key/Value pairs for the format combo box.
+    /// </summary>
+    public sealed class ContainerEnumExtension : EnumToStringExtension<AudioOutputContainer> { }
+}
