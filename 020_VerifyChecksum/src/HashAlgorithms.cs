@@ -56,44 +56,47 @@ namespace VerifyChecksum
             // run the calculations in a background thread
             await Task.Run(() =>
             {
-                // The using disposes the algorithm passed in, so an instance cannot be reused
-                // after one call.
-                using (HashAlgorithm hashAlgorithm = algorithm)
+                // A read error (a locked or unreadable file) is caught here too, so it reaches
+                // CalculationFailed like any other failure.
+                try
                 {
-                    string hash = string.Empty;
-                    using (FileStream fs = File.OpenRead(path))
+                    // The using disposes the algorithm passed in, so an instance cannot be reused
+                    // after one call.
+                    using (HashAlgorithm hashAlgorithm = algorithm)
                     {
-                        // ComputeHash reads the whole stream before the loop begins. The token is
-                        // checked only while the bytes are formatted, so a cancel takes effect
-                        // after the file has been read.
-                        foreach (byte b in hashAlgorithm.ComputeHash(fs))
+                        string hash = string.Empty;
+                        using (FileStream fs = File.OpenRead(path))
                         {
-                            try
+                            // ComputeHash reads the whole stream before the loop begins. The token is
+                            // checked only while the bytes are formatted, so a cancel takes effect
+                            // after the file has been read.
+                            foreach (byte b in hashAlgorithm.ComputeHash(fs))
                             {
                                 cancellationToken.ThrowIfCancellationRequested();
                                 // Each byte becomes two lowercase hex digits, for example 0x0A
                                 // gives "0a". A SHA-256 result is therefore 64 characters long.
                                 hash += b.ToString("x2").ToLower();
                             }
-                            catch (OperationCanceledException e)
-                            {
-                                Result = null;
-                                CalculationCanceled?.Invoke();
-                                Logging.PTLog("Task was canceled: {0}", e.Message);
-                                return Result;
-                            }
-                            catch (Exception e)
-                            {
-                                Result = null;
-                                CalculationFailed?.Invoke(this);
-                                Logging.PTLog("Failed to calculate Hash: {0}", e.Message);
-                                return Result;
-                            }
+                            // Result is set first, so the completion handlers read this file's hash.
+                            Result = hash;
+                            CalculationCompleted?.Invoke(this);
+                            return hash;
                         }
-                        CalculationCompleted?.Invoke(this);
-                        Result = hash;
-                        return hash;
                     }
+                }
+                catch (OperationCanceledException e)
+                {
+                    Result = null;
+                    CalculationCanceled?.Invoke();
+                    Logging.PTLog("Task was canceled: {0}", e.Message);
+                    return Result;
+                }
+                catch (Exception e)
+                {
+                    Result = null;
+                    CalculationFailed?.Invoke(this);
+                    Logging.PTLog("Failed to calculate Hash: {0}", e.Message);
+                    return Result;
                 }
             });
             

@@ -5,12 +5,13 @@ using System.Windows.Media;
 using ToolboxCommon;
 using ToolboxCommon.Controls;
 using VerifyChecksum.Properties;
-using MS = VerifyChecksum.Properties.Strings;
 using Microsoft.Win32;
 using System.IO;
 using System.ComponentModel;
 
 namespace VerifyChecksum {
+    using MS = VerifyChecksum.Properties.Strings;
+
     public partial class MainWindow : ToolMainWindow {
         private VerifyPanel verifyPanel = new VerifyPanel();
         private HashAlgorithms hashWorker = new HashAlgorithms();
@@ -32,10 +33,10 @@ namespace VerifyChecksum {
             get; set;
         }
 
-        public MainWindow() : this(0) {
+        public MainWindow() : this(PanelTypes.Verify) {
         }
 
-        public MainWindow(int panel) : base(panel) {
+        public MainWindow(PanelTypes panel) : base(panel) {
             InitializeComponent();
 
             verifyPanel.OpenButtonPressed += dropPanel_ButtonClick;
@@ -111,7 +112,7 @@ namespace VerifyChecksum {
             panels.add(0, verifyPanel, CommonResources["DropButtonImg"], CommonResources["DropButtonPressedImg"]);
             enableTopPanelButton(VERIFY_PANEL_ID);
 
-            panels.add(PanelTypes.ABOUT, new AboutPanel());
+            panels.add(PanelTypes.About, new AboutPanel());
 
             // Without a valid license, the top panel is switched off.
             if (!ToolboxCommon.License.LicenseManager.License.IsValid()) {
@@ -155,7 +156,7 @@ namespace VerifyChecksum {
             // Resets the border and drag visuals the same way leaving the window does.
             MainWindow_DragLeave(sender, e);
 
-            base.showPanel(ToolboxCommon.PanelTypes.VERIFY);
+            base.showPanel(ToolboxCommon.PanelTypes.Verify);
 
             // Get detailed information about the files
             string[] files = (string[])e.Data.GetData(DataFormats.FileDrop);
