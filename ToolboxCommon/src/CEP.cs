@@ -11,7 +11,7 @@ namespace ToolboxCommon
     /// <summary>
     /// Usage events: each is written to the tool's log as its action and its values.
     /// </summary>
-    public static class CEP
+    public static partial class CEP
     {
         public const string ACTION_LAUNCH = "Launch";
         public const string ACTION_QUIT = "Quit";

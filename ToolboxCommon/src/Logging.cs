@@ -9,7 +9,7 @@ namespace ToolboxCommon
     /// formatted with string.Format; one that cannot be formatted is written with its arguments
     /// appended.
     /// </summary>
-    public static class Logging
+    public static partial class Logging
     {
         static readonly object _lock = new object();
 

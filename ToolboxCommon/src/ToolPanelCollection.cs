@@ -17,7 +17,7 @@ namespace ToolboxCommon
     }
 
     /// <summary>The panels a tool's main window switches between, in the order they were added.</summary>
-    public class ToolPanelCollection : IEnumerable<ToolPanel>
+    public partial class ToolPanelCollection : IEnumerable<ToolPanel>
     {
         readonly List<ToolPanel> _panels = new List<ToolPanel>();
 

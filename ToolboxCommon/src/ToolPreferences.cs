@@ -14,7 +14,7 @@ namespace ToolboxCommon
     /// runs in %APPDATA%\Toolbox\Preferences\&lt;tool&gt;.xml, named by <see cref="ToolNameAttribute"/>.
     /// Stored values are read when the object is made, and a value is written as soon as it changes.
     /// </summary>
-    public class ToolPreferences : DependencyObject
+    public partial class ToolPreferences : DependencyObject
     {
         readonly string _filePath;
         readonly Dictionary<string, string> _stored = new Dictionary<string, string>();

@@ -11,7 +11,7 @@ namespace ToolboxCommon
     /// The base of every tool's App: how the tool was launched, the licence watch, and the exit
     /// and turn-off requests that the toolbox sends.
     /// </summary>
-    public class ToolboxApplication : Application
+    public partial class ToolboxApplication : Application
     {
         public const string AboutArgument = "--about";
         public const string PreferencesArgument = "--prefs";

@@ -4,7 +4,7 @@ using System.Windows;
 namespace ToolboxCommon.Controls
 {
     /// <summary>A modal message over the tool's active window.</summary>
-    public static class MsgBox
+    public static partial class MsgBox
     {
         /// <summary>
         /// Shows <paramref name="text"/> with the given buttons and image and returns the answer.

@@ -14,7 +14,7 @@ namespace ToolboxCommon.License
     /// {"status": "active" | "trial", "expires": "2027-01-31T00:00:00Z", "signed": true, "webDomain": "…"}.
     /// No file, or one that cannot be read, is no licence.
     /// </summary>
-    public class LicenseInfo
+    public partial class LicenseInfo
     {
         readonly Dictionary<string, object> _values;
 
@@ -59,7 +59,7 @@ namespace ToolboxCommon.License
         public virtual bool canWorkAfterSignedTrialExpired() => false;
     }
 
-    public static class LicenseManager
+    public static partial class LicenseManager
     {
         public static string LicenseFilePath => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Toolbox", "License.json");
 
