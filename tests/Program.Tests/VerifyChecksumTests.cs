@@ -46,6 +46,13 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void TheMessages_AreFoundInTheToolsResources()
+        {
+            Assert.Equal("Verify Checksum", VerifyChecksum.Properties.Strings.toolName);
+            Assert.False(string.IsNullOrEmpty(ToolboxCommon.Properties.Strings.licenseError));
+        }
+
+        [Fact]
         public void AnUnreadableFile_ReachesTheFailureEvent()
         {
             string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".missing");
