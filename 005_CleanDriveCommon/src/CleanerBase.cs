@@ -50,9 +50,9 @@ namespace CleanDriveCommon
             [Flags]
             enum SHERB
             {
-                SHERB_NOCONFIRMATION = 0x00000000,
-                SHERB_NOPROGRESSUI = 0x00000001,
-                SHERB_NOSOUND = 0x00000002,
+                SHERB_NOCONFIRMATION = 0x00000001,
+                SHERB_NOPROGRESSUI = 0x00000002,
+                SHERB_NOSOUND = 0x00000004,
                 SHERB_ALL = (SHERB_NOCONFIRMATION | SHERB_NOPROGRESSUI | SHERB_NOSOUND)
             }
             #endregion Types
@@ -67,6 +67,7 @@ namespace CleanDriveCommon
                 // A fresh map per calculation, so per-disk sums from a previous run are not
                 // carried over.
                 StoredDisks = new Dictionary<string, double>();
+                CleanedSize = 0;
                 var delay = generateDelay();
                 DateTime minDate = DateTime.Now + delay;
                 queryRecycleBin();
@@ -226,8 +227,8 @@ namespace CleanDriveCommon
                 cleanInternal();
             }
             /// <summary>
-            /// A failed empty is only logged. The bin is queried again afterwards and CleanedSize
-            /// is taken from the resulting Size.
+            /// A failed empty is only logged. The bin is queried again afterwards: CleanedSize is
+            /// what the bin lost, and Size keeps the scanned amount, as the folder cleaners do.
             /// </summary>
             public override void cleanInternal()
             {
@@ -237,8 +238,12 @@ namespace CleanDriveCommon
                     Logging.PTLog("Empty RecycleBin failure: {0}", Marshal.GetExceptionForHR(hr));
                 }
 
+                var scannedSize = Size;
+                Size = 0;
+                StoredDisks = new Dictionary<string, double>();
                 queryRecycleBin();
-                CleanedSize = Size;
+                CleanedSize = Math.Max(0, scannedSize - Size);
+                Size = scannedSize;
                 onCleanFinished(); //if cleaning failed => we show "Cleaned" as amount of bytes will be zero
             }
 
@@ -322,6 +327,7 @@ namespace CleanDriveCommon
                 var files     = new List<string>();
                 _files        = new List<FileDetails>();
                 _directories  = new List<FileDetails>();
+                CleanedSize   = 0;
                 // A failure in one folder is swallowed so the other folders are still scanned. A
                 // failure of the whole step is only logged, and onCalculationFinished is then not
                 // raised.
@@ -562,7 +568,7 @@ namespace CleanDriveCommon
                     }
                     catch { }
                 }
-                _directories.Clear();
+                _directories?.Clear();
                 onCleanFinished();
             }
 

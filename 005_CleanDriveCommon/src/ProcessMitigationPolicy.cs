@@ -31,14 +31,22 @@ namespace CleanDriveCommon
 
         /// <summary>
         /// Asks Windows to enforce redirection trust for this process and returns true when the
-        /// call succeeds. Only the enforce flag is set; audit mode is never requested.
+        /// call succeeds. Only the enforce flag is set; audit mode is never requested. A Windows
+        /// without the function (before Windows 8) gives false.
         /// </summary>
         internal static Boolean enableTrustMitigationPolicy()
         {
             var policy = new PROCESS_MITIGATION_REDIRECTION_TRUST_POLICY();
             policy.Flags |= TrustPolicyFlags.EnforceRedirectionTrust;
             var size = Marshal.SizeOf<PROCESS_MITIGATION_REDIRECTION_TRUST_POLICY>();
-            return SetProcessMitigationPolicy(MitigationPolicy.ProcessRedirectionTrustPolicy, ref policy, new IntPtr(size)) != 0;
+            try
+            {
+                return SetProcessMitigationPolicy(MitigationPolicy.ProcessRedirectionTrustPolicy, ref policy, new IntPtr(size)) != 0;
+            }
+            catch (Exception e) when (e is EntryPointNotFoundException || e is DllNotFoundException)
+            {
+                return false;
+            }
         }
     }
 }

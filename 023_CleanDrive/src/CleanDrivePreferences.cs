@@ -9,12 +9,13 @@ namespace CleanDrive
     [ToolName("CleanDrive")]
     class CleanDrivePreferences : ToolPreferences
     {
-        public static readonly DependencyProperty CheckedItemsProp = DependencyProperty.Register("CheckedItems", typeof(String), typeof(ToolPreferences), new PropertyMetadata(null));
+        public static readonly DependencyProperty CheckedItemsProp = DependencyProperty.Register("CheckedItems", typeof(String), typeof(CleanDrivePreferences), new PropertyMetadata(null));
+        public static readonly DependencyProperty RemindCleanDriveProp = DependencyProperty.Register("RemindCleanDrive", typeof(bool), typeof(CleanDrivePreferences), new PropertyMetadata(true));
 
         private List<CleanItemsType> _items = null;
-        private static readonly CleanItemsType[] _defaultItems = {CleanItemsType.ClipboardContents, CleanItemsType.EnvTemp,
-                                            CleanItemsType.InetCache,CleanItemsType.RecycleBinItems,
-                                            CleanItemsType.WinTemp,CleanItemsType.WinPrefetch};
+        private static readonly CleanItemsType[] _defaultItems = {CleanItemsType.UserTemp,
+                                            CleanItemsType.BrowsersCaches,CleanItemsType.RecycleBin,
+                                            CleanItemsType.SystemTemp};
         public string CheckedItems
         {
             get
@@ -25,6 +26,15 @@ namespace CleanDrive
             {
                 SetValue(CheckedItemsProp, value);
             }
+        }
+
+        /// <summary>
+        /// The toolbox reminds the user to clean the drive (CommonPreferences.CleanDriveShowNotifDate).
+        /// </summary>
+        public bool RemindCleanDrive
+        {
+            get { return (bool)GetValue(RemindCleanDriveProp); }
+            set { SetValue(RemindCleanDriveProp, value); }
         }
 
         /// <summary>

@@ -65,7 +65,7 @@ namespace CleanDrive
                 List<FileDetails> folders = _cleaner.Directories;
                 // Works on a copy so that removing matched files leaves the cleaner's own list
                 // untouched.
-                List<FileDetails> filesNoFolders = new List<FileDetails>(_cleaner.Files);
+                List<FileDetails> filesNoFolders = new List<FileDetails>(_cleaner.Files ?? new List<FileDetails>());
                 if (folders != null)
                 {
                     foreach (var dir in folders)
@@ -74,10 +74,10 @@ namespace CleanDrive
                         long size = 0;
                         for (int i = 0; i < filesNoFolders.Count; )
                         {
-                            // A file is counted toward the first folder whose lowercase name
-                            // prefixes its Parent, then removed, so later folders never count it
-                            // twice.
-                            if (filesNoFolders[i].Parent != null && filesNoFolders[i].Parent.StartsWith(dirName))
+                            // A file is counted toward the first folder that is its lowercase Parent
+                            // or contains it, then removed, so later folders never count it twice.
+                            var parent = filesNoFolders[i].Parent;
+                            if (parent != null && (parent == dirName || parent.StartsWith(dirName + System.IO.Path.DirectorySeparatorChar)))
                             {
                                 size += filesNoFolders[i].Size;
                                 filesNoFolders.RemoveAt(i);

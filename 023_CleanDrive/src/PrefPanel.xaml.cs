@@ -10,6 +10,7 @@ namespace CleanDrive
         public PrefPanel()
         {
             InitializeComponent();
+            DataContext = App.Prefs;
         }
 
         private void checkbox_KeyDown(object sender, KeyEventArgs e)
