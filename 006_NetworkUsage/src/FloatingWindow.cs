@@ -210,7 +210,7 @@ namespace NetworkUsage {
         pt.Y /= mon.dpi.DpiScaleY;
         pt -= (Vector)_dragStart;
 
-        var center = pt + new Vector(Width / 2, Height / 2);
+        var center = pt + new Vector(ActualWidth / 2, ActualHeight / 2);
         var work = SystemParameters.WorkArea;
         // When the window centre is inside the primary work area, it snaps to the work-area edges.
         // Elsewhere it snaps to the monitor's scaled bounds.
@@ -267,12 +267,12 @@ namespace NetworkUsage {
         pt.Y = mon.Top;
       }
 
-      if (Math.Abs(pt.X + Width - mon.Right) <= ELASTIC_DIST) {
-        pt.X = mon.Right - Width;
+      if (Math.Abs(pt.X + ActualWidth - mon.Right) <= ELASTIC_DIST) {
+        pt.X = mon.Right - ActualWidth;
       }
 
-      if (Math.Abs(pt.Y + Height - mon.Bottom) <= ELASTIC_DIST) {
-        pt.Y = mon.Bottom - Height;
+      if (Math.Abs(pt.Y + ActualHeight - mon.Bottom) <= ELASTIC_DIST) {
+        pt.Y = mon.Bottom - ActualHeight;
       }
     }
 
