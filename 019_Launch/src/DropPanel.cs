@@ -8,7 +8,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using ToolboxCommon;
 using ToolboxCommon.Controls;
-using ToolboxCommon.Extensions;
 using ToolboxCommon.License;
 
 namespace Launch
@@ -106,6 +105,7 @@ namespace Launch
 			{
 				droplist.FilesPanel.Children.Add(args);
 				AddLaunchFileToRegistry(args, launchtype);
+				App.Prefs.SaveAll();
 				droplist.ScrollViewMain.ScrollToEnd();
 				return;
 			}
@@ -232,6 +232,8 @@ namespace Launch
 
 			droplist.FilesPanel.Children.Remove(li);
 			App.Prefs.launchFiles.RemoveAll(x => x.LaunchPath == li.ItemPath);
+			App.Prefs.setOrder(droplist.FilesPanel.Children.OfType<LaunchFilePanel>().Select(x => x.ItemPath));
+			App.Prefs.SaveAll();
 			if (droplist.FilesPanel.Children.Count == 0)
 			{
 				droplist.LaunchGrid.Visibility = Visibility.Collapsed;
@@ -278,6 +280,7 @@ namespace Launch
 		private void clearAllClick()
 		{
 			App.Prefs.launchFiles.Clear();
+			App.Prefs.SaveAll();
 			dropFileCanvas.Visibility = Visibility.Visible;
 			dropFileCanvas.EnableDisableDropGridUI(true);
 		}
@@ -321,6 +324,8 @@ namespace Launch
 
 
 			droplist.Sort(_realDragSource, indexOfDroptarget);
+			App.Prefs.setOrder(droplist.FilesPanel.Children.OfType<LaunchFilePanel>().Select(x => x.ItemPath));
+			App.Prefs.SaveAll();
 
 			_isBelow = false;
 			_isDragging = false;

@@ -69,6 +69,12 @@ namespace Launch
 		}
 
 
+		// Apart from LaunchAction, so that the launch itself runs where WPF does not load (tests).
+		private static void showError(string errorMessage)
+		{
+			MsgBox.showModal(errorMessage, Properties.Strings.toolName, MsgBoxButton.OK, MsgBoxImage.Exclamation);
+		}
+
 		/// <summary>
 		/// Executes the launch function
 		/// </summary>
@@ -113,7 +119,7 @@ namespace Launch
 
 					var result = LaunchItem(lfile);
 					if ((errorMessage = ConvertLaunchResultToString(result, lfile.FileName)) != null)
-						MsgBox.showModal(errorMessage, Properties.Strings.toolName, MsgBoxButton.OK, MsgBoxImage.Exclamation);
+						showError(errorMessage);
 				}
 				catch (Exception) //Invalid File in reg
 				{

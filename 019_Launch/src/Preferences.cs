@@ -42,7 +42,7 @@ namespace Launch
 						catch (Exception e)
 						{
 							Logging.PTLog("An error occurred while deserializing. {0}", e.Message);
-							return new List<LaunchFile>();
+							return _launchFiles = new List<LaunchFile>();
 						}
 						return _launchFiles;
 					}
@@ -51,6 +51,21 @@ namespace Launch
 				return _launchFiles;
 			}
 			set { _launchFiles = value; }
+		}
+
+		/// <summary>
+		/// Numbers the items in the given order of their paths (the list as shown), which is the
+		/// order they are launched in.
+		/// </summary>
+		public void setOrder(IEnumerable<string> launchPaths)
+		{
+			int index = 0;
+			foreach (var path in launchPaths)
+			{
+				var lf = launchFiles.Find(x => x.LaunchPath == path);
+				if (lf != null)
+					lf.Index = index++;
+			}
 		}
 
 		public void SaveAll()
