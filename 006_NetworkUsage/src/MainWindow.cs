@@ -37,7 +37,7 @@ namespace NetworkUsage {
       page.Children.Add(buttons);
       page.Children.Add(_general);
 
-      panels.add(PanelTypes.Main, page);
+      panels.add(PanelTypes.Main, page, Strings.toolName);
       panels.add(PanelTypes.About, new AboutPanel());
     }
 

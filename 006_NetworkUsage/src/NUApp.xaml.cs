@@ -37,6 +37,12 @@ namespace NetworkUsage {
       MainWindow = new MainWindow();
       MainWindow.Show();
       _observer.NetworksChanged += MainWindow.updateNetworks;
+      // A new day drops the reset: the title says "today" again.
+      _observer.NetworksChanged += n => {
+        if (!_observer.ResetTime.HasValue) {
+          MainWindow.updateGeneralTitle(false);
+        }
+      };
 
       _floating = new FloatingWindow();
       _floating.Closed += (s, a) => quit();

@@ -26,7 +26,7 @@ namespace Launch
 		protected override void preparePanels(ToolPanelCollection panels)
 		{
 			_dropPanel = new DropPanel(App.Prefs.launchFiles.Count > 0) { Width = 320, MinHeight = 300 };
-			panels.add(PanelTypes.Main, _dropPanel);
+			panels.add(PanelTypes.Main, _dropPanel, Properties.Strings.toolName);
 			panels.add(PanelTypes.About, new AboutPanel());
 			panels.add(PanelTypes.Preferences, new PrefPanel());
 		}

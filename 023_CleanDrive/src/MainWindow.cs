@@ -37,7 +37,7 @@ namespace CleanDrive
             _cleanPanel = new CleanItemsPanel();
             _filesPanel = new FileListViewer();
             _resultPanel = new ResultPanel();
-            panels.add(CLEAN_PANEL, _cleanPanel);
+            panels.add(CLEAN_PANEL, _cleanPanel, Properties.Strings.toolName);
             panels.add(FILES_PANEL, _filesPanel);
             panels.add(RESULT_PANEL, _resultPanel);
             panels.add(PanelTypes.About, new AboutPanel());

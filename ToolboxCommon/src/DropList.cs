@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -19,7 +18,20 @@ namespace ToolboxCommon
     {
         public static readonly DependencyProperty ActionButtonTextProperty = DependencyProperty.Register("ActionButtonText", typeof(string), typeof(DropList), new PropertyMetadata("OK"));
 
-        readonly StackPanel _filesPanel;
+        readonly FilesStackPanel _filesPanel;
+
+        /// <summary>The items' panel; the list shows as soon as it holds an item.</summary>
+        class FilesStackPanel : StackPanel
+        {
+            internal Action ItemAdded;
+
+            protected override void OnVisualChildrenChanged(DependencyObject visualAdded, DependencyObject visualRemoved)
+            {
+                base.OnVisualChildrenChanged(visualAdded, visualRemoved);
+                if (visualAdded != null)
+                    ItemAdded?.Invoke();
+            }
+        }
 
         public event Action<MouseEventArgs> SPPreviewMouseLeftButtonDown;
         public event Action<MouseEventArgs> SPPreviewMouseLeftButtonUp;
@@ -42,7 +54,7 @@ namespace ToolboxCommon
 
         public DropList()
         {
-            _filesPanel = new StackPanel { AllowDrop = true, Background = Brushes.Transparent };
+            _filesPanel = new FilesStackPanel { AllowDrop = true, Background = Brushes.Transparent };
             _filesPanel.PreviewMouseLeftButtonDown += (s, e) => SPPreviewMouseLeftButtonDown?.Invoke(e);
             _filesPanel.PreviewMouseLeftButtonUp += (s, e) => SPPreviewMouseLeftButtonUp?.Invoke(e);
             _filesPanel.PreviewMouseMove += (s, e) => SpPreviewMouse?.Invoke(e);
@@ -71,6 +83,7 @@ namespace ToolboxCommon
             grid.Children.Add(ScrollViewMain);
             LaunchGrid = grid;
             Content = grid;
+            _filesPanel.ItemAdded = () => LaunchGrid.Visibility = Visibility.Visible;
         }
 
         /// <summary>Empties the list and hides it, then tells the owner.</summary>
