@@ -7,8 +7,8 @@ using TS = ToolboxCommon.Properties.Strings;
 namespace ToolboxCommon
 {
     /// <summary>
-    /// The area files are dropped on: an invitation and an Open button; a drag over it is highlighted.
-    /// Smallest working version for Launch (H5); the archive helper's version replaces it.
+    /// The area files are dropped on: an invitation and an Open button, highlighted while files
+    /// are dragged over it.
     /// </summary>
     public class DropFileCanvas : UserControl
     {
@@ -18,6 +18,7 @@ namespace ToolboxCommon
         readonly Border _border;
         readonly StackPanel _dropGrid;
 
+        /// <summary>The Open button was pressed.</summary>
         public event Action ButtonClick;
 
         public DropFileCanvas()
@@ -27,7 +28,7 @@ namespace ToolboxCommon
             _dropGrid = new StackPanel { VerticalAlignment = VerticalAlignment.Center };
             _dropGrid.Children.Add(new TextBlock { Text = TS.dropFileHere, TextAlignment = TextAlignment.Center, TextWrapping = TextWrapping.Wrap });
             _dropGrid.Children.Add(button);
-            _border = new Border { BorderThickness = new Thickness(2), BorderBrush = NormalBorder, CornerRadius = new CornerRadius(4), Padding = new Thickness(12), MinHeight = 120, Child = _dropGrid };
+            _border = new Border { BorderThickness = new Thickness(2), BorderBrush = NormalBorder, CornerRadius = new CornerRadius(4), Padding = new Thickness(12), MinHeight = 160, MinWidth = 300, Margin = new Thickness(12), Child = _dropGrid };
             Content = _border;
         }
 
@@ -35,11 +36,11 @@ namespace ToolboxCommon
 
         public void stopDragAnimation() => _border.BorderBrush = NormalBorder;
 
-        /// <summary>Shows the invitation and takes clicks, or hides it while a list covers the area.</summary>
+        /// <summary>Takes drops (true) or greys the area out (false).</summary>
         public void EnableDisableDropGridUI(bool enable)
         {
-            _border.Visibility = enable ? Visibility.Visible : Visibility.Collapsed;
-            IsHitTestVisible = enable;
+            _dropGrid.IsEnabled = enable;
+            _dropGrid.Opacity = enable ? 1 : 0.4;
         }
     }
 }

@@ -1,25 +1,24 @@
-using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using System.Windows.Media;
 
 namespace ToolboxCommon
 {
     /// <summary>
-    /// Shell icons of files, kept once per extension; files with the listed extensions (such as
-    /// ".exe;.lnk") carry their own icon and are kept per path.
-    /// Smallest working version for CleanDrive (H5); the archive helper's version replaces it.
+    /// Shell icons of files, kept by extension. Files of the extensions given (";"-separated,
+    /// such as ".exe;.lnk") carry their own icons and are kept by full path.
     /// </summary>
     public class IconsCache
     {
-        readonly HashSet<string> _ownIconExtensions;
+        readonly HashSet<string> _ownIconExtensions = new HashSet<string>(System.StringComparer.OrdinalIgnoreCase);
+        readonly Dictionary<string, ImageSource> _icons = new Dictionary<string, ImageSource>(System.StringComparer.OrdinalIgnoreCase);
         readonly bool _large;
-        readonly Dictionary<string, ImageSource> _icons = new Dictionary<string, ImageSource>(StringComparer.OrdinalIgnoreCase);
 
         public IconsCache(string extensions, bool large)
         {
-            _ownIconExtensions = new HashSet<string>((extensions ?? string.Empty).Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries), StringComparer.OrdinalIgnoreCase);
+            foreach (string ext in (extensions ?? "").Split(';'))
+                if (ext.Length > 0)
+                    _ownIconExtensions.Add(ext.Trim());
             _large = large;
         }
 
@@ -27,8 +26,8 @@ namespace ToolboxCommon
         {
             get
             {
-                string ext = Path.GetExtension(fileName) ?? string.Empty;
-                string key = ext.Length == 0 || _ownIconExtensions.Contains(ext) ? fileName : ext;
+                string ext = Path.GetExtension(fileName);
+                string key = Directory.Exists(fileName) ? "<folder>" : ext.Length == 0 || _ownIconExtensions.Contains(ext) ? fileName : ext;
                 lock (_icons)
                 {
                     if (!_icons.TryGetValue(key, out ImageSource icon))

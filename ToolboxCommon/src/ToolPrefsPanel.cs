@@ -3,15 +3,13 @@ using System.Windows.Controls;
 
 namespace ToolboxCommon
 {
-    /// <summary>
-    /// The base of a tool's preferences panel.
-    /// Smallest working version for CleanDrive and Launch (H5); the archive helper's version replaces it.
-    /// </summary>
+    /// <summary>The base of a tool's preferences panel: its content laid out with the panels' margin.</summary>
     public class ToolPrefsPanel : UserControl
     {
         public ToolPrefsPanel()
         {
-            Padding = new Thickness(12);
+            Padding = new Thickness(16);
+            MinWidth = 300;
         }
     }
 }
