@@ -43,7 +43,7 @@ namespace EnergySaver
                 // Without a battery: warn, then shut down. OnExit logs the quit with the reason
                 // "No battery".
                 if(!Provider.HaveBattery) {
-                    MsgBox.showModal(Properties.Strings.noBatteryWarning, Properties.Strings.toolName, MsgBoxButton.OK, MsgBoxImage.Warning);
+                    MsgBox.showModal(EnergySaver.Properties.Strings.noBatteryWarning, EnergySaver.Properties.Strings.toolName, MsgBoxButton.OK, MsgBoxImage.Warning);
                     ProviderBase<EnergySaver.App, EnergySaver.MainWindow>.shutdown();
                     return;
                 }
@@ -101,7 +101,7 @@ namespace EnergySaver
                 // only until the flag is first recorded.
                 if(!PerformCheckPower || !cp.DisabledInVmDialogShown) {
                     cp.DisabledInVmDialogShown = true;
-                    MsgBox.showModal(ToolboxCommon.StringSubsitution.ReplaceParams(Properties.Strings.toolIsUnavailable), Properties.Strings.toolName, MsgBoxButton.OK, MsgBoxImage.Warning);
+                    MsgBox.showModal(ToolboxCommon.StringSubsitution.ReplaceParams(EnergySaver.Properties.Strings.toolIsUnavailable), EnergySaver.Properties.Strings.toolName, MsgBoxButton.OK, MsgBoxImage.Warning);
                 }
                 _agentChannel.SetToolState(ToolStates.Unavailable, false);
                 return;

@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using System.Runtime.InteropServices;
 using ToolboxCommon;
-using ToolboxCommon.DiagnosticReports;
 using ToolboxCommon.Notifications;
 using ToolboxCommon.License;
 
@@ -91,6 +90,7 @@ namespace EjectVolumes
                         PanelTypes.About : PanelTypes.Preferences);
                     // Set as MainWindow so closeOnLicenseExpired can find and close it.
                     MainWindow = wnd;
+                    wnd.Closed += (s, e) => wnd = null;
                     wnd.ShowActivated = true;
                     wnd.Show();
                 }
@@ -128,7 +128,7 @@ namespace EjectVolumes
             }
 
             // Parsed before Free, because the address stays valid only while the handle is pinned.
-            string notification_text = ejectResultToString(eject_result, data.AddrOfPinnedObject());
+            string notification_text = EjectResult.ejectResultToString(eject_result, data.AddrOfPinnedObject());
             data.Free();
             CEP.log(CEP.ACTION_STOP, null, !eject_result ? new CEPDictionary() { { "Status", "Failed" } } : null);
             return notification_text;
@@ -148,21 +148,6 @@ namespace EjectVolumes
             return volTypes;
         }
 
-        private struct EjectStatus
-        {
-            public IntPtr name;
-            public int status;
-        };
-
-        /// <summary>
-        /// The buffer holds this header and then count EjectStatus records back to back. Both
-        /// layouts must match the native side, since offsets use their managed sizes.
-        /// </summary>
-        private struct EjectStatusList
-        {
-            public UIntPtr count;
-        };
-
         // Win32 error codes which we are interested in
         private enum Win32Errors : int
         {
@@ -177,62 +162,9 @@ namespace EjectVolumes
             volTypeImages = 2,
         }
 
-        /// <summary>
-        /// firstName is the first failed volume if any failed, else the first volume. For the
-        /// results succeed, fail, fail, failedCount is 2 and the multiple-failure text is chosen.
-        /// </summary>
-        private string ejectResultToString(bool success, IntPtr data)
-        {
-            uint objCount;
-            string firstName;
-            IntPtr offset;
-            int failedCount;
-
-            EjectStatusList statuses = (EjectStatusList)Marshal.PtrToStructure(data, typeof(EjectStatusList));
-            objCount = statuses.count.ToUInt32();
-            if (objCount == 0)
-            {
-                Logging.PTLogExt("No volumes to eject");
-                return Properties.Strings.nothingToEjectNotificationText;
-            }
-
-            firstName = "";
-            offset = IntPtr.Add(data, Marshal.SizeOf(typeof(EjectStatusList)));
-            failedCount = 0;
-            for(uint n = 0; n < objCount; ++n)
-            {
-                EjectStatus status = (EjectStatus)Marshal.PtrToStructure(offset, typeof(EjectStatus));
-                string volName = Marshal.PtrToStringUni(status.name);
-
-                // A status of 0 means the eject failed; any other value counts as success.
-                if (status.status == 0)
-                {
-                    if (failedCount == 0) firstName = volName;
-                    ++failedCount;
-                }
-                else if (failedCount == 0) firstName = volName;
-
-                Logging.PTLogExt("Eject item {0}: result = {1}; name = \"{2}\""
-                    , n, (status.status == 0) ? "failed" : "succeeded", volName);
-
-                offset = IntPtr.Add(offset, Marshal.SizeOf(typeof(EjectStatus)));
-            }
-
-            if (failedCount == 0)
-            {
-                return (objCount <= 1) ? string.Format(Properties.Strings.succeedNotificationText, firstName)
-                    : Properties.Strings.succeedMultipleNotificationText;
-            }
-            else
-            {
-                return (failedCount <= 1) ? string.Format(Properties.Strings.failedNotificationText, firstName)
-                    : Properties.Strings.failedMultipleNotificationText;
-            }
-        }
-
         private void showNotification(string text)
         {
-            Notification notification = new Notification(Properties.Strings.toolName,
+            Notification notification = new Notification(EjectVolumes.Properties.Strings.toolName,
                 "pack://application:,,,/Images/appIcon.ico");
             notification.Title = text;
             notification.show();
