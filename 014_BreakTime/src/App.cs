@@ -8,12 +8,8 @@ using System.Windows.Automation;
 using ToolboxCommon;
 using ToolboxCommon.Communication;
 using ToolboxCommon.License;
-using ToolboxCommon.Server;
-using ToolboxCommon.UIElements;
-using ToolboxCommon.WindowsUtils;
 using StateCommon;
 using Application = System.Windows.Application;
-using ToolboxCommon.Utilities;
 
 namespace BreakTime;
 
@@ -69,6 +65,7 @@ public partial class App : ToolboxApplication, ISingleInstanceApp, IInitializabl
         // Must run here, before OnStartup overwrites LastLaunchDate. MinValue means no launch has
         // ever stored a date.
         IsFirstLaunchBehavior = Prefs.LastLaunchDate == DateTime.MinValue;
+        _toolChannel.OnExitFromTool += s => _mainWnd?.ForceClose();
     }
 
     /// <summary>
@@ -89,10 +86,10 @@ public partial class App : ToolboxApplication, ISingleInstanceApp, IInitializabl
 
     /// <summary>
     /// Run blocks until the application exits, so the quit event is logged only after shutdown.
+    /// The arguments are handled in OnStartup, after the licence check.
     /// </summary>
     public void OnFirstInstance(string[] args)
     {
-        handleArgs(args);
         CEP.log(CEP.ACTION_LAUNCH, new() { { "Type", _launchType } });
         Run();
         CEP.log(CEP.ACTION_QUIT);
@@ -104,6 +101,7 @@ public partial class App : ToolboxApplication, ISingleInstanceApp, IInitializabl
     private void Wnd_OnTrackingStopped()
     {
         _runningMode &= ~RunningMode.TRACKING;
+        if (_sharedToolState != null) _sharedToolState.SetData(_runningMode);
         ToolScheduler.scheduleAtLogin(false);
         Prefs.IsTracking = false;
         _mainWnd?.hideNextBreakTime();
@@ -173,14 +171,14 @@ public partial class App : ToolboxApplication, ISingleInstanceApp, IInitializabl
         Prefs.LastLaunchDate = DateTime.UtcNow;
 
         _runningMode = RunningMode.RUNNING;
+        // Created at every start, so tracking started later is published too.
+        _sharedToolState = new SharedMemory(StateDefines.BREAK_TIME_MAP_ID);
+        _sharedToolState.SetData(_runningMode);
         if (Prefs.IsTracking)
         {
             Logging.PTLog("Break Tracking resumed");
 
             _runningMode |= RunningMode.TRACKING;
-            // Shared memory is created only when tracking resumes at startup. Otherwise it stays
-            // null and every SetData call is skipped.
-            _sharedToolState = new SharedMemory(StateDefines.BREAK_TIME_MAP_ID);
             _sharedToolState.SetData(_runningMode);
 
             Wnd_OnTrackingStarted();
@@ -197,10 +195,10 @@ public partial class App : ToolboxApplication, ISingleInstanceApp, IInitializabl
         if (e.Args.Contains("--dbg-show-notification"))
         {
             BreakNotifications.ShowNotification(
-                Properties.Strings.takeBreak,
+                BreakTime.Properties.Strings.takeBreak,
                 Pluralize.Format("takeBreakDesc", (int)Prefs.BreakDuration),
-                Properties.Strings.snooze,
-                Properties.Strings.skipBreak,
+                BreakTime.Properties.Strings.snooze,
+                BreakTime.Properties.Strings.skipBreak,
                 Theme.Current.TakeBreakNotifIcon,
                 false);
         }
@@ -271,6 +269,8 @@ public partial class App : ToolboxApplication, ISingleInstanceApp, IInitializabl
         {
             _mainWnd = new MainWindow(panelId) { ShowActivated = true };
             _mainWnd.Closed += onMainWndClosed;
+            _mainWnd.OnTrackingStarted += Wnd_OnTrackingStarted;
+            _mainWnd.OnTrackingStopped += Wnd_OnTrackingStopped;
             _mainWnd.PanelSwitch += (s, e) =>
             {
                 onPanelsSwitched(e.Previous, e.Next);
@@ -291,13 +291,13 @@ public partial class App : ToolboxApplication, ISingleInstanceApp, IInitializabl
     /// </summary>
     private void onPanelsSwitched(int fromPanel, int toPanel)
     {
-        if (fromPanel == MainWindow.BREAK_PANEL)
+        if (fromPanel == BreakTime.MainWindow.BREAK_PANEL)
         {
             IsFirstLaunchBehavior = false;
             return;
         }
 
-        if (toPanel == MainWindow.BREAK_PANEL)
+        if (toPanel == BreakTime.MainWindow.BREAK_PANEL)
         {
             _mainWnd.MainPanel.chooseContent();
         }
@@ -322,8 +322,8 @@ public partial class App : ToolboxApplication, ISingleInstanceApp, IInitializabl
     }
 
     /// <summary>
-    /// --about and --prefs return before the tracking events are wired. "--no-window" leaves wnd
-    /// null, so nothing is wired for it.
+    /// The tracking events are wired once per window, where getMainWindow makes it. "--no-window"
+    /// opens no window.
     /// </summary>
     public void handleArgs(string[] args)
     {
@@ -346,17 +346,7 @@ public partial class App : ToolboxApplication, ISingleInstanceApp, IInitializabl
         else if(!args.Contains("--no-window"))
         {
             wnd = getMainWindow();
-            wnd.showPanel(MainWindow.BREAK_PANEL);
-        }
-
-        if (wnd != null)
-        {
-            wnd.OnTrackingStarted += Wnd_OnTrackingStarted;
-            wnd.OnTrackingStopped += Wnd_OnTrackingStopped;
-            _toolChannel.OnExitFromTool += s =>
-            {
-                if (wnd != null) wnd.ForceClose();
-            };
+            wnd.showPanel((PanelTypes)BreakTime.MainWindow.BREAK_PANEL);
         }
     }
 
@@ -379,7 +369,7 @@ public partial class App : ToolboxApplication, ISingleInstanceApp, IInitializabl
         [STAThread]
         public static void Main(string[] args)
         {
-            Start(ToolsGuids.BreakTime, Properties.Strings.toolName, args);
+            Start(ToolsGuids.BreakTime, BreakTime.Properties.Strings.toolName, args);
         }
     }
 }

@@ -5,6 +5,8 @@ namespace BreakTime
         Toast,
         ActionButton,
         OtherButton,
-        DoneButton
+        DoneButton,
+        Skip,
+        EndBreakAndStart
     }
 }

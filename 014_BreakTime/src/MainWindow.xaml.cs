@@ -62,7 +62,7 @@ public partial class MainWindow : ToolMainWindow
         // At least 300, so 386 or 430 depending on culture.
         panels.setPanelMaxWidth(_mainPanel, Math.Max(300, PREFS_PANEL_MAXWIDTH));
         _prefPanel.OnWorkScheduleSettingChanged += onWorkScheduleSettingChanged;
-        panels.add(BREAK_PANEL, _mainPanel, CommonResources["MainBreakImg"], CommonResources["MainBreakImgPressed"], Properties.Strings.tabBreakTime);
+        panels.add((PanelTypes)BREAK_PANEL, _mainPanel, CommonResources["MainBreakImg"], CommonResources["MainBreakImgPressed"], Properties.Strings.tabBreakTime);
         panels.add(PanelTypes.About, new AboutPanel(), null);
         panels.add(PanelTypes.Preferences, _prefPanel, null);
     }

@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Runtime.CompilerServices;
-using DependencyPropertyHelper = ToolboxCommon.DependencyPropertyHelper;
 using System.Windows.Interop;
 using System.Windows.Threading;
 using ToolboxCommon;
@@ -72,7 +71,8 @@ public partial class BreakFullScreenWindow : Window
         this.monitorHeight = monitorHeight;
 
         // in case of test notifications are being viewed, duration will be changed by ui
-        UpdateCountdown(App.Prefs.TestBreakDuration == 0 ? (int) App.Prefs.BreakDuration : App.Prefs.TestBreakDuration);
+        // The durations are minutes; the countdown takes seconds.
+        UpdateCountdown((App.Prefs.TestBreakDuration == 0 ? (int) App.Prefs.BreakDuration : App.Prefs.TestBreakDuration) * 60);
         Loaded += BreakFullScreenWindow_Loaded;
     }
 
@@ -138,17 +138,4 @@ public partial class BreakFullScreenWindow : Window
         // DPI layout is recalculated after the window has moved to its monitor.
         dpiDecorator?.TransformLayout();
     }
-}
-
-public sealed class SnoozeToStringConverter : ToolboxCommon.EnumToStringConverter<SnoozeDuration>
-{
-    public SnoozeToStringConverter() : base()
-    {
-    }
-}
-
-public sealed class SnoozeEnumExtension : ToolboxCommon.EnumToStringExtension<SnoozeDuration>
-{
-    public SnoozeEnumExtension() : base()
-    { }
 }
