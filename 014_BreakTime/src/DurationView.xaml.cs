@@ -19,7 +19,7 @@ public partial class DurationView : UserControl
     public void updateBreakDurationText(int workDuration, int breakDuration)
     {
         txtOutsideSchedule.Visibility = Visibility.Collapsed;
-        txtBreakDuration.Text = string.Format(Pluralize.Format("breakDurationDesc", breakDuration), breakDuration, workDuration);
+        txtBreakDuration.Text = string.Format(Properties.Strings.breakDurationDesc, breakDuration, workDuration);
     }
 
     /// <summary>Outside the work hours: when tracking resumes.</summary>

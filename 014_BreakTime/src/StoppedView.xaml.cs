@@ -23,7 +23,7 @@ public partial class StoppedView : UserControl
     /// <summary>The work and break lengths in force, and today's breaks.</summary>
     public void updateThoughTookTexts()
     {
-        txtDescription.Text = string.Format(Pluralize.Format("breakDurationDesc", App.Prefs.BreakMinutes), App.Prefs.BreakMinutes, App.Prefs.WorkMinutes);
+        txtDescription.Text = string.Format(Properties.Strings.breakDurationDesc, App.Prefs.BreakMinutes, App.Prefs.WorkMinutes);
         updateLastBreakInfo();
     }
 
