@@ -28,7 +28,6 @@ public static class BreakNotifications
         CloseBreakWindow();
         Scheduler.beginBreak();
         int minutes = App.Prefs.BreakMinutes;
-        CEP.log(CEP.ACTION_OPEN_WINDOW, new() { { "Window", App.Prefs.FullScreen ? "Break full screen" : "Break notification" } });
 
         if (App.Prefs.FullScreen)
         {
@@ -116,15 +115,9 @@ public static class BreakNotifications
     {
         CloseBreakWindow();
         if (skip)
-        {
-            CEP.log(CEP.ACTION_STOP, new() { { "Break", "Skipped" } });
             Scheduler.restartWorkDurationTimer();
-        }
         else
-        {
-            CEP.log(CEP.ACTION_STOP, new() { { "Break", "Snoozed" } });
             Scheduler.snooze((int)App.Prefs.SnoozeDuration);
-        }
     }
 
     static void onBreakTicked(int secondsLeft)
