@@ -115,7 +115,7 @@ namespace TransformText
 		public class EntryPoint : EntryPointBase<EntryPoint, App>
 		{
 			[STAThread]
-			public static void Main(string[] args) => Start(ToolsGuids.TransformText, Properties.Strings.toolName, args);
+			public static void Main(string[] args) => Start(ToolsGuids.TransformText, TransformText.Properties.Strings.toolName, args);
 		}
 	}
 }

@@ -7,6 +7,7 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Timers;
 using ToolboxCommon.License;
+using LicenseManager = ToolboxCommon.License.LicenseManager;
 
 namespace TransformText
 {
@@ -185,7 +186,7 @@ namespace TransformText
             {
                 // These steps replay the switch logic so the first load applies the saved size and
                 // the Transform minimums.
-                beforeSwitchAnimation(((int)panelType) - 1, (int)panelType);
+                beforeSwitchAnimation(-1, _currentPanel);
                 heightAnimationCompleted();
                 SizeToContent = SizeToContent.Manual;
                 ResizeMode = ResizeMode.CanResize;
