@@ -4,8 +4,6 @@ using System.Linq;
 using ToolboxCommon.License;
 using ToolboxCommon;
 
-using static ToolboxCommon.Communication.AgentCommunicator;
-using static ToolboxCommon.AgentUtils;
 using ToolboxCommon.Communication;
 
 namespace BarcodeGenerator
@@ -86,7 +84,7 @@ namespace BarcodeGenerator
         public class EntryPoint : EntryPointBase<EntryPoint, App>
         {
             [STAThread]
-            public static void Main(string[] args) => Start(ToolsGuids.BarcodeGenerator, Properties.Strings.toolName, args);
+            public static void Main(string[] args) => Start(ToolsGuids.BarcodeGenerator, BarcodeGenerator.Properties.Strings.toolName, args);
         }
 
         public void OnFirstInstance(string[] args)

@@ -7,7 +7,6 @@ using ZXing;
 using ZXing.Common;
 using ToolboxCommon;
 
-using static ToolboxCommon.License.LicenseApi;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Windows.Media;
@@ -94,7 +93,7 @@ namespace BarcodeGenerator
         /// </summary>
         private BitmapSource GenerateFullBarcode(string text = null)
         {
-            _barcodeWriter.Format = App.Prefs.CurrentType;
+            _barcodeWriter.Format = (BarcodeFormat)App.Prefs.CurrentType;
             int height = (int)(imageBarcodeEncoder.Parent as FrameworkElement).ActualHeight;
             int width = (int)(imageBarcodeEncoder.Parent as FrameworkElement).ActualWidth;
 
@@ -199,6 +198,7 @@ namespace BarcodeGenerator
             if (encoder == EncodedTypes.EAN_8 ||
                 encoder == EncodedTypes.EAN_13 ||
                 encoder == EncodedTypes.ITF ||
+                encoder == EncodedTypes.UPC_A ||
                 encoder == EncodedTypes.PLESSEY ||
                 encoder == EncodedTypes.CODABAR)
             {
@@ -293,7 +293,7 @@ namespace BarcodeGenerator
                 // A fresh writer is used for the preview, so the exported image sizes in
                 // _barcodeWriter stay independent of it.
                 var writer = new BarcodeWriter();
-                writer.Format = App.Prefs.CurrentType;
+                writer.Format = (BarcodeFormat)App.Prefs.CurrentType;
                 int height = (int)(imageBarcodeEncoder.Parent as FrameworkElement).ActualHeight;
                 int width = (int)(imageBarcodeEncoder.Parent as FrameworkElement).ActualWidth;
 
