@@ -5,6 +5,7 @@ using System.Windows.Media.Imaging;
 using ToolboxCommon;
 using ToolboxCommon.Communication;
 using ToolboxCommon.Controls;
+using Strings = DoNotSleep.Properties.Strings;
 
 namespace DoNotSleep
 {
@@ -88,7 +89,7 @@ namespace DoNotSleep
             {
                 String sleepTimerName = ToolsIDs.getLocalizedToolNameById("SleepTimer");
                 String message = String.Format(StateCommon.Properties.Strings.warningSleepTimer, sleepTimerName );
-                MsgBox.showModal(ToolboxCommon.StringSubsitution.ReplaceParams(message), Properties.Strings.toolName);
+                MsgBox.showModal(ToolboxCommon.StringSubsitution.ReplaceParams(message), Strings.toolName);
             }
             // Publishes this tool's running mode. TurnOff reads the other tools' modes the same
             // way.
@@ -211,7 +212,8 @@ namespace DoNotSleep
 
         private void OpenWindow(ApplicationType type)
         {
-            disableOnLicense();
+            if (disableOnLicense())
+                return;
 
             if (type == ApplicationType.APP_TYPE_PREFERENCES || type == ApplicationType.APP_TYPE_INFO)
             {
@@ -274,27 +276,27 @@ namespace DoNotSleep
    
         private void showNotification(bool active)
         {
-            string msg = Properties.Strings.dontSleepActive;
+            string msg = Strings.dontSleepActive;
             // Permanent, and any value not listed, keeps the generic message.
             switch (Prefs.DoNotSleepDuration)
             {
                 case DurationOption.Until_the_end_of_the_day:
-                    msg = Properties.Strings.dontSleepActiveUntilEndOfDay;
+                    msg = Strings.dontSleepActiveUntilEndOfDay;
                     break;
                 case DurationOption._6_Hours:
-                    msg = Properties.Strings.dontSleepActive6Hours;
+                    msg = Strings.dontSleepActive6Hours;
                     break;
                 case DurationOption._3_Hours:
-                    msg = Properties.Strings.dontSleepActive3Hours;
+                    msg = Strings.dontSleepActive3Hours;
                     break;
                 case DurationOption._1_Hour:
-                    msg = Properties.Strings.dontSleepActive1Hour;
+                    msg = Strings.dontSleepActive1Hour;
                     break;
             }
 
-            var notification = new ToolboxCommon.Notifications.Notification(Properties.Strings.toolName, "pack://application:,,,/Images/appIcon.ico")
+            var notification = new ToolboxCommon.Notifications.Notification(Strings.toolName, "pack://application:,,,/Images/appIcon.ico")
             {
-                Title = active ? msg : Properties.Strings.dontSleepInActive
+                Title = active ? msg : Strings.dontSleepInActive
             };
             _toolChannel.SetActivateTool(true);
             notification.show();

@@ -1,0 +1,9 @@
+using System.Windows.Controls;
+
+namespace ToolboxCommon
+{
+    /// <summary>The base of a tool's preferences panel.</summary>
+    public class ToolPrefsPanel : UserControl
+    {
+    }
+}
