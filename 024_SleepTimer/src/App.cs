@@ -15,6 +15,7 @@ using ToolboxCommon.Notifications;
 using Communication = ToolboxCommon.Communication;
 using Application = System.Windows.Application;
 using Image = System.Windows.Controls.Image;
+using Strings = SleepTimer.Properties.Strings;
 
 namespace SleepTimer
 {
@@ -71,7 +72,8 @@ namespace SleepTimer
         /// </summary>
         public void OnSecondInstance(string[] args)
         {
-            _runningMode = StateDefines.CalculateNewRunningMode(_runningMode, args);
+            // A later launch (re)opens the window; the countdown bit stays the timer's.
+            _runningMode |= RunningMode.Opened;
             if (_sharedToolState != null)
             {
                 _sharedToolState.SetData(_runningMode);
@@ -84,6 +86,8 @@ namespace SleepTimer
             }
 
             HandleArgs(args);
+            if (args.Contains(StateDefines.NotificationArgument))
+                return;
 
             // Resends the last progress shape so the window shows the current countdown at once
             // instead of after the next tick.
@@ -419,18 +423,18 @@ namespace SleepTimer
 
         public void showNotification(short timeRemainingSecs)
         {
-            Notification notif = new Notification(Properties.Strings.toolName, "pack://application:,,,/Images/appIcon.ico");
-            notif.ActionButtonTitle = Properties.Strings.cancel;
-            notif.Title = Properties.Strings.toolName;
+            Notification notif = new Notification(Strings.toolName, "pack://application:,,,/Images/appIcon.ico");
+            notif.ActionButtonTitle = Strings.cancel;
+            notif.Title = Strings.toolName;
             if (Prefs.TimerAction == TimerAction.Sleep)
             {
                 // Any value of 30 seconds or less uses the thirty-second text, and anything larger
                 // uses the one-minute text.
-                notif.InformativeText = string.Format(Properties.Strings.notifSleepActionWarning, timeRemainingSecs <= 30 ? Properties.Strings.thirtySecs : Properties.Strings.oneMin);
+                notif.InformativeText = string.Format(Strings.notifSleepActionWarning, timeRemainingSecs <= 30 ? Strings.thirtySecs : Strings.oneMin);
             }
             else
             {
-                notif.InformativeText = string.Format(Properties.Strings.notifShutActionWarning, timeRemainingSecs <= 30 ? Properties.Strings.thirtySecs : Properties.Strings.oneMin);
+                notif.InformativeText = string.Format(Strings.notifShutActionWarning, timeRemainingSecs <= 30 ? Strings.thirtySecs : Strings.oneMin);
             }
             // The button starts this executable again with --notification, which reaches
             // HandleArgs and cancels the countdown.

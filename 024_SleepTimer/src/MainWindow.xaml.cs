@@ -13,7 +13,7 @@ namespace SleepTimer
         /// <summary>
         /// Default panel, and the key the timer tab is registered under in preparePanels.
         /// </summary>
-        private const PanelTypes timerPanel = (PanelTypes)5;
+        private const PanelTypes timerPanel = PanelTypes.Tracker;
 
         private TimerPanel _timerPanel;
 
