@@ -10,7 +10,6 @@ using ToolboxCommon;
 using ToolboxCommon.Communication;
 using ToolboxCommon.License;
 using ToolboxCommon.Notifications;
-using ToolboxCommon.Updates;
 using ToolboxCommon.Controls;
 using PresentationMode.Properties;
 
@@ -81,6 +80,9 @@ namespace PresentationMode
 				// toggling, so other tools see it.
 				_runningMode = StateDefines.CalculateNewRunningMode(_runningMode, args);
 				if (_sharedToolState != null) _sharedToolState.SetData(_runningMode);
+				// A first launch that opened a window made neither of these.
+				if (_preferencesTable == null) initializePreferences();
+				if (_stateController == null) _stateController = CreateStateController();
 				SwitchPresentationState();
 			}
 			else
@@ -103,7 +105,7 @@ namespace PresentationMode
 			{
 				string toolName = ToolsIDs.getLocalizedToolNameById("SleepTimer");
 				string message = string.Format(StateCommon.Properties.Strings.warningSleepTimer, toolName);
-				MsgBox.showModal(StringSubsitution.ReplaceParams(message), Properties.Strings.toolName, MsgBoxButton.OK, MsgBoxImage.Warning);
+				MsgBox.showModal(StringSubsitution.ReplaceParams(message), Strings.toolName, MsgBoxButton.OK, MsgBoxImage.Warning);
 			} 
 
 			_sharedToolState.SetData(_runningMode);
@@ -371,7 +373,7 @@ namespace PresentationMode
 		{
 			updatePreferenceState("DoNotSleep", enable);
 			// Created once with an eternal duration and reused on later calls.
-			if (_doNotSleepController == null) _doNotSleepController = new DoNotToolsController("DoNotSleep", DurationOption.Eternal);
+			if (_doNotSleepController == null) _doNotSleepController = new DoNotToolsController("DoNotSleep", DurationOption.Permanent);
 
 			if (enable) DNSTurnOn();
 			else DNSTurnOff();
@@ -408,28 +410,28 @@ namespace PresentationMode
 
 		void showNotification(bool active)
 		{
-			string notifMsg = Properties.Strings.notifMsgEnabled;
-			// Durations without their own message, such as Eternal, keep the generic enabled
+			string notifMsg = Strings.notifMsgEnabled;
+			// Durations without their own message, such as Permanent, keep the generic enabled
 			// message.
 			switch (Prefs.PresentationDuration)
 			{
-				case DurationOption.EndDay:
-					notifMsg = Properties.Strings.notifMsgEnabledUntilEndDay;
+				case DurationOption.Until_the_end_of_the_day:
+					notifMsg = Strings.notifMsgEnabledUntilEndDay;
 					break;
-				case DurationOption.SixHours:
-					notifMsg = Properties.Strings.notifMsgEnabled6Hours;
+				case DurationOption._6_Hours:
+					notifMsg = Strings.notifMsgEnabled6Hours;
 					break;
-				case DurationOption.ThreeHours:
-					notifMsg = Properties.Strings.notifMsgEnabled3Hours;
+				case DurationOption._3_Hours:
+					notifMsg = Strings.notifMsgEnabled3Hours;
 					break;
-				case DurationOption.OneHour:
-					notifMsg = Properties.Strings.notifMsgEnabled1Hours;
+				case DurationOption._1_Hour:
+					notifMsg = Strings.notifMsgEnabled1Hours;
 					break;
 				default:
 					break;
 			}
-			var notif = new Notification(Properties.Strings.toolName, "pack://application:,,,/Images/appIcon.ico");
-			notif.Title = active ? notifMsg : StringSubsitution.ReplaceParams(Properties.Strings.notifMsgDisabled);
+			var notif = new Notification(Strings.toolName, "pack://application:,,,/Images/appIcon.ico");
+			notif.Title = active ? notifMsg : StringSubsitution.ReplaceParams(Strings.notifMsgDisabled);
 			if (active)
 				notif.ButtonAction = new ExecuteAction(Path.GetFileName(Assembly.GetEntryAssembly().Location), "--notification");
 
