@@ -288,7 +288,7 @@ namespace MeasureColor
                 }
                 catch (Exception ex)
                 {
-                    Logging.PTLog(String.Format("Failed to process keybourd hook message: {0}", ex));
+                    Logging.PTLog(String.Format("Failed to process mouse hook message: {0}", ex));
                     releaseHooks();
                 }
             }

@@ -101,7 +101,7 @@ namespace MeasureColor
         {
             Activate();
             CursorHelper.setCursor(this, pt);
-            _cpt.copyScreen(pt.x - 3, pt.y - 3);
+            _cpt.copyScreen(pt.x - 2, pt.y - 2);
             Color = ColorEngine.colorTransformer(_cpt.CenterColor, App.Prefs.Format);
         }
 
@@ -111,7 +111,7 @@ namespace MeasureColor
         /// </summary>
         internal void pickAndSaveColor(POINT pt)
         {
-            _cpt.copyScreen(pt.x - 3, pt.y - 3);
+            _cpt.copyScreen(pt.x - 2, pt.y - 2);
             // Copied to a local so the dispatched lambda uses the colour from the click.
             Color color  = _cpt.CenterColor;
             Utils.execInDispatcher(() =>

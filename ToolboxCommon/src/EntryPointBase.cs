@@ -106,6 +106,8 @@ namespace ToolboxCommon
         public const string EjectVolumes = "2A6E3B57-2C8F-4ECD-9A05-6B3C4D7E8F16";
         public const string EncryptFiles = "4B7F4C68-3D9A-4FDE-AB16-7C4D5E8F9A17";
         public const string EnergySaver = "6C8A5D79-4EAB-4AEF-BC27-8D5E6F9AAB18";
+        public const string MeasureColor = "7A1C4E2B-3D5F-4A60-9B71-C2D3E4F5A61E";
+        public const string RecognizeText = "8B2D5F3C-4E60-4B71-AC82-D3E4F5A6B72F";
         public const string ResizeImages = "8D9B6E8A-5FBC-4BF0-8D38-9E6F7AABBC19";
         public const string TakePhoto = "0EAC7F9B-6ACD-4C01-9E49-AF7A8BBCCD1A";
         public const string TransformText = "2FBD8AAC-7BDE-4D12-AF5A-B08B9CCDDE1B";
