@@ -14,7 +14,13 @@ namespace RecognizeText
         public event Action<string, Exception> OnLanguageTrainDataFailed;
         public event Action<int, string> OnDownloadProgressChanged;
 
+        public event Action OnLanguageTrainDataCancelled;
+
         public bool UseHighQuality;
+
+        // The download under way and the file it writes, so that it can be cancelled and its part removed.
+        private WebClient _webClient;
+        private string _downloadFile;
 
         private const string TESSERACT_BASE_URL = "http://download.toolbox.example/toolbox-win/text_recognition/";
         private const string TESSERACT_BASE_URL_HIGH = "http://download.toolbox.example/toolbox-win/text_recognition/high/";
@@ -76,9 +82,10 @@ namespace RecognizeText
                     Directory.CreateDirectory(LanguagePath);
                 }
 
-                using (WebClient wc = new WebClient())
+                WebClient wc = _webClient = new WebClient();
                 {
                     var fname = GetLanguageText(LanguageChosen) + LANG_FILES_EXT;
+                    _downloadFile = Path.Combine(LanguagePath, fname);
                     wc.DownloadProgressChanged += wc_DownloadProgressChanged;
                     wc.DownloadFileCompleted += Wc_DownloadFileCompleted;
                     wc.DownloadFileAsync(new Uri(TesseractURL + fname), Path.Combine(LanguagePath, fname));
@@ -86,11 +93,24 @@ namespace RecognizeText
             });
         }
 
+        /// <summary>Stops the download under way; its part is removed when it has stopped.</summary>
+        public void CancelDownload()
+        {
+            _webClient?.CancelAsync();
+        }
+
         private void Wc_DownloadFileCompleted(object sender, AsyncCompletedEventArgs e)
         {
+            ((WebClient)sender).Dispose();
+            _webClient = null;
             Utils.execInDispatcher(() =>
             {
-                if (e.Error != null)
+                if (e.Cancelled)
+                {
+                    File.Delete(_downloadFile);
+                    OnLanguageTrainDataCancelled?.Invoke();
+                }
+                else if (e.Error != null)
                 {
                     OnLanguageTrainDataFailed?.Invoke(Recognizer.LocalizedLanguage, e.Error);
                 }

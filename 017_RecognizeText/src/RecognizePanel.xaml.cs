@@ -184,7 +184,7 @@ namespace RecognizeText
             Utils.execInDispatcher(() =>
             {
                 extractTextPanel.btnRecognizeTxt.IsEnabled = true;
-                File.Delete(Path.Combine(_languageDownloader.LanguagePath, LanguageDownloader.GetLanguageText(App.Prefs.Language)));
+                _recognizer.Cancel();
             });
         }
 

@@ -95,6 +95,7 @@ namespace RecognizeText
         public void Cancel()
         {
             IsCancelled = true;
+            LanguageDownloader.CancelDownload();
             // Trigger canceled event
             OnCancelled?.Invoke();
 

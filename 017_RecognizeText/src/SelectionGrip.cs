@@ -102,7 +102,7 @@ namespace RecognizeText
 
         private void onMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            _dragStart = Center - e.GetPosition(_owner);
+            _dragStart = (Point)(Center - e.GetPosition(_owner));
 
             Control.CaptureMouse();
 

@@ -23,6 +23,8 @@ namespace ToolboxCommon
 
         public static ToolboxApplication Instance => Current as ToolboxApplication;
 
+        public ToolboxApplication() => Utils.appDispatcher = Dispatcher;
+
         public static Window MainWnd => Current?.MainWindow;
 
         internal void setLaunchArgs(string[] args) => _launchType = GetStateToolTypeFromArgs(args);

@@ -20,14 +20,17 @@ namespace ToolboxCommon
 
         internal static void setCurrentToolName(string toolName) => _toolName = toolName;
 
+        /// <summary>The running ToolboxApplication's dispatcher (kept here, not read from Application, so that code without WPF can run this class).</summary>
+        internal static System.Windows.Threading.Dispatcher appDispatcher;
+
         /// <summary>Runs the action on the application's UI thread, waiting for it; directly when there is no application or already on it.</summary>
         public static void execInDispatcher(Action action)
         {
-            var dispatcher = Application.Current?.Dispatcher;
+            var dispatcher = appDispatcher;
             if (dispatcher == null || dispatcher.CheckAccess())
                 action();
             else
-                dispatcher.Invoke(action);
+                dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, action);
         }
 
         /// <summary>
