@@ -27,7 +27,8 @@ namespace MFCapture
 			// since we don't want to wait for the frame to complete, we just switch state without waiting for frame
 			// 'forceNewFrame' will make sure we wait for the 'min_frame' before proceeding with recording
 			// subsequent codec initialization will wait for valid data in the buffer
-			ForceNewFrame
+			ForceNewFrame,
+			PreviewCapturePhoto = ForceNewFrame // start of a preview that waits for its first frame (TakePhoto)
 		};
 		#endregion
 		private States _state = States.None;

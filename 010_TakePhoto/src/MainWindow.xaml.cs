@@ -45,7 +45,7 @@ namespace TakePhoto
         {
             _cameraPanel = new CameraPanel();
             // Registered under CAMERA_PANEL_ID, the ID App checks for the camera panel.
-            panels.add( App.CAMERA_PANEL_ID, _cameraPanel, FindResource( "TakePhotoButton" ), FindResource( "TakePhotoButtonPressed" ), MFCapture.Properties.Strings.toolTipCamera );
+            panels.add( ( PanelTypes )App.CAMERA_PANEL_ID, _cameraPanel, FindResource( "TakePhotoButton" ), FindResource( "TakePhotoButtonPressed" ), MFCapture.Properties.Strings.toolTipCamera );
             panels.add( PanelTypes.About, new AboutPanel(), null );
 
             _prefPanel = new PrefPanel();

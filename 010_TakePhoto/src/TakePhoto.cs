@@ -21,6 +21,7 @@ using Properties = TakePhoto.Properties;
 using EntryPointClass = TakePhoto.App.EntryPoint;
 using ToolboxCommon.Communication;
 using ToolboxCommon.License;
+using LicenseManager = ToolboxCommon.License.LicenseManager;
 
 namespace TakePhoto
 {
@@ -60,13 +61,22 @@ namespace TakePhoto
             {
                 // If the Media Foundation check fails, Start is never called and nothing else
                 // runs.
-                if ( !Utils.isMediaFoundationPresents( Properties.Strings.toolName ) )
+                if ( !Utils.isMediaFoundationPresents( TakePhoto.Properties.Strings.toolName ) )
                     return;
 
-                Start( ToolsGuids.TakePhoto, Properties.Strings.toolName, args );
+                Start( ToolsGuids.TakePhoto, TakePhoto.Properties.Strings.toolName, args );
             }
         }
         private Client _agentChannel = new( new ToolIdentity( "TakePhoto" ) );
+
+        /// <summary>
+        /// Loads the application's resources (the camera button images) before the main window
+        /// looks them up.
+        /// </summary>
+        public void InitializeComponent()
+        {
+            Resources.MergedDictionaries.Add( new ResourceDictionary { Source = new Uri( "/TakePhoto;component/src/Resources.xaml", UriKind.Relative ) } );
+        }
 
         private enum States
         {
@@ -152,7 +162,7 @@ namespace TakePhoto
             if( lst.Count == 0 )
             {
                 Prefs.cameraSource = noCamera;
-                MsgBox.showModal( Properties.Strings.errNoCamera, Properties.Strings.toolName );
+                MsgBox.showModal( TakePhoto.Properties.Strings.errNoCamera, TakePhoto.Properties.Strings.toolName );
                 return null;
             }
 
@@ -216,11 +226,11 @@ namespace TakePhoto
                 {
                     if( _state == States.CameraBusy )
                     {
-                        MsgBox.showModal( Properties.Strings.cameraIsBusy, Properties.Strings.toolName );
+                        MsgBox.showModal( TakePhoto.Properties.Strings.cameraIsBusy, TakePhoto.Properties.Strings.toolName );
                     }
                     else
                     {
-                        MsgBox.showModal( Properties.Strings.formatNotFound, Properties.Strings.toolName );
+                        MsgBox.showModal( TakePhoto.Properties.Strings.formatNotFound, TakePhoto.Properties.Strings.toolName );
                     }
 
                     inAction = false;
@@ -316,9 +326,9 @@ namespace TakePhoto
         private static void saveImageInRightThread( byte[] data )
         {
             var fmt = Instance._cameraDevice.CurrentFormat;
-            // The data must be Bgr24 rows of width * bytesPerPixel bytes. For example, 640x480 at
-            // 3 bytes gives a stride of 1920 and 921600 bytes.
-            BitmapSource tmpSource = BitmapSource.Create( fmt.width, fmt.height, 96, 96, PixelFormats.Bgr24, null, data, fmt.width * fmt.bytesPerPixel );
+            // The data is rows of width * bytesPerPixel bytes in the camera's pixel format. For
+            // example, 640x480 Bgr24 at 3 bytes gives a stride of 1920 and 921600 bytes.
+            BitmapSource tmpSource = BitmapSource.Create( fmt.width, fmt.height, 96, 96, fmt.wpfFormat, null, data, fmt.width * fmt.bytesPerPixel );
 
             // A nonzero fliped value mirrors the image vertically, so the first row ends up at the
             // bottom.
@@ -351,13 +361,13 @@ namespace TakePhoto
         }
         public static void showNotification( string destinationPhoto )
         {
-            new Notification( Properties.Strings.toolName,
+            new Notification( TakePhoto.Properties.Strings.toolName,
                               "pack://application:,,,/Images/appIcon.ico" )
             {
                 ActionButtonTitle = ToolboxCommon.Properties.Strings.open,
-                Title = Properties.Strings.cameraNotifTitle,
-                InformativeText = Properties.Strings.photoCapturedInfoText,
-                OtherButtonTitle = Properties.Strings.close,
+                Title = TakePhoto.Properties.Strings.cameraNotifTitle,
+                InformativeText = TakePhoto.Properties.Strings.photoCapturedInfoText,
+                OtherButtonTitle = TakePhoto.Properties.Strings.close,
                 ButtonAction = new OpenFileAction( destinationPhoto ),
                 ToastAction = new OpenInFolderAction( destinationPhoto )
             }.show();
@@ -383,7 +393,7 @@ namespace TakePhoto
         public static string GetCaptureFilename()
         {
             return Path.Combine( _folderPrefs.getFolderPath( FolderCheckAction.CreateIfNeeded ), 
-                                 Utils.defaultFormatDateTime( Properties.Strings.captureFilename, DateTime.Now ) );
+                                 Utils.defaultFormatDateTime( TakePhoto.Properties.Strings.captureFilename, DateTime.Now ) );
         }
 
         /// <summary>
@@ -465,14 +475,14 @@ namespace TakePhoto
             // take photo from button or mouse click
             if ( !Prefs.hasCamera || Instance._cameraDevice == null )
             {
-                MsgBox.showModal( Properties.Strings.errNoCamera, Properties.Strings.toolName );
+                MsgBox.showModal( TakePhoto.Properties.Strings.errNoCamera, TakePhoto.Properties.Strings.toolName );
                 return;
             }
 
             // Camera is busy
             if( _state == States.CameraBusy )
             {
-                MsgBox.showModal( Properties.Strings.cameraIsBusy, Properties.Strings.toolName );
+                MsgBox.showModal( TakePhoto.Properties.Strings.cameraIsBusy, TakePhoto.Properties.Strings.toolName );
                 return;
             }
 
@@ -517,7 +527,7 @@ namespace TakePhoto
                 return true;
             }
 
-            MainWnd?.getPanel<TakePhoto.UserControls.CameraPanel>( CAMERA_PANEL_ID ).showPanels( TakePhoto.UserControls.CameraPanel.DisplayStyles.DetectCamera );
+            MainWnd?.getPanel<TakePhoto.UserControls.CameraPanel>( ( PanelTypes )CAMERA_PANEL_ID ).showPanels( TakePhoto.UserControls.CameraPanel.DisplayStyles.DetectCamera );
 
             DispatcherTimer timer = new DispatcherTimer() { Interval = TimeSpan.FromMilliseconds( 300 ), IsEnabled = false };
             timer.Tick += ( object o, EventArgs e ) =>
@@ -555,7 +565,7 @@ namespace TakePhoto
                 if( ++_attemptCount >= 10 )
                 {
                     timer?.Stop();
-                    MainWnd?.getPanel<TakePhoto.UserControls.CameraPanel>( CAMERA_PANEL_ID ).showPanels( TakePhoto.UserControls.CameraPanel.DisplayStyles.NoCameraError );
+                    MainWnd?.getPanel<TakePhoto.UserControls.CameraPanel>( ( PanelTypes )CAMERA_PANEL_ID ).showPanels( TakePhoto.UserControls.CameraPanel.DisplayStyles.NoCameraError );
                 }
                 return false;
             }
@@ -584,7 +594,7 @@ namespace TakePhoto
                 {
                     return false;
                 }
-                MainWnd?.getPanel<TakePhoto.UserControls.CameraPanel>( CAMERA_PANEL_ID ).showPanels( TakePhoto.UserControls.CameraPanel.DisplayStyles.Preview );
+                MainWnd?.getPanel<TakePhoto.UserControls.CameraPanel>( ( PanelTypes )CAMERA_PANEL_ID ).showPanels( TakePhoto.UserControls.CameraPanel.DisplayStyles.Preview );
 
                 if ( !_cameraDevice.isSetOnNewFrame() )
                 {
@@ -603,7 +613,7 @@ namespace TakePhoto
             }
             else
             {
-                MainWnd?.getPanel<TakePhoto.UserControls.CameraPanel>( CAMERA_PANEL_ID ).showPanels( TakePhoto.UserControls.CameraPanel.DisplayStyles.NoFormatError );
+                MainWnd?.getPanel<TakePhoto.UserControls.CameraPanel>( ( PanelTypes )CAMERA_PANEL_ID ).showPanels( TakePhoto.UserControls.CameraPanel.DisplayStyles.NoFormatError );
             }
 
             return false;
@@ -646,7 +656,7 @@ namespace TakePhoto
         {
             if( MainWnd != null )
             {
-                MainWnd.getPanel<TakePhoto.UserControls.CameraPanel>( CAMERA_PANEL_ID ).showPanels( TakePhoto.UserControls.CameraPanel.DisplayStyles.CameraBusyError );
+                MainWnd.getPanel<TakePhoto.UserControls.CameraPanel>( ( PanelTypes )CAMERA_PANEL_ID ).showPanels( TakePhoto.UserControls.CameraPanel.DisplayStyles.CameraBusyError );
             }
         }
 
@@ -665,16 +675,14 @@ namespace TakePhoto
 
         /// <summary>
         /// Setup runs only when a main window exists, except when no camera is saved: then it is
-        /// tried even without one.
+        /// tried once, even without one.
         /// </summary>
         internal static void prepareCameraPreview()
         {
             if( !Prefs.hasCamera )
             {
-                if ( !Instance.setupCamera() )
-                {
-                    return;
-                }
+                Instance.setupCamera();
+                return;
             }
 
             if( MainWnd != null )

@@ -152,5 +152,12 @@ namespace ToolboxCommon.Properties {
                 return ResourceManager.GetString("showItemExplorer", resourceCulture);
             }
         }
+
+        /// <summary>Looks up "{0} needs Windows Media Foundation, which is not installed on this computer. On Windows N and KN editions it comes with the Media Feature Pack.".</summary>
+        public static string mediaFoundationMissing {
+            get {
+                return ResourceManager.GetString("mediaFoundationMissing", resourceCulture);
+            }
+        }
     }
 }
