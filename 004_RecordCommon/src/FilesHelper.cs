@@ -20,6 +20,9 @@ namespace RecordCommon
 
         static private int _audioDevicesCount = 1;
 
+        /// <summary>Where the recordings go (RecordApplication.FolderPrefs).</summary>
+        internal static FolderPreferences FolderPrefs { get; set; } = new FolderPreferences(PreferencesOutputFolders.ScreenCapture, Utils.getCurrentToolName());
+
         /// <summary>
         /// Recomputes every path for the next recording from the current time and audio setup. Call
         /// it before asking for any part file name.
@@ -38,7 +41,7 @@ namespace RecordCommon
                 _audioDevicesCount = audioEndpoint.isMixed ? 2 : 1;
             }
 
-            var folder = RecordApplication.FolderPrefs.getFolderPath();
+            var folder = FolderPrefs.getFolderPath();
 
             FinalFilePath = Path.Combine(folder, ShortFileName + DefaultResultExtension);
             int idx = 1;

@@ -27,7 +27,7 @@ namespace RecordCommon
         static internal MainWindow MainWnd { get; private set; }
 
         static public RecordPreferences Prefs { get; private set; }
-        static public FolderPreferences FolderPrefs { get; } = new FolderPreferences(PreferencesOutputFolders.ScreenCapture, Utils.getCurrentToolName());
+        static public FolderPreferences FolderPrefs => FilesHelper.FolderPrefs;
 
         static internal RecordHelper Recorder { get; private set; }
 
@@ -297,7 +297,7 @@ namespace RecordCommon
         {
             // The state goes to both the shared memory block and the agent channel, so both always
             // carry the same value.
-            _sharedMemory.SetData(active, CommonDefines.RECORDING_TOOLS_ID);
+            _sharedMemory.SetData(active);
             _toolChannel.SetToolState(active ? ToolStates.Active : ToolStates.Inactive, false);
         }
 

@@ -62,6 +62,7 @@ namespace ToolboxCommon
         About = 1,
         AboutState = About,
         APP_TYPE_INFO = About,
+        ABOUT = About,
         AboutType = About,
         LicenseRegistration = About,
 

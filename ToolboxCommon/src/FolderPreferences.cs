@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 
 namespace ToolboxCommon
@@ -7,36 +8,67 @@ namespace ToolboxCommon
     [Flags]
     public enum PreferencesOutputFolders
     {
-        Images = 1,
-        ScreenCapture = 2,
+        None = 0,
+        ScreenCapture = 1,
+        Images = 4,
     }
 
     /// <summary>What getFolderPath does about the folder.</summary>
     public enum FolderCheckAction
     {
-        CreateIfNeeded,
+        Show = 0,
+        CreateIfNeeded = 1,
     }
 
-    /// <summary>A tool's output folder: the user's Pictures for images, Videos for screen recordings.</summary>
+    /// <summary>The folders an output folder can be.</summary>
+    public enum KnownFolders
+    {
+        Empty = 0,
+        Pictures,
+        Videos,
+        Custom,
+    }
+
+    /// <summary>
+    /// A tool's output folder: one the user chose for the tool, else the user's Pictures for images
+    /// and Videos for screen recordings.
+    /// </summary>
     public class FolderPreferences
     {
-        readonly PreferencesOutputFolders _kind;
+        static readonly Dictionary<string, string> _chosen = new Dictionary<string, string>();
+
+        readonly PreferencesOutputFolders _folders;
         readonly string _toolName;
 
-        public FolderPreferences(PreferencesOutputFolders kind, string toolName)
+        public FolderPreferences(PreferencesOutputFolders folders, string toolName)
         {
-            _kind = kind;
+            _folders = folders;
             _toolName = toolName;
         }
 
-        public string getFolderPath(FolderCheckAction action)
+        public string getFolderPath(FolderCheckAction action = FolderCheckAction.Show)
         {
-            string path = Environment.GetFolderPath(_kind.HasFlag(PreferencesOutputFolders.ScreenCapture)
+            string path;
+            lock (_chosen)
+                _chosen.TryGetValue(_toolName, out path);
+            path ??= Environment.GetFolderPath(_folders.HasFlag(PreferencesOutputFolders.ScreenCapture)
                 ? Environment.SpecialFolder.MyVideos
                 : Environment.SpecialFolder.MyPictures);
             if (action == FolderCheckAction.CreateIfNeeded)
                 Directory.CreateDirectory(path);
             return path;
+        }
+
+        /// <summary>Keeps the tool's choice; <paramref name="customPath"/> is read for Custom only.</summary>
+        public void setFolder(KnownFolders folder, string customPath = null)
+        {
+            lock (_chosen)
+            {
+                if (folder == KnownFolders.Custom)
+                    _chosen[_toolName] = customPath;
+                else
+                    _chosen.Remove(_toolName);
+            }
         }
     }
 }
