@@ -96,11 +96,13 @@ namespace RecognizeText
         {
             IsCancelled = true;
             LanguageDownloader.CancelDownload();
-            // Trigger canceled event
-            OnCancelled?.Invoke();
-
-            // Show preview section
-            App.MainWnd.showPanel(PanelTypes.Preview);
+            // Trigger canceled event and show preview section on the UI thread (a download's
+            // progress calls this from its own thread)
+            Utils.execInDispatcher(() =>
+            {
+                OnCancelled?.Invoke();
+                App.MainWnd.showPanel(PanelTypes.Preview);
+            });
         }
 
         // OCR processing
