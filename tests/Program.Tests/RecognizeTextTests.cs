@@ -15,7 +15,7 @@ namespace Program.Tests
     /// HTTP proxy, so the address LanguageDownloader names stays as it is. It serves Debian's
     /// eng.traineddata; recognition goes through the Tesseract stand-in to the tesseract program.
     /// </summary>
-    [Collection("WebProxy")]
+    [Collection(nameof(RecognizeTextTests))]
     public class RecognizeTextTests : IDisposable
     {
         static readonly string Debian = Directory.GetFiles("/usr/share/tesseract-ocr", "eng.traineddata", SearchOption.AllDirectories)[0];
@@ -129,5 +129,11 @@ namespace Program.Tests
             Assert.False(File.Exists(_target));
             Assert.False(downloader.DoesLanguagedTrainedDataExist(RecognizeLanguage.English));
         }
+    }
+
+    // The proxy is the whole process's: no other test runs while these do.
+    [CollectionDefinition(nameof(RecognizeTextTests), DisableParallelization = true)]
+    public class RecognizeTextTestsCollection
+    {
     }
 }
