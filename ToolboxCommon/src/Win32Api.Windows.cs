@@ -1,10 +1,44 @@
 using System;
 using System.Runtime.InteropServices;
+using System.Windows;
 
 namespace ToolboxCommon
 {
+    /// <summary>Window placement, styles, hooks and DWM calls of user32/dwmapi.</summary>
     public static partial class Win32Api
     {
+        [StructLayout(LayoutKind.Sequential)]
+        public struct POINT
+        {
+            public int x;
+            public int y;
+
+            public Point toWpfPoint() => new Point(x, y);
+        }
+
+        [StructLayout(LayoutKind.Sequential)]
+        public struct RECT
+        {
+            public int left;
+            public int top;
+            public int right;
+            public int bottom;
+
+            public Rect toWpfRect() => new Rect(left, top, right - left, bottom - top);
+        }
+
+        public static readonly IntPtr HWND_TOPMOST = new IntPtr(-1);
+
+        public const int SW_SHOW = 5;
+        public const int HC_ACTION = 0;
+        public const int WM_KEYDOWN = 0x0100;
+        public const uint VK_ESCAPE = 0x1B;
+        public const int WH_KEYBOARD_LL = 13;
+        public const int WH_MOUSE_LL = 14;
+        public const uint WS_EX_TOOLWINDOW = (uint)WindowStyles.WS_EX_TOOLWINDOW;
+        public const uint WS_EX_TRANSPARENT = 0x00000020;
+        public const uint WS_POPUP = 0x80000000;
+
         public enum SWL_Index
         {
             GWL_EXSTYLE = -20,
@@ -12,9 +46,12 @@ namespace ToolboxCommon
         }
 
         [Flags]
-        public enum WindowStyles
+        public enum WindowStyles : uint
         {
+            WS_SYSMENU = 0x00080000,
+            WS_EX_TOPMOST = 0x00000008,
             WS_EX_TOOLWINDOW = 0x00000080,
+            WS_EX_LAYERED = 0x00080000,
             WS_EX_NOACTIVATE = 0x08000000,
         }
 
@@ -27,27 +64,34 @@ namespace ToolboxCommon
             SWP_SHOWWINDOW = 0x0040,
         }
 
-        public static readonly IntPtr HWND_TOPMOST = new IntPtr(-1);
+        public enum DwmWindowAttribute
+        {
+            DWMWA_NCRENDERING_ENABLED = 1,
+            DWMWA_NCRENDERING_POLICY = 2,
+        }
 
-        [DllImport("user32.dll", EntryPoint = "GetWindowLong")]
-        static extern IntPtr GetWindowLong32(IntPtr hWnd, SWL_Index nIndex);
-
-        [DllImport("user32.dll", EntryPoint = "GetWindowLongPtr")]
-        static extern IntPtr GetWindowLongPtr64(IntPtr hWnd, SWL_Index nIndex);
-
-        [DllImport("user32.dll", EntryPoint = "SetWindowLong")]
-        static extern IntPtr SetWindowLong32(IntPtr hWnd, SWL_Index nIndex, IntPtr dwNewLong);
-
-        [DllImport("user32.dll", EntryPoint = "SetWindowLongPtr")]
-        static extern IntPtr SetWindowLongPtr64(IntPtr hWnd, SWL_Index nIndex, IntPtr dwNewLong);
-
-        public static IntPtr GetWindowLong(IntPtr hWnd, SWL_Index nIndex)
-            => IntPtr.Size == 8 ? GetWindowLongPtr64(hWnd, nIndex) : GetWindowLong32(hWnd, nIndex);
-
-        public static IntPtr SetWindowLong(IntPtr hWnd, SWL_Index nIndex, IntPtr dwNewLong)
-            => IntPtr.Size == 8 ? SetWindowLongPtr64(hWnd, nIndex, dwNewLong) : SetWindowLong32(hWnd, nIndex, dwNewLong);
+        [DllImport("user32.dll")]
+        [return: MarshalAs(UnmanagedType.Bool)]
+        public static extern bool GetCursorPos(out POINT lpPoint);
 
         [DllImport("user32.dll", SetLastError = true)]
-        public static extern bool SetWindowPos(IntPtr hWnd, IntPtr hWndInsertAfter, int X, int Y, int cx, int cy, SetWindowPosFlags uFlags);
+        [return: MarshalAs(UnmanagedType.Bool)]
+        public static extern bool SetWindowPos(IntPtr hWnd, IntPtr hWndInsertAfter, int x, int y, int cx, int cy, SetWindowPosFlags uFlags);
+
+        [DllImport("user32.dll")]
+        [return: MarshalAs(UnmanagedType.Bool)]
+        public static extern bool ShowWindow(IntPtr hWnd, int nCmdShow);
+
+        [DllImport("user32.dll", SetLastError = true)]
+        public static extern IntPtr GetWindowLong(IntPtr hWnd, SWL_Index nIndex);
+
+        [DllImport("user32.dll", SetLastError = true)]
+        public static extern IntPtr SetWindowLong(IntPtr hWnd, SWL_Index nIndex, IntPtr dwNewLong);
+
+        [DllImport("dwmapi.dll")]
+        public static extern int DwmSetWindowAttribute(IntPtr hwnd, DwmWindowAttribute attr, ref int attrValue, int attrSize);
+
+        [DllImport("dwmapi.dll")]
+        public static extern int DwmExtendFrameIntoClientArea(IntPtr hWnd, ref RECT pMarInset);
     }
 }
