@@ -61,7 +61,7 @@ namespace SyreVex
                         IPNManager.checkIpnStatus(forced: true);
                         break;
                     default:
-                        if (arg.StartsWith("prltoolbox-notify://"))
+                        if (arg.StartsWith(Win10Notification.PROTOCOL_PREFIX))
                             NotificationsManager.hadleProtocolAction(arg);
                         break;
                 }

@@ -8,7 +8,6 @@ using Microsoft.Web.WebView2.Core;
 using Microsoft.Web.WebView2.Wpf;
 using System.Collections.Generic;
 using Microsoft.Win32;
-using ToolboxCommon.WPF;
 using System.Windows.Controls;
 using ToolboxCommon.Notifications;
 
@@ -75,7 +74,11 @@ namespace SyreVex
         internal void displayContent()
         {
             if (!canShow())
+            {
+                // Skipped: let the queue go on to the next item (or close)
+                CustomNotificationsQueue.removeItem(this);
                 return;
+            }
 
             destroyView();
 

@@ -13,6 +13,7 @@ using System.Text;
 using ToolboxCommon;
 using ToolboxCommon.Communication;
 using ToolboxCommon.License;
+using LicenseManager = ToolboxCommon.License.LicenseManager;
 using ToolboxCommon.Notifications;
 using static ToolboxCommon.Notifications.NotificationDefines;
 using static SyreVex.IPNNotification;

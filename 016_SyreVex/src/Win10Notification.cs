@@ -9,7 +9,6 @@ using System.Web.Script.Serialization;
 using Windows.Foundation;
 using Microsoft.Win32;
 using System.Runtime.InteropServices.WindowsRuntime;
-using Windows.Storage;
 using System.Windows.Media.Imaging;
 
 namespace SyreVex
@@ -155,6 +154,11 @@ namespace SyreVex
                 }
             }
 
+            return toPng(uri, tmpFiles);
+        }
+
+        private string toPng(Uri uri, List<string> tmpFiles)
+        {
             try
             {
                 BitmapSource bmp = new BitmapImage(uri);
@@ -399,7 +403,7 @@ namespace SyreVex
 
         internal const string DEFAULT_TOASTS_GROUP = "ElratixToolbox";
 
-        internal const string PROTOCOL_PREFIX = "telnemex-notify://";
+        internal const string PROTOCOL_PREFIX = "prltoolbox-notify://";
 
         private const string REGISTRY_TEMP_FILES_BRANCH_MTX = "ElratixToolbox.Notification.Reg.Tmp.Files";
         private static readonly string REGISTRY_TEMP_FILES_KEY = "Software\\Elratix\\Elratix Toolbox\\Tools\\SyreVex\\TmpContent";
