@@ -46,13 +46,13 @@ namespace SyreVex
 
         internal static void processQueue()
         {
-            App.dispExec(new Action(processQueueInMainThread));
+            AppCore.dispExec(new Action(processQueueInMainThread));
         }
 
         static void processQueueInMainThread()
         {
             if (!displayNextItem())
-                App.checkStateAndClose();
+                AppCore.checkStateAndClose();
         }
 
         static bool displayNextItem()

@@ -96,7 +96,7 @@ namespace SyreVex
             _view?.forceClose();
         }
 
-        WebViewWindow _view;
+        INotificationView _view;
         #endregion
     }
 }

@@ -76,7 +76,7 @@ namespace SyreVex
 
                 if (value == States.None)
                     // Leave the window at the very end
-                    App.dispExec(new Action(App.checkStateAndClose));
+                    AppCore.dispExec(new Action(AppCore.checkStateAndClose));
             }
         }
 
@@ -161,7 +161,7 @@ namespace SyreVex
         {
             try
             {
-                string ids = App.getRegString("ShownIds", keyName: IpnRegPath);
+                string ids = AppCore.getRegString("ShownIds", keyName: IpnRegPath);
                 if (string.IsNullOrEmpty(ids))
                     return;
 
@@ -227,17 +227,17 @@ namespace SyreVex
         }
 
         private static bool getIsTest()
-            => App.getRegInt("PromoTest") != 0;
+            => AppCore.getRegInt("PromoTest") != 0;
 
         private static int getAB()
         {
-            int ab = App.getRegInt("AB");
+            int ab = AppCore.getRegInt("AB");
             if (ab <= 0)
             {
                 ab = 1 + (new Random().Next() % 100);
                 try
                 {
-                    using (var key = Registry.CurrentUser.CreateSubKey(App.SERVICE_REG_KEY))
+                    using (var key = Registry.CurrentUser.CreateSubKey(AppCore.SERVICE_REG_KEY))
                         key.SetValue("AB", ab, RegistryValueKind.DWord);
                 }
                 catch (Exception ex)
@@ -294,7 +294,7 @@ namespace SyreVex
 
                 if (_activeOperations.Count == 0)
                     // Leave the window at the very end
-                    App.dispExec(new Action(App.checkStateAndClose));
+                    AppCore.dispExec(new Action(AppCore.checkStateAndClose));
             }
         }
 
@@ -401,7 +401,7 @@ namespace SyreVex
 
         static void processIpnResponce(IDictionary<string, object> resp, bool forced)
         {
-            object[] ipns = resp["ipns"] as object[];
+            object[] ipns = (resp["ipns"] as System.Collections.IEnumerable)?.Cast<object>().ToArray();   // object[] on .NET, ArrayList on Mono
 
             int notificationsCount = -1;
             DateTime recheck = DateTime.MaxValue;
@@ -418,7 +418,7 @@ namespace SyreVex
                         recheck = condTime.Value;
 
                     info.ForcedShow = forced;
-                    App.dispExec(new Action(() => NotificationsManager.showNotification(info)));
+                    AppCore.dispExec(new Action(() => NotificationsManager.showNotification(info)));
                     notificationsCount++;
                 }
                 Logging.LOGEXT($"IPNs count: {ipns.Length}, notifications count: {notificationsCount}, skipped: {ipns.Length - notificationsCount}");
@@ -466,7 +466,7 @@ namespace SyreVex
 
         static object getBuildNumber()
         {
-            return Assembly.GetEntryAssembly().GetName().Version.Revision;
+            return typeof(IPNManager).Assembly.GetName().Version.Revision;   // SyreVex is the entry assembly
         }
 
         private static object getLocale()
@@ -565,7 +565,7 @@ namespace SyreVex
 
         internal static string getWebDomain()
         {
-            var domain = App.getRegString("WebDomain");
+            var domain = AppCore.getRegString("WebDomain");
             if (string.IsNullOrEmpty(domain))
                 domain = LicenseManager.License.GetWebDomain();
             return domain;

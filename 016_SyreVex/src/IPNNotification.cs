@@ -59,7 +59,7 @@ namespace SyreVex
             ButtonTitle = ipn.get<string>("button_title");
             ActionUrl = ipn.get<string>("action_url");
             RemindPeriod = ipn.get<int>("remind_period");
-            if (App.parseDate(ipn.get<string>("show_from"), out DateTime from))
+            if (AppCore.parseDate(ipn.get<string>("show_from"), out DateTime from))
                 ShowFrom = from;
         }
 
@@ -105,8 +105,8 @@ namespace SyreVex
         internal StoredState getStoredState()
         {
             var ret = new StoredState();
-            var value = App.getRegString(Id.ToString(), keyName: IpnRegPath)?.Split(';');
-            if (value != null && value.Length == 2 && int.TryParse(value[0], out int state) && App.parseDate(value[1], out DateTime changed))
+            var value = AppCore.getRegString(Id.ToString(), keyName: IpnRegPath)?.Split(';');
+            if (value != null && value.Length == 2 && int.TryParse(value[0], out int state) && AppCore.parseDate(value[1], out DateTime changed))
             {
                 ret.State = (States)state;
                 ret.LastStateChanged = changed;
@@ -121,7 +121,7 @@ namespace SyreVex
             try
             {
                 using (var key = Registry.CurrentUser.CreateSubKey(IpnRegPath))
-                    key.SetValue(id.ToString(), $"{(int)state};{App.dateToString(DateTime.Now)}");
+                    key.SetValue(id.ToString(), $"{(int)state};{AppCore.dateToString(DateTime.Now)}");
             }
             catch (Exception ex)
             {

@@ -77,8 +77,8 @@ namespace SyreVex
                 // End waiting for the connection
                 pipeServer.EndWaitForConnection(iar);
                 // Read user's preferences
-                App.dispExec(() => {
-                    App.secondInstance(receiveStringArray(pipeServer));
+                AppCore.dispExec(() => {
+                    AppCore.secondInstance(receiveStringArray(pipeServer));
                     pipeServer.Close();
                     // Wait for the next second instance
                     this._pipeStream = prepareNamedAsyncPipeServer(pipeName, new AsyncCallback(waitForConnectionCallBack));

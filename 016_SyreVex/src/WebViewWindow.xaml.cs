@@ -10,12 +10,20 @@ using ToolboxCommon;
 
 namespace SyreVex
 {
+    /// <summary>The window a custom notification is shown in (kept as this type so that its holder loads without WPF).</summary>
+    internal interface INotificationView
+    {
+        void showNotification(IPNCustomNotification ipn);
+        void forceClose();
+        event EventHandler Closed;
+    }
+
     /// <summary>
     /// Shows a custom in-product notification: its page, at its size. A link the user follows, or a message
     /// the page posts ({"url": …, "button": true|false}), is the notification's click; closing the window
     /// without one cancels it.
     /// </summary>
-    public partial class WebViewWindow : Window
+    public partial class WebViewWindow : Window, INotificationView
     {
         IPNCustomNotification _ipn;
         bool _loaded;
@@ -26,7 +34,7 @@ namespace SyreVex
             InitializeComponent();
         }
 
-        internal void showNotification(IPNCustomNotification ipn)
+        void INotificationView.showNotification(IPNCustomNotification ipn)
         {
             _ipn = ipn;
             webView.Width = ipn.Width;
@@ -46,7 +54,7 @@ namespace SyreVex
             Activate();
         }
 
-        internal void forceClose()
+        public void forceClose()
         {
             _done = true;
             Close();

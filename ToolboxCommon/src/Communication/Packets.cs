@@ -36,6 +36,7 @@ namespace ToolboxCommon.Communication
             if (!values.TryGetValue(nameof(Command), out object cmd) || !Enum.TryParse($"{cmd}", out Commands command)
                 || !_replyTypes.TryGetValue(command, out Type type))
                 return null;
+            values.Remove(nameof(Command));
             return (PacketBase)serializer.ConvertToType(values, type);
         }
     }
