@@ -115,7 +115,6 @@ namespace ResizeImages
 			var si = new SingleImageItem(file, icon);
 			si.removeFileBtn.CommandParameter = si;
 			si.removeFileBtn.Click += CloseFile_Click;
-			si.ImageClosed += Si_OnImageClosed;
 			si.ItemPath = file;
 
 			return si;
@@ -256,9 +255,7 @@ namespace ResizeImages
 						_changeSizeDiff = true;
 						lblImgCount.Text = ToolboxCommon.Pluralize.Format("imgCountDesc", imageCount);
 
-						Int32.TryParse(_txtSize.Text, out int sizeInKb);
-						
-						_loadSizeWorker = new LoadSize(App.Prefs.ImgFormat, determineLoadTypeOnLoad(), resizingMode, App.Prefs.KeepImageMetadata, sizeInKb);
+						_loadSizeWorker = new LoadSize(App.Prefs.ImgFormat, determineLoadTypeOnLoad(), resizingMode, App.Prefs.KeepImageMetadata, GetSizeInKB());
 						_loadSizeWorker.LoadSizeCompletedCallback += _loadSizeWorker_AllSizesLoadedCompleted;
 						_loadSizeWorker.Start();
 
@@ -296,10 +293,10 @@ namespace ResizeImages
 		public void LoadImages()
 		{
 			_loadImageWorker = new LoadImage(_allFiles);
-			_loadImageWorker.Start();
 
 			_loadImageWorker.OnImagedLoaded += Liw_OnImagedLoaded;
 			_loadImageWorker.OnAllImagesLoadCompleted += Liw_OnAllImagesLoadCompleted;
+			_loadImageWorker.Start();
 		}
 		
 		private LoadType determineLoadTypeOnLoad()
@@ -431,6 +428,7 @@ namespace ResizeImages
 			// ClearResizeParameters sets the count to 0 there.
 			lblImgCount.Text = lblImgCount.Text = ToolboxCommon.Pluralize.Format("imgCountDesc", imageCount = (imageCount - 1));
 			CheckIfMetaDataOptionShouldShow(App.Prefs.ImgFormat);
+			UpdateTotalSizes();
 		}
 
 		private void clearAll_Click(object sender, RoutedEventArgs e)
@@ -502,7 +500,7 @@ namespace ResizeImages
 		private void ClearResizeParameters()
 		{
 			_txtHeight.Text = _txtWidth.Text = string.Empty;
-			lblImgCount.Text = Pluralize.Format(Strings.imgCountDesc, imageCount = 0);
+			lblImgCount.Text = Pluralize.Format("imgCountDesc", imageCount = 0);
 			lblSizeDiff.Text = string.Format(Strings.sizeDesc, string.Format(Strings.sizeDiffDesc, 0, ToolboxCommon.Properties.Strings.kilobytes, 0, ToolboxCommon.Properties.Strings.kilobytes)); 
 		}
 
@@ -791,7 +789,7 @@ namespace ResizeImages
 				() =>
 				{
 					clearAllBtn.IsEnabled = isEnabled;
-					_btnAspectRatio.IsEnabled = this.IsEnabled;
+					_btnAspectRatio.IsEnabled = isEnabled;
 				}));
 		}
 
@@ -852,6 +850,7 @@ namespace ResizeImages
 				_resizeWorker.OnConversionCancelled += Rw_OnConversionCancelled;
 				_resizeWorker.OnConversionFailed += _resizeWorker_OnConversionFailed;
 				_resizeWorker.ResizeCompleted += Rw_OnConversionCompleted;
+				_resizeWorker.ProgressChanged += p => Dispatcher.BeginInvoke(new Action(() => PercentValue = string.Format(Strings.processingMsg, Percent = p)));
 
 				_resizeWorker.Start();
 
@@ -901,8 +900,6 @@ namespace ResizeImages
 
 				ReturnedToDropPanel?.Invoke();
 
-				showNotification(true, imageCount);
-
 				var convertedImagesFolder = new DirectoryInfo(ResizeEngine.GetConvertedImagesFolder());
 				var firstConvertedImage = convertedImagesFolder.EnumerateFiles().FirstOrDefault();
 
@@ -922,6 +919,7 @@ namespace ResizeImages
 					FileUtils.safeDelete(convertedImagesFolder.FullName, true, true);
 				}
 
+				showNotification(true, imageCount, pathToOpen);
 				Utils.showFileInExplorer(pathToOpen);
 				FinalizeProgress();
 
@@ -970,7 +968,7 @@ namespace ResizeImages
 		/// fullNotif false gives a plain processing error. A negative fileCount gives the
 		/// resize-failed text; zero or more gives the success text.
 		/// </summary>
-		public static void showNotification(bool fullNotif, int fileCount = -1)
+		public static void showNotification(bool fullNotif, int fileCount = -1, string resultPath = null)
 		{
 			var notif = new Notification(Strings.toolName, "pack://application:,,,/Images/appIcon.ico");
 
@@ -982,11 +980,13 @@ namespace ResizeImages
 					notif.Title = determineNotificationMsg(fileCount);
 					notif.Subtitle = ToolboxCommon.Properties.Strings.showItemExplorer;
 
-					// getConvertedFile returns null for an empty folder or on an error, so the
+					// The result given (a single image copied out of the converted folder), else
+					// getConvertedFile, which returns null for an empty folder or on an error, so the
 					// Show button is only added when there is a file to open.
-					if (getConvertedFile() != null)
+					string result = resultPath ?? getConvertedFile();
+					if (result != null)
 					{
-						notif.ButtonAction = new OpenInFolderAction(getConvertedFile());
+						notif.ButtonAction = new OpenInFolderAction(result);
 						notif.ActionButtonTitle = Strings.show;
 					}
 				}

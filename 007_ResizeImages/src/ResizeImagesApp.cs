@@ -100,7 +100,7 @@ namespace ResizeImages
 			[STAThread]
 			public static void Main(string[] args)
 			{
-				Start(ToolsGuids.ResizeImages, Properties.Strings.toolName, args);
+				Start(ToolsGuids.ResizeImages, ResizeImages.Properties.Strings.toolName, args);
 			}
 		}
 
