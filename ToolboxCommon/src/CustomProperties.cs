@@ -5,7 +5,7 @@ using System.Windows.Media;
 namespace ToolboxCommon
 {
     /// <summary>Attached properties the tools set on their text boxes.</summary>
-    public static class CustomProperties
+    public static partial class CustomProperties
     {
         #region WatermarkText
 

@@ -6,8 +6,21 @@ namespace ToolboxCommon
     /// <summary>File helpers (smallest version; H7 owns this file).</summary>
     public static partial class FileUtils
     {
+        public static void safeDelete(string path)
+        {
+            try
+            {
+                if (File.Exists(path))
+                    File.Delete(path);
+            }
+            catch (Exception e)
+            {
+                Logging.PTLog("Failed to delete {0}: {1}", path, e.Message);
+            }
+        }
+
         /// <summary>Deletes a file, or a folder (with its content when <paramref name="recursive"/>), logging instead of throwing.</summary>
-        public static bool safeDelete(string path, bool isFolder = false, bool recursive = false)
+        public static bool safeDelete(string path, bool isFolder, bool recursive)
         {
             try
             {

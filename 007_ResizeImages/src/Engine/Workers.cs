@@ -50,7 +50,8 @@ namespace ResizeImages
 			{
 				if (IsCancelled)
 					return;
-				OnImagedLoaded?.Invoke(file, InputBitmaps.add(file));
+				var bitmap = InputBitmaps.add(file);
+				OnImagedLoaded?.Invoke(file, bitmap);
 			}
 			OnAllImagesLoadCompleted?.Invoke();
 		}
