@@ -250,7 +250,8 @@ namespace ResizeImages
 			bool jpeg = format.Guid == ImageFormat.Jpeg.Guid;
 			using (var target = new Bitmap(size.Width, size.Height, jpeg ? PixelFormat.Format24bppRgb : PixelFormat.Format32bppArgb))
 			{
-				target.SetResolution(source.HorizontalResolution, source.VerticalResolution);
+				if (source.HorizontalResolution > 0 && source.VerticalResolution > 0)
+					target.SetResolution(source.HorizontalResolution, source.VerticalResolution);
 				using (var g = Graphics.FromImage(target))
 				using (var attributes = new ImageAttributes())
 				{
@@ -276,8 +277,8 @@ namespace ResizeImages
 				using (var stream = new MemoryStream())
 				using (var parameters = new EncoderParameters(1))
 				{
-					parameters.Param[0] = new EncoderParameter(Encoder.Quality, jpeg ? jpegQuality : 100L);
-					target.Save(stream, codec, parameters);
+					parameters.Param[0] = new EncoderParameter(Encoder.Quality, jpegQuality);
+					target.Save(stream, codec, jpeg ? parameters : null);
 					return stream.ToArray();
 				}
 			}

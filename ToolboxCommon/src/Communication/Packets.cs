@@ -45,12 +45,37 @@ namespace ToolboxCommon.Communication
         }
 
         /// <summary>The packet classes of this library, by their command.</summary>
+        /// <summary>The library's types; where some cannot load (no WPF, as under Mono), the others.</summary>
+        static IEnumerable<Type> loadableTypes()
+        {
+            Type[] types;
+            try
+            {
+                types = typeof(PacketBase).Assembly.GetTypes();
+            }
+            catch (System.Reflection.ReflectionTypeLoadException e)
+            {
+                types = e.Types;
+            }
+            return types.Where(t =>
+            {
+                try
+                {
+                    return t != null && typeof(PacketBase).IsAssignableFrom(t);
+                }
+                catch (Exception)
+                {
+                    return false;
+                }
+            });
+        }
+
         static Dictionary<Commands, Type> packetTypes()
         {
             if (_types == null)
             {
                 var types = new Dictionary<Commands, Type>();
-                foreach (Type t in typeof(PacketBase).Assembly.GetTypes().Where(t => typeof(PacketBase).IsAssignableFrom(t) && !t.IsAbstract && t.GetConstructor(Type.EmptyTypes) != null))
+                foreach (Type t in loadableTypes().Where(t => typeof(PacketBase).IsAssignableFrom(t) && !t.IsAbstract && t.GetConstructor(Type.EmptyTypes) != null))
                     types[((PacketBase)Activator.CreateInstance(t)).Command] = t;
                 _types = types;
             }
