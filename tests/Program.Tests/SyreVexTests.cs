@@ -224,6 +224,8 @@ namespace Program.Tests
             {
                 Environment.SetEnvironmentVariable("https_proxy", oldProxy);
                 File.Delete(trusted);
+                using (var key = Registry.CurrentUser.CreateSubKey(NotificationDefines.NotifierRegPath))
+                    key.DeleteValue("WebDomain", false);
                 stopAgent.Cancel();
                 for (int i = 0; i < 3; i++)   // release the fake agent's listeners
                     new ToolboxCommon.Communication.Client(new ToolboxCommon.Communication.ToolIdentity("test")).sendCommand(new ToolboxCommon.Communication.PacketBase());
