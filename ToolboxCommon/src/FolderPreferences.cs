@@ -11,6 +11,8 @@ namespace ToolboxCommon
         None = 0,
         ScreenCapture = 1,
         Images = 4,
+        PictureFolders = 8,
+        SetDestFolder = 16,
     }
 
     /// <summary>What getFolderPath does about the folder.</summary>
@@ -18,6 +20,7 @@ namespace ToolboxCommon
     {
         Show = 0,
         CreateIfNeeded = 1,
+        OpenLastFolder = 2,
     }
 
     /// <summary>The folders an output folder can be.</summary>
