@@ -95,11 +95,14 @@ namespace RecognizeText
         public void Cancel()
         {
             IsCancelled = true;
-            // Trigger canceled event
-            OnCancelled?.Invoke();
-
-            // Show preview section
-            App.MainWnd.showPanel(PanelTypes.Preview);
+            LanguageDownloader.CancelDownload();
+            // Trigger canceled event and show preview section on the UI thread (a download's
+            // progress calls this from its own thread)
+            Utils.execInDispatcher(() =>
+            {
+                OnCancelled?.Invoke();
+                App.MainWnd.showPanel(PanelTypes.Preview);
+            });
         }
 
         // OCR processing

@@ -7,8 +7,8 @@ using TS = ToolboxCommon.Properties.Strings;
 namespace ToolboxCommon
 {
     /// <summary>
-    /// The area files are dropped on: an invitation and an Open button, highlighted while files
-    /// are dragged over it.
+    /// The area files are dropped on: an invitation and an Open button. A drag over it is
+    /// highlighted between <see cref="startDragAnimation"/> and <see cref="stopDragAnimation"/>.
     /// </summary>
     public class DropFileCanvas : UserControl
     {
@@ -18,17 +18,26 @@ namespace ToolboxCommon
         readonly Border _border;
         readonly StackPanel _dropGrid;
 
-        /// <summary>The Open button was pressed.</summary>
         public event Action ButtonClick;
 
         public DropFileCanvas()
         {
-            var button = new Button { Content = TS.open, Margin = new Thickness(0, 10, 0, 0), Padding = new Thickness(12, 2, 12, 2), HorizontalAlignment = HorizontalAlignment.Center };
-            button.Click += (s, e) => ButtonClick?.Invoke();
+            var open = new Button { Content = TS.open, Margin = new Thickness(0, 10, 0, 0), Padding = new Thickness(12, 2, 12, 2), HorizontalAlignment = HorizontalAlignment.Center };
+            open.Click += (s, e) => ButtonClick?.Invoke();
             _dropGrid = new StackPanel { VerticalAlignment = VerticalAlignment.Center };
             _dropGrid.Children.Add(new TextBlock { Text = TS.dropFileHere, TextAlignment = TextAlignment.Center, TextWrapping = TextWrapping.Wrap });
-            _dropGrid.Children.Add(button);
-            _border = new Border { BorderThickness = new Thickness(2), BorderBrush = NormalBorder, CornerRadius = new CornerRadius(4), Padding = new Thickness(12), MinHeight = 160, MinWidth = 300, Margin = new Thickness(12), Child = _dropGrid };
+            _dropGrid.Children.Add(open);
+            _border = new Border
+            {
+                BorderBrush = NormalBorder,
+                BorderThickness = new Thickness(2),
+                CornerRadius = new CornerRadius(6),
+                Margin = new Thickness(12),
+                MinHeight = 160,
+                MinWidth = 260,
+                Background = Brushes.Transparent,
+                Child = _dropGrid,
+            };
             Content = _border;
         }
 
@@ -36,11 +45,7 @@ namespace ToolboxCommon
 
         public void stopDragAnimation() => _border.BorderBrush = NormalBorder;
 
-        /// <summary>Takes drops (true) or greys the area out (false).</summary>
-        public void EnableDisableDropGridUI(bool enable)
-        {
-            _dropGrid.IsEnabled = enable;
-            _dropGrid.Opacity = enable ? 1 : 0.4;
-        }
+        /// <summary>Shows or hides the invitation and the Open button.</summary>
+        public void EnableDisableDropGridUI(bool enable) => _dropGrid.Visibility = enable ? Visibility.Visible : Visibility.Hidden;
     }
 }
