@@ -99,11 +99,15 @@ namespace ToolboxCommon
             if (!e.Data.GetDataPresent("UIElement"))
                 return;
             e.Handled = true;
-            // The item the drop fell on: the panel's child that holds the element under the cursor.
-            DependencyObject hit = e.OriginalSource as DependencyObject;
-            while (hit != null && !(hit is UIElement element && _filesPanel.Children.Contains(element)))
-                hit = hit is Visual || hit is System.Windows.Media.Media3D.Visual3D ? VisualTreeHelper.GetParent(hit) : LogicalTreeHelper.GetParent(hit);
-            DropUIElement?.Invoke(hit as UIElement);
+            DropUIElement?.Invoke(itemOf(e.OriginalSource as DependencyObject));
+        }
+
+        /// <summary>The list's item that holds the element (the item itself, or one of its parts); null outside the items.</summary>
+        UIElement itemOf(DependencyObject element)
+        {
+            while (element != null && !(element is UIElement item && _filesPanel.Children.Contains(item)))
+                element = element is Visual || element is System.Windows.Media.Media3D.Visual3D ? VisualTreeHelper.GetParent(element) : LogicalTreeHelper.GetParent(element);
+            return element as UIElement;
         }
 
         /// <summary>The files the user picks, or null when the dialog is cancelled.</summary>
@@ -113,10 +117,14 @@ namespace ToolboxCommon
             return dialog.ShowDialog(Window.GetWindow(this)) == true ? dialog.FileNames : null;
         }
 
-        /// <summary>Moves the item to the position it takes in the list as it was before the move; -1 or past the end puts it last.</summary>
+        /// <summary>
+        /// Moves the item (or the item a part of it belongs to) to the position it takes in the list
+        /// as it was before the move; -1 or past the end puts it last.
+        /// </summary>
         public void Sort(UIElement source, int targetIndex)
         {
-            int sourceIndex = _filesPanel.Children.IndexOf(source);
+            source = itemOf(source);
+            int sourceIndex = source == null ? -1 : _filesPanel.Children.IndexOf(source);
             if (sourceIndex < 0)
                 return;
             if (targetIndex < 0 || targetIndex > _filesPanel.Children.Count)

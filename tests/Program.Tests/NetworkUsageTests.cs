@@ -8,6 +8,8 @@ using Xunit;
 
 namespace Program.Tests
 {
+    // The month files are redirected through the process's environment: no other test runs meanwhile.
+    [Collection(nameof(NetworkUsageTests))]
     public class NetworkUsageTests
     {
         static NetworkChannelInfo counters(string id, string name, ulong sent, ulong received)
@@ -83,5 +85,10 @@ namespace Program.Tests
         {
             Assert.Equal(expected, Observer.amountToString(bytes, new CultureInfo(culture)));
         }
+    }
+
+    [CollectionDefinition(nameof(NetworkUsageTests), DisableParallelization = true)]
+    public class NetworkUsageTestsCollection
+    {
     }
 }
