@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Globalization;
 using System.Linq;
 using System.Windows;
 using ToolboxCommon;
@@ -101,12 +102,15 @@ namespace CleanDrive
             {
                 try
                 {
-                    Point position = Point.Parse(args[idx + 1]);
+                    // Point.ToString wrote it in this culture: "x;y" where the decimal separator is a comma.
+                    var culture = CultureInfo.CurrentCulture;
+                    char separator = culture.NumberFormat.NumberDecimalSeparator == "," ? ';' : ',';
+                    string[] xy = args[idx + 1].Split(separator);
                     MainWnd.WindowStartupLocation = WindowStartupLocation.Manual;
-                    MainWnd.Left = position.X;
-                    MainWnd.Top = position.Y;
+                    MainWnd.Left = double.Parse(xy[0], culture);
+                    MainWnd.Top = double.Parse(xy[1], culture);
                 }
-                catch (FormatException)
+                catch (Exception ex) when (ex is FormatException || ex is IndexOutOfRangeException)
                 {
                     Logging.PTLog("Bad window position {0}", args[idx + 1]);
                 }
