@@ -7,10 +7,9 @@ using ToolboxCommon.License;
 
 namespace NetworkUsage {
   public class EntryPoint: EntryPointBase<EntryPoint, NUApp> {
-    public const string ToolGuid = "8B3E4D1C-6F2A-4C5B-9E7D-1A2B3C4D5E26";
 
     [STAThread]
-    public static void Main(string[] args) => Start(ToolGuid, Properties.Strings.toolName, args);
+    public static void Main(string[] args) => Start(ToolsGuids.NetworkUsage, Properties.Strings.toolName, args);
   }
 
   /// <summary>

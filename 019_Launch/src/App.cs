@@ -9,10 +9,9 @@ namespace Launch
 {
 	public class EntryPoint : EntryPointBase<EntryPoint, LaunchApplication>
 	{
-		public const string ToolGuid = "4C9D2E7B-1A3F-4B6C-8D5E-2F0A1B3C4D19";
 
 		[STAThread]
-		public static void Main(string[] args) => Start(ToolGuid, Properties.Strings.toolName, args);
+		public static void Main(string[] args) => Start(ToolsGuids.Launch, Properties.Strings.toolName, args);
 	}
 
 	/// <summary>

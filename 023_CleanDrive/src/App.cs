@@ -11,7 +11,6 @@ namespace CleanDrive
 {
     public class EntryPoint : EntryPointBase<EntryPoint, App>
     {
-        public const string ToolGuid = "6E1C2B9A-4D7F-4A3E-8B5C-0F9D1E2A3C24";
 
         /// <summary>
         /// A restart with administrator rights waits for the process that asked for it to end, so
@@ -32,7 +31,7 @@ namespace CleanDrive
                     // Already gone.
                 }
             }
-            Start(ToolGuid, Properties.Strings.toolName, args);
+            Start(ToolsGuids.CleanDrive, Properties.Strings.toolName, args);
         }
     }
 

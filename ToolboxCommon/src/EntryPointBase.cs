@@ -100,6 +100,7 @@ namespace ToolboxCommon
     {
         public const string BarcodeGenerator = "3B1F7E42-0A6C-4E5B-9D2A-8C1E5F0B7A11";
         public const string BreakTime = "5C2A9D13-7E4B-4A8F-B6C1-2D9E0F3A4B12";
+        public const string CleanDrive = "6E1C2B9A-4D7F-4A3E-8B5C-0F9D1E2A3C24";
         public const string ConvertAudio = "7D3B0E24-8F5C-4B9A-A7D2-3E0F1A4B5C13";
         public const string DoNotSleep = "9E4C1F35-0A6D-4CAB-B8E3-4F1A2B5C6D14";
         public const string DownloadVideo = "1F5D2A46-1B7E-4DBC-89F4-5A2B3C6D7E15";
@@ -107,6 +108,8 @@ namespace ToolboxCommon
         public const string EncryptFiles = "4B7F4C68-3D9A-4FDE-AB16-7C4D5E8F9A17";
         public const string EnergySaver = "6C8A5D79-4EAB-4AEF-BC27-8D5E6F9AAB18";
         public const string PresentationMode = "7A1C2E3D-4B5F-4A60-9C71-E2F3A4B5C61E";
+        public const string NetworkUsage = "8B3E4D1C-6F2A-4C5B-9E7D-1A2B3C4D5E26";
+        public const string Launch = "4C9D2E7B-1A3F-4B6C-8D5E-2F0A1B3C4D19";
         public const string MeasureColor = "7A1C4E2B-3D5F-4A60-9B71-C2D3E4F5A61E";
         public const string RecognizeText = "8B2D5F3C-4E60-4B71-AC82-D3E4F5A6B72F";
         public const string ResizeImages = "8D9B6E8A-5FBC-4BF0-8D38-9E6F7AABBC19";
