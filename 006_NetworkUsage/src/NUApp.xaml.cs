@@ -7,7 +7,6 @@ using ToolboxCommon.License;
 
 namespace NetworkUsage {
   public class EntryPoint: EntryPointBase<EntryPoint, NUApp> {
-
     [STAThread]
     public static void Main(string[] args) => Start(ToolsGuids.NetworkUsage, Properties.Strings.toolName, args);
   }

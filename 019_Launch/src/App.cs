@@ -9,7 +9,6 @@ namespace Launch
 {
 	public class EntryPoint : EntryPointBase<EntryPoint, LaunchApplication>
 	{
-
 		[STAThread]
 		public static void Main(string[] args) => Start(ToolsGuids.Launch, Properties.Strings.toolName, args);
 	}

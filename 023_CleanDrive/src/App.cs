@@ -11,7 +11,6 @@ namespace CleanDrive
 {
     public class EntryPoint : EntryPointBase<EntryPoint, App>
     {
-
         /// <summary>
         /// A restart with administrator rights waits for the process that asked for it to end, so
         /// that it becomes the first instance.
