@@ -98,6 +98,7 @@ namespace ToolboxCommon
     /// <summary>The ids of the tools that start through <see cref="EntryPointBase{TEntry, TApp}.Start"/>.</summary>
     public static class ToolsGuids
     {
+        public const string Archive = "1D2E3F40-5A6B-4C7D-8E9F-A0B1C2D3E4F5";
         public const string BarcodeGenerator = "3B1F7E42-0A6C-4E5B-9D2A-8C1E5F0B7A11";
         public const string BreakTime = "5C2A9D13-7E4B-4A8F-B6C1-2D9E0F3A4B12";
         public const string ConvertAudio = "7D3B0E24-8F5C-4B9A-A7D2-3E0F1A4B5C13";

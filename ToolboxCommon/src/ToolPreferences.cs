@@ -53,7 +53,7 @@ namespace ToolboxCommon
                 if (value == null)
                     _stored.Remove(property.Name);
                 else
-                    _stored[property.Name] = converter.ConvertToInvariantString(value);
+                    _stored[property.Name] = value is byte[] bytes ? Convert.ToBase64String(bytes) : converter.ConvertToInvariantString(value);
 
                 Directory.CreateDirectory(PreferencesFolder);
                 new XElement("Preferences", _stored.Select(kv => new XElement("Value", new XAttribute("Name", kv.Key), kv.Value)))
@@ -96,7 +96,7 @@ namespace ToolboxCommon
                         continue;
                     try
                     {
-                        SetValue(property, TypeDescriptor.GetConverter(property.PropertyType).ConvertFromInvariantString(text));
+                        SetValue(property, property.PropertyType == typeof(byte[]) ? Convert.FromBase64String(text) : TypeDescriptor.GetConverter(property.PropertyType).ConvertFromInvariantString(text));
                     }
                     catch (Exception e)
                     {

@@ -152,5 +152,40 @@ namespace ToolboxCommon.Properties {
                 return ResourceManager.GetString("showItemExplorer", resourceCulture);
             }
         }
+
+        /// <summary>Looks up "Save to:".</summary>
+        public static string saveTo {
+            get {
+                return ResourceManager.GetString("saveTo", resourceCulture);
+            }
+        }
+
+        /// <summary>Looks up "Same folder as the source".</summary>
+        public static string sameAsSource {
+            get {
+                return ResourceManager.GetString("sameAsSource", resourceCulture);
+            }
+        }
+
+        /// <summary>Looks up "Choose a folder…".</summary>
+        public static string chooseFolder {
+            get {
+                return ResourceManager.GetString("chooseFolder", resourceCulture);
+            }
+        }
+
+        /// <summary>Looks up "Your trial has ended".</summary>
+        public static string trialExpired {
+            get {
+                return ResourceManager.GetString("trialExpired", resourceCulture);
+            }
+        }
+
+        /// <summary>Looks up "Buy a licence to go on using this tool.".</summary>
+        public static string trialExpiredDesc {
+            get {
+                return ResourceManager.GetString("trialExpiredDesc", resourceCulture);
+            }
+        }
     }
 }
