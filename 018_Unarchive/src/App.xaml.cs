@@ -9,7 +9,6 @@ using System.Windows.Media.Imaging;
 using System.Windows.Controls;
 using ToolboxCommon;
 using ToolboxCommon.Communication;
-using ToolboxCommon.IntPlugins;
 using ArchiveCommon;
 using ToolboxCommon.License;
 using System.Windows.Interop;
@@ -93,7 +92,7 @@ namespace Unarchive
 
         public void OnFirstInstance(string[] args)
         {
-            _toolChannel.OnExitFromTool += (s) => { getMainWindow(PanelTypes.NoAny, true)?.ForceClose(); };
+            _toolChannel.OnExitFromTool += (s) => { getMainWindow(PanelTypes.NoAny, false)?.ForceClose(); };
             CEP.log(CEP.ACTION_LAUNCH, new CEPDictionary{ { "Type", _launchType } });
             // Run blocks until the application exits, so the quit event is logged only after
             // shutdown.
@@ -168,7 +167,7 @@ namespace Unarchive
                     index += 2;
                     for (; index < args.Length; index++)
                     {
-                        win.createArchiverWithBasePath(args[index], outPath, wantedFocusWin: _wasToolOpened);
+                        win.createArchiverWithBasePath(args[index], outPath, wasToolOpened: _wasToolOpened);
                     }
                 }
                 else
@@ -201,7 +200,7 @@ namespace Unarchive
                     index++;
                     for (; index < args.Length; index++)
                     {
-                        win.createArchiverWithBasePath(args[index], outPath, wantedFocusWin: true);
+                        win.createArchiverWithBasePath(args[index], outPath, wasToolOpened: true);
                     }
                 }
                 else
@@ -225,7 +224,7 @@ namespace Unarchive
                 {
                     // Shell-extension launches pass no folder. Otherwise the target comes from the
                     // saved folder preference.
-                    win.createArchiver(file, args.Contains("--from-shell-ext") ? null : UnarchivePreferences.FolderPrefs.getFolderPath(FolderCheckAction.Choose), wantedFocusWin: _wasToolOpened);
+                    win.createArchiver(file, args.Contains("--from-shell-ext") ? null : UnarchivePreferences.FolderPrefs.getFolderPath(FolderCheckAction.Choose), wasToolOpened: _wasToolOpened);
                 }
             }
             else

@@ -1,5 +1,4 @@
 using ArchiveCommon;
-using ToolboxCommon.Localizability;
 
 namespace Unarchive
 {

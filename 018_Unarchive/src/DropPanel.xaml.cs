@@ -7,7 +7,6 @@ using System.Windows.Input;
 using System.Windows.Controls;
 
 using ToolboxCommon;
-using ToolboxCommon.Localizability;
 
 namespace Unarchive
 {

@@ -176,7 +176,7 @@ namespace Unarchive
 			}
 			catch (Exception e)
 			{
-				Logging.PTLog("An error occurred while extracting archive size", e.Message);
+				Logging.PTLog("An error occurred while extracting archive size: {0}", e.Message);
 				return;
 			}
 
@@ -383,7 +383,7 @@ namespace Unarchive
 				}
 				catch (Exception e) // File already processed
 				{
-					Logging.PTLog("Attempted to click multiple times", e.Message);
+					Logging.PTLog("Attempted to click multiple times: {0}", e.Message);
 				}
 			}
 		}
