@@ -107,7 +107,7 @@ namespace Unarchive
 			panels.setPanelMaxHeight(dropPanel, 300);
 
 			var progressPanel = new ArchiveCommon.ProgressPanel();
-			progressPanel.MaxHeight = Height;
+			progressPanel.MaxHeight = double.IsNaN(Height) ? double.PositiveInfinity : Height;
 			progressPanel.DropPanelText = Strings.dropDescription;
 			// Clears only the saved history. The tab stays enabled while running items remain.
 			progressPanel.OnClearAllButtonPressed += (s, e) =>
