@@ -137,6 +137,8 @@ namespace EncryptFiles
                 MainWindow.ShowActivated = true;
             }
 
+            int shellExt = Array.IndexOf(args, "--from-shell-ext");
+
             // This is a substring test on the whole path, not an extension test.
             if (args.Length == 1 && args[0].Contains(SevenZWrapper.ENC_EXT))
             {
@@ -144,15 +146,15 @@ namespace EncryptFiles
                 type = PanelTypes.encryption;
                 MainWnd.OnPboxzOpened(args[0], ForceActionType.ForceDecrypt);
             }
-            else if (Array.IndexOf(args, "--from-shell-ext") >= 0 && args[1] == "--decrypt")
+            else if (shellExt >= 0 && shellExt + 2 < args.Length && args[shellExt + 1] == "--decrypt")
             {
                 // pboxz opened via context menu -> decrypt pboxz always
                 _forceType = ForceActionType.ForceDecrypt;
                 type = PanelTypes.encryption;
-                // The flag is read at index 1 and the archive path at index 2.
-                MainWnd.OnPboxzOpened(args[2], ForceActionType.ForceDecrypt);
+                // The archive path follows the two flags.
+                MainWnd.OnPboxzOpened(args[shellExt + 2], ForceActionType.ForceDecrypt);
             }
-            else if (Array.IndexOf(args, "--from-shell-ext") >= 0 && args[1] == "--encrypt")
+            else if (shellExt >= 0 && shellExt + 1 < args.Length && args[shellExt + 1] == "--encrypt")
             { 
                 // files opened via drop on context menu -> encrypt only
                 if (LicenseManager.License.IsTrialExpired())
@@ -171,8 +173,8 @@ namespace EncryptFiles
 
 
                     type = PanelTypes.encryption;
-                    // Skip(2) drops the two flags. Every remaining argument is a file to encrypt.
-                    MainWnd.OnContextMenuOpened(args.Skip(2).ToArray(), ForceActionType.ForceEncrypt);
+                    // Every argument after the two flags is a file to encrypt.
+                    MainWnd.OnContextMenuOpened(args.Skip(shellExt + 2).ToArray(), ForceActionType.ForceEncrypt);
                 }
             }
             else if (args.Contains("--about"))
@@ -188,7 +190,7 @@ namespace EncryptFiles
             {
                 if (!LicenseManager.License.IsTrialExpired())
                 {
-                    MainWnd.showPanel(PanelTypes.preferences);
+                    type = PanelTypes.preferences;
                     CEP.log(CEP.ACTION_OPEN_WINDOW, new CEPDictionary()
                     {
                         {"Window", "Preferences"}

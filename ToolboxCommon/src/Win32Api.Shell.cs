@@ -43,7 +43,7 @@ namespace ToolboxCommon
         /// The shell's folder browser over <paramref name="owner"/>, opened at <paramref name="startFrom"/>;
         /// <paramref name="flags"/> are BIF_ flags (1: file-system folders only). Null when cancelled.
         /// </summary>
-        public static string browseForFolder(string startFrom, string title, Window owner, uint flags)
+        public static string browseForFolder(string startFrom, string title, Window owner, uint flags = 0)
         {
             var info = new BROWSEINFO
             {
