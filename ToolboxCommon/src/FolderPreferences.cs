@@ -25,7 +25,7 @@ namespace ToolboxCommon
     /// <summary>How <see cref="FolderPreferences.getFolderPath(FolderCheckAction)"/> treats the chosen folder.</summary>
     public enum FolderCheckAction
     {
-        /// <summary>The folder as chosen; one that no longer exists gives null.</summary>
+        /// <summary>The folder as chosen.</summary>
         Show = 0,
         Choose = Show,
         fetchUserPicked = Show,
@@ -33,8 +33,8 @@ namespace ToolboxCommon
         FullOrMinimal = Show,
         /// <summary>The folder is made when it is missing.</summary>
         CreateIfNeeded = 1,
-        /// <summary>The folder as chosen, not looked for on disk.</summary>
-        DisableChecks = 2,
+        /// <summary>The folder as chosen, not made.</summary>
+        DisableChecks = Show,
     }
 
     /// <summary>The folders a tool can write to. SameAsSource means next to the file worked on.</summary>
@@ -74,10 +74,10 @@ namespace ToolboxCommon
         {
             get
             {
-                if ((_folders & (PreferencesOutputFolders.ScreenCapture | PreferencesOutputFolders.PictureFolders | PreferencesOutputFolders.Images)) != 0)
-                    return KnownFolders.Pictures;
-                if (_folders.HasFlag(PreferencesOutputFolders.Video))
+                if ((_folders & (PreferencesOutputFolders.ScreenCapture | PreferencesOutputFolders.Video)) != 0)
                     return KnownFolders.Videos;
+                if ((_folders & (PreferencesOutputFolders.PictureFolders | PreferencesOutputFolders.Images)) != 0)
+                    return KnownFolders.Pictures;
                 return KnownFolders.SameAsSource;
             }
         }
@@ -85,14 +85,12 @@ namespace ToolboxCommon
         /// <summary>The chosen known folder (Custom for one the user picked).</summary>
         public KnownFolders getKnownFolderId(FolderCheckAction action = FolderCheckAction.Show) => read().folder;
 
-        /// <summary>The folder to write to; null means next to the source (or a folder that is gone).</summary>
+        /// <summary>The folder to write to; null means next to the source.</summary>
         public string getFolderPath(FolderCheckAction action = FolderCheckAction.Show)
         {
             var (folder, custom) = read();
             string path = resolve(folder, custom);
-            if (path == null || action == FolderCheckAction.DisableChecks)
-                return path;
-            if (action == FolderCheckAction.CreateIfNeeded)
+            if (path != null && action == FolderCheckAction.CreateIfNeeded)
             {
                 try
                 {
@@ -103,7 +101,7 @@ namespace ToolboxCommon
                     Logging.PTLog("Failed to create the output folder {0}: {1}", path, e.Message);
                 }
             }
-            return Directory.Exists(path) ? path : null;
+            return path;
         }
 
         /// <summary>Keeps the user's choice; <paramref name="customPath"/> is read for Custom only.</summary>

@@ -165,7 +165,8 @@ namespace Program.Tests
 
                 string picked = Path.Combine(_dir, "out");
                 prefs.setFolder(KnownFolders.Custom, picked);
-                Assert.Null(prefs.getFolderPath(FolderCheckAction.Show));
+                Assert.Equal(picked, prefs.getFolderPath(FolderCheckAction.Show));
+                Assert.False(Directory.Exists(picked));
                 Assert.Equal(picked, new FolderPreferences(PreferencesOutputFolders.Unarchive, tool).getFolderPath(FolderCheckAction.CreateIfNeeded));
                 Assert.True(Directory.Exists(picked));
             }
