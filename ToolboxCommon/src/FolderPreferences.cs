@@ -59,14 +59,27 @@ namespace ToolboxCommon
     /// </summary>
     public class FolderPreferences
     {
+        static readonly System.Collections.Generic.Dictionary<string, PreferencesOutputFolders> _toolFolders = new System.Collections.Generic.Dictionary<string, PreferencesOutputFolders>();
+
         readonly PreferencesOutputFolders _folders;
         readonly string _filePath;
 
         public FolderPreferences(PreferencesOutputFolders folders, string toolName)
         {
             _folders = folders;
+            lock (_toolFolders)
+                _toolFolders[toolName] = folders;
             string owner = folders.HasFlag(PreferencesOutputFolders.OnlyGlobalFolder) ? "Toolbox" : toolName;
             _filePath = Path.Combine(ToolPreferences.PreferencesFolder, owner + ".folder");
+        }
+
+        /// <summary>The tool's output folder, of the kind the tool made its own with (none when it made none yet).</summary>
+        public static FolderPreferences forTool(string toolName)
+        {
+            PreferencesOutputFolders folders;
+            lock (_toolFolders)
+                _toolFolders.TryGetValue(toolName, out folders);
+            return new FolderPreferences(folders, toolName);
         }
 
         /// <summary>The default when the user has chosen nothing.</summary>
@@ -155,6 +168,6 @@ namespace ToolboxCommon
     public partial class ToolPreferences
     {
         /// <summary>The running tool's output folder; a tool with its own kind of output hides this with its own.</summary>
-        public static FolderPreferences FolderPrefs => new FolderPreferences(PreferencesOutputFolders.None, Utils.getCurrentToolName());
+        public static FolderPreferences FolderPrefs => FolderPreferences.forTool(Utils.getCurrentToolName());
     }
 }

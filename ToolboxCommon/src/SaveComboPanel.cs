@@ -19,7 +19,7 @@ namespace ToolboxCommon
 
         public FolderPreferences Preferences
         {
-            get => _prefs ??= new FolderPreferences(PreferencesOutputFolders.None, Utils.getCurrentToolName());
+            get => _prefs ??= FolderPreferences.forTool(Utils.getCurrentToolName());
             set => _prefs = value;
         }
 
