@@ -263,7 +263,7 @@ namespace EncryptFiles
             TaskbarItemInfo = new System.Windows.Shell.TaskbarItemInfo
             {
                 ProgressState = taskState,
-                ProgressValue = progress
+                ProgressValue = progress / 100.0
             };
 
             // The cast avoids integer division, so 45 becomes 0.45 rather than 0.

@@ -149,7 +149,7 @@ namespace EncryptFiles
 				fileAndfolderTotal = Pluralize.Format("totalFolders", totalFolders);
 			}
 
-			Utils.trimPath(_dropEncFile.FileTextBlock,
+			fileAndfolderTotal = Utils.trimPath(_dropEncFile.FileTextBlock,
 			               fileAndfolderTotal,
 			               _dropEncFile.FileTextBlock.MaxWidth);
 

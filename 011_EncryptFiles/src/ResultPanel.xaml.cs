@@ -102,6 +102,7 @@ namespace EncryptFiles
 			{
 				fileIcon.Visibility		= Visibility.Collapsed;
 				FileOrFolderPath		= Path.GetFileName(FileOrFolderPath);
+				ResultMsg				= string.Format(ResultMsg, FileOrFolderPath);
 				UpdateLayout();
 				return;
 			}
@@ -132,7 +133,7 @@ namespace EncryptFiles
 				FileOrFolderPath	= file.Name;
 			}
 
-			ResultMsg				= Encryptor.Type == SevenZWrapper.OperationType.Decrypt ? Strings.resultDecryptMsg : Strings.resultEncryptMsg;
+			ResultMsg				= string.Format(Encryptor.Type == SevenZWrapper.OperationType.Decrypt ? Strings.resultDecryptMsg : Strings.resultEncryptMsg, FileOrFolderPath);
 
 			UpdateLayout();
 		}

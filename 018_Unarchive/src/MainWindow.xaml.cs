@@ -107,7 +107,7 @@ namespace Unarchive
 			panels.setPanelMaxHeight(dropPanel, 300);
 
 			var progressPanel = new ArchiveCommon.ProgressPanel();
-			progressPanel.MaxHeight = Height;
+			progressPanel.MaxHeight = double.IsNaN(Height) ? double.PositiveInfinity : Height;
 			progressPanel.DropPanelText = Strings.dropDescription;
 			// Clears only the saved history. The tab stays enabled while running items remain.
 			progressPanel.OnClearAllButtonPressed += (s, e) =>
@@ -176,7 +176,7 @@ namespace Unarchive
 			}
 			catch (Exception e)
 			{
-				Logging.PTLog("An error occurred while extracting archive size", e.Message);
+				Logging.PTLog("An error occurred while extracting archive size: {0}", e.Message);
 				return;
 			}
 
@@ -383,7 +383,7 @@ namespace Unarchive
 				}
 				catch (Exception e) // File already processed
 				{
-					Logging.PTLog("Attempted to click multiple times", e.Message);
+					Logging.PTLog("Attempted to click multiple times: {0}", e.Message);
 				}
 			}
 		}

@@ -6,6 +6,8 @@ namespace ToolboxCommon
     /// <summary>File helpers (smallest version; H7 owns this file).</summary>
     public static partial class FileUtils
     {
+        public static bool FileOrDirectoryExists(string path) => File.Exists(path) || Directory.Exists(path);
+
         public static void safeDelete(string path)
         {
             try

@@ -8,11 +8,6 @@ namespace ToolboxCommon
 {
     public static partial class Win32Api
     {
-        const uint BIF_RETURNONLYFSDIRS = 0x0001;
-        const uint BIF_NEWDIALOGSTYLE = 0x0040;
-        const uint BFFM_INITIALIZED = 1;
-        const uint BFFM_SETSELECTIONW = 0x400 + 103;
-
         delegate int BrowseCallbackProc(IntPtr hwnd, uint msg, IntPtr lParam, IntPtr lpData);
 
         [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
@@ -37,41 +32,42 @@ namespace ToolboxCommon
         [DllImport("user32.dll", CharSet = CharSet.Unicode)]
         static extern IntPtr SendMessage(IntPtr hWnd, uint msg, IntPtr wParam, string lParam);
 
-        /// <summary>The shell's folder dialog, opened at <paramref name="initialPath"/>; null when cancelled.</summary>
-        public static string browseForFolder(string initialPath, string title, Window owner, uint flags = 0)
+        [DllImport("ole32.dll")]
+        static extern void CoTaskMemFree(IntPtr pv);
+
+        const uint BFFM_INITIALIZED = 1;
+        const uint BFFM_SETSELECTIONW = 0x400 + 103;
+        const uint BIF_NEWDIALOGSTYLE = 0x40;
+
+        /// <summary>
+        /// The shell's folder browser over <paramref name="owner"/>, opened at <paramref name="startFrom"/>;
+        /// <paramref name="flags"/> are BIF_ flags (1: file-system folders only). Null when cancelled.
+        /// </summary>
+        public static string browseForFolder(string startFrom, string title, Window owner, uint flags = 0)
         {
-            var display = Marshal.AllocCoTaskMem(260 * 2);
+            var info = new BROWSEINFO
+            {
+                hwndOwner = owner != null ? new WindowInteropHelper(owner).Handle : IntPtr.Zero,
+                lpszTitle = title,
+                ulFlags = flags | BIF_NEWDIALOGSTYLE,
+                lpfn = (hwnd, msg, lParam, data) =>
+                {
+                    if (msg == BFFM_INITIALIZED && !string.IsNullOrEmpty(startFrom))
+                        SendMessage(hwnd, BFFM_SETSELECTIONW, (IntPtr)1, startFrom);
+                    return 0;
+                },
+            };
+            IntPtr pidl = SHBrowseForFolder(ref info);
+            if (pidl == IntPtr.Zero)
+                return null;
             try
             {
-                var info = new BROWSEINFO
-                {
-                    hwndOwner = owner == null ? IntPtr.Zero : new WindowInteropHelper(owner).Handle,
-                    pszDisplayName = display,
-                    lpszTitle = title,
-                    ulFlags = BIF_RETURNONLYFSDIRS | BIF_NEWDIALOGSTYLE | flags,
-                    lpfn = (hwnd, msg, lParam, data) =>
-                    {
-                        if (msg == BFFM_INITIALIZED && !string.IsNullOrEmpty(initialPath))
-                            SendMessage(hwnd, BFFM_SETSELECTIONW, (IntPtr)1, initialPath);
-                        return 0;
-                    },
-                };
-                IntPtr pidl = SHBrowseForFolder(ref info);
-                if (pidl == IntPtr.Zero)
-                    return null;
-                try
-                {
-                    var path = new StringBuilder(260);
-                    return SHGetPathFromIDList(pidl, path) ? path.ToString() : null;
-                }
-                finally
-                {
-                    Marshal.FreeCoTaskMem(pidl);
-                }
+                var path = new StringBuilder(1024);
+                return SHGetPathFromIDList(pidl, path) ? path.ToString() : null;
             }
             finally
             {
-                Marshal.FreeCoTaskMem(display);
+                CoTaskMemFree(pidl);
             }
         }
     }
