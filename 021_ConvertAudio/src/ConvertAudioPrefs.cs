@@ -49,10 +49,10 @@ namespace ConvertAudio {
         }
         public List<ConversionFile> PastConversions {
             get {
-                // With no stored bytes, every read returns a fresh empty list. Otherwise the bytes
+                // With no stored bytes, the first read starts an empty list. Otherwise the bytes
                 // are decoded once and the result is cached.
                 if (convertFileData == null) {
-                    return _pastConversions = new List<ConversionFile>();
+                    return _pastConversions ??= new List<ConversionFile>();
                 }
                 if (_pastConversions == null) {
                     using (var ms = new MemoryStream(convertFileData)) {

@@ -181,7 +181,7 @@ namespace ConvertAudio
 
         private void clearAllBtnClick(object sender, RoutedEventArgs e)
         {
-            clearAll();
+            progressPanel.ClearAllAction(sender, e);
         }
 
         private void onProgressPanelClickAllClicked()
@@ -309,7 +309,7 @@ namespace ConvertAudio
 
             foreach (var file in files)
             {
-                ConvertEngine cve = conversions.AddGrabber(file, (int)App.Prefs.Container);
+                ConvertEngine cve = conversions.AddGrabber(file, (int)App.Prefs.Container, isVideo: false);
                 onFileLoadToGra.Add(cve);
             }
             onFileLoadToGrabber(onFileLoadToGra);
@@ -319,7 +319,7 @@ namespace ConvertAudio
         {
             // A null engine means the manager refused the file. This is logged as a failure and
             // only a beep tells the user.
-            ConvertEngine cve = conversions.AddGrabber(fileName, (int)App.Prefs.Container);
+            ConvertEngine cve = conversions.AddGrabber(fileName, (int)App.Prefs.Container, isVideo: false);
             if (cve == null)
             {
                 CEP.log(CEP.ACTION_STOP, null, new CEPDictionary()
@@ -483,7 +483,7 @@ namespace ConvertAudio
                 (mcpi != null && progressPanel.spConvertingVideoItems.Children.Contains(mcpi)))
                 CancelAllAction();
             else
-                clearAll();
+                progressPanel.ClearAllAction(sender, e);
             if (mcpi != null)
                 mcpi.clearAllConversions();
         }
@@ -549,8 +549,9 @@ namespace ConvertAudio
 
             if (itemdd is SingleConvertProgressItem) //stops audio extraction and removes it frm the list
             {
-                cman.RemoveGrabber((itemdd as SingleConvertProgressItem)._converter);
-                (itemdd as SingleConvertProgressItem)._converter.Cancel();
+                if ((itemdd as SingleConvertProgressItem)._converter != null)
+                    cman.RemoveGrabber((itemdd as SingleConvertProgressItem)._converter);
+                (itemdd as SingleConvertProgressItem)._converter?.Cancel();
             }
             else
             {
@@ -626,11 +627,6 @@ namespace ConvertAudio
             // When no item matches, null falls into the batch branch, where
             // MoveMultiPanelToCompleted ignores it.
             var item = FindItemByGrabber(grabber, progressPanel.spConvertingVideoItems.Children);
-
-            // When the output location is that music library's known folder, the file is also
-            // added to the library.
-            if (App.Prefs.Location == KnownFolders.iTunes)
-                iTunes.Instance.addFileToiTunes(grabber);
 
             if (item is SingleConvertProgressItem)
             {

@@ -95,7 +95,7 @@ namespace ConvertAudio {
             this.MultiConversionsInfo = new MultiConversionsInfo(Id, conversions);
             TotalFilesTitle = String.Format(Properties.Strings.totalFilesTitle, this.MultiConversionsInfo.Conversions);
             var dirName = Path.GetDirectoryName(conversions[0].VideoFile);
-            if(App.Prefs.Location != KnownFolders.SameAsAudio) {
+            if(App.Prefs.Location != KnownFolders.SameAsSource) {
                 dirName = ConvertAudioPrefs.FolderPrefs.getFolderPath(FolderCheckAction.DisableChecks);
             }
             // The output goes into a dated subfolder. It is created up front, so it exists even if
@@ -297,6 +297,7 @@ namespace ConvertAudio {
             Grid.SetRow(sizeProgress, 1);
             thumbnail.Visibility = Visibility.Visible;
             subProgressText.Visibility = Visibility.Hidden;
+            IsComplete = true;
         }
 
         private void updateProgressPanel(ConvertEngine conversion, ConvertEngine.ConversionState newState) {

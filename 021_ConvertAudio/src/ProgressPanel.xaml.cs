@@ -61,7 +61,7 @@ namespace ConvertAudio {
 			return totalPercentage;
 		}
 
-		private void ClearAllAction( object sender, RoutedEventArgs e ) {
+		internal void ClearAllAction( object sender, RoutedEventArgs e ) {
 			var conversionsManager = new ConversionsManager();
 			foreach( UIElement element in spPastConversions.Children ) {
 				// Single items are keyed by file path and multi items by folder path. That key is

@@ -131,7 +131,7 @@ namespace ConvertCommon
             }
 
             // Calculate the progress percent value
-            var progress = (double)progressaccum / (double)(100 * activeConversions);
+            var progress = activeConversions > 0 ? (double)progressaccum / (double)(100 * activeConversions) : 0;
             // Example: two engines converting at 40 and 80 give 120 / (100 * 2) = 0.6. The value
             // sent is a fraction from 0 to 1, not a percent.
             OverallProgressChanged?.Invoke(this, progress, state);
@@ -173,7 +173,11 @@ namespace ConvertCommon
             None,
             Converting,
             Analyzing,
-            Failed
+            Failed,
+            // The names ConvertAudio uses.
+            Started = Analyzing,
+            Running = Converting,
+            Error = Failed
         }
 
         /// <summary>

@@ -21,8 +21,8 @@ namespace ConvertCommon
     public class ConvertEngine
     {
         static string BASE_PATH = Path.Combine(AppDomain.CurrentDomain.BaseDirectory);
-        static string FFMPEG_PATH = Path.Combine(BASE_PATH, "ffmpeg.exe");
-        static string FFPROBE_PATH = Path.Combine(BASE_PATH, "ffprobe.exe");
+        static string FFMPEG_PATH = Utils.findProgram("ffmpeg.exe");
+        static string FFPROBE_PATH = Utils.findProgram("ffprobe.exe");
 
         public static readonly List<string> VIDEO_AUDIO_FORMATS = new List<string>
         {
@@ -145,6 +145,7 @@ namespace ConvertCommon
             }
             _inputParams = new InputParams();
             this.IsVideo = isVideo;
+            _cancelToken = _tokenSource.Token;
         }
         public async void Start(ConvertParams prefParams)
         {
@@ -242,20 +243,16 @@ namespace ConvertCommon
                         }
 
                     }
-                    // For the iTunes location ConversionCompleted is not raised here.
-                    // setiTunesAdded raises VideoAddedToITunes instead.
+                    // For the iTunes location the file is also added to iTunes; setiTunesAdded
+                    // then raises VideoAddedToITunes.
                     if (PrefParams.Location == KnownFolders.iTunes)
                     {
                         iTunes.Instance.addFileToiTunes(this);
                     }
-                    else
+                    Utils.execInDispatcher(() =>
                     {
-
-                        Utils.execInDispatcher(() =>
-                        {
-                            ConversionCompleted?.Invoke(this);
-                        });
-                    }
+                        ConversionCompleted?.Invoke(this);
+                    });
 
 
                     break;
@@ -403,6 +400,8 @@ namespace ConvertCommon
         }
         private void setParsingState(ConversionState value)
         {
+            if (_state != ConversionState.Cancelled)
+                _state = value;
             Utils.execInDispatcher(() => ParsingCompleted?.Invoke(this, value));
             if (value == ConversionState.Failed ||
                 value == ConversionState.Corrupted)
@@ -950,7 +949,7 @@ namespace ConvertCommon
                         AudioCodec = "flac";
                         break;
                     case AudioOutputContainer.OGG:
-                        AudioCodec = "vorbis";
+                        AudioCodec = "libvorbis";
                         break;
                     case AudioOutputContainer.WAV:
                         AudioCodec = "pcm_s16le";
@@ -989,7 +988,22 @@ namespace ConvertCommon
             Failed,
             Converted,
             AddedToiTunes,
-            Cancelled
+            Cancelled,
+            // The names ConvertAudio uses for the same states.
+            Idle = NotStarted,
+            Parsing = Parsed,
+            ParsingComplete = Parsed,
+            ConversionComplete = Converted,
+            Completed = Converted,
+            ConversionCompleted = AddedToiTunes,
+            ErrFileIsNotVideo = Failed,
+            ErrCorruptedVideo = Corrupted,
+            UnknownFormat = Corrupted,
+            TimeOut = Corrupted,
+            NoAudioTrackFound = NoAudioFound,
+            NoAudioStream = NoAudioFound,
+            VideoIsSilent = NoAudioFound,
+            Interupted = Cancelled
         }
         public void setState(ConversionState value)
         {
@@ -1043,10 +1057,11 @@ namespace ConvertCommon
                 // before the state check below.
                 this.ffmpegProcess.WaitForExit();
 
-                if (_state == ConversionState.Converted)
+                if (_state == ConversionState.Converting)
                 {
-                    completeConversion();
+                    setState(ffmpegProcess.ExitCode == 0 ? ConversionState.Converted : ConversionState.Failed);
                 }
+                completeConversion();
 
 
             }
@@ -1056,7 +1071,7 @@ namespace ConvertCommon
                 {
                     Logging.PTLogExt("Conversion has failed with " + e.Message + "...");
                     setState(ConversionState.Failed);
-
+                    completeConversion();
 
                     this.ffmpegProcess.Kill();
                     IsRunning = false;
@@ -1082,8 +1097,7 @@ namespace ConvertCommon
             try
             {
                 // A zero exit code marks the conversion Converted. Any other code keeps the
-                // current state, so Cancelled or Failed stay as they are and completeConversion
-                // does not run.
+                // current state; ConvertVideoUsingFFMpeg then reports it as failed.
                 setState(proc.ExitCode == 0 ? ConversionState.Converted : _state);
                 IsRunning = false;
                 IsFailed = (proc.ExitCode == 0) ? false : true;

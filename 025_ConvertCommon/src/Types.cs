@@ -108,7 +108,9 @@ namespace ConvertCommon
     public enum ConvertItemTypes
     {
         Single = 0,
-        Multiple = 1
+        Multiple = 1,
+        File = Single,
+        MultiProgress = Multiple
     }
 
     /// <summary>

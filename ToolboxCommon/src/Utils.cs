@@ -23,11 +23,26 @@ namespace ToolboxCommon
         /// <summary>Runs the action on the application's UI thread, waiting for it; directly when there is no application or already on it.</summary>
         public static void execInDispatcher(Action action)
         {
+            try
+            {
+                if (invokeInApplication(action))
+                    return;
+            }
+            catch (System.IO.FileNotFoundException)
+            {
+                // No WPF here (Mono): there is no UI thread to go to.
+            }
+            action();
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        static bool invokeInApplication(Action action)
+        {
             var dispatcher = Application.Current?.Dispatcher;
             if (dispatcher == null || dispatcher.CheckAccess())
-                action();
-            else
-                dispatcher.Invoke(action);
+                return false;
+            dispatcher.Invoke(action);
+            return true;
         }
 
         /// <summary>

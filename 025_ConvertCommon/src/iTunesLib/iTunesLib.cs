@@ -218,4 +218,74 @@ namespace iTunesLib
         ITUserPlaylistSpecialKindITunesU,
         ITUserPlaylistSpecialKindGenius
     }
+
+    /// <summary>
+    /// Base of every iTunes object. No member of it is called, so none is declared.
+    /// </summary>
+    [Guid("9FAB0E27-70D7-4E3A-9965-B0C8B8869BB6")]
+    [TypeIdentifier]
+    [ComImport]
+    public interface IITObject
+    {
+    }
+
+    /// <summary>
+    /// What IITUserPlaylist.AddFile returns. The caller ignores it, so no member is declared.
+    /// </summary>
+    [Guid("206479C9-FE32-4F9B-A18A-475AC939B479")]
+    [TypeIdentifier]
+    [ComImport]
+    public interface IITOperationStatus
+    {
+    }
+
+    /// <summary>
+    /// The application interface. Only Sources (vtable slot 30) and LibrarySource (slot 60) are
+    /// called; the _VtblGap members keep the slots before them, counted after IDispatch.
+    /// </summary>
+    [Guid("9DD6680B-3EDC-40DB-A771-E6FE4832E34A")]
+    [TypeIdentifier]
+    [ComImport]
+    public interface IiTunes
+    {
+        void _VtblGap1_23();
+
+        [DispId(1610743831)]
+        IITSourceCollection Sources
+        {
+            [MethodImpl(MethodImplOptions.InternalCall)]
+            [DispId(1610743831)]
+            [return: MarshalAs(UnmanagedType.Interface)]
+            get;
+        }
+
+        void _VtblGap2_29();
+
+        [DispId(1610743861)]
+        IITSource LibrarySource
+        {
+            [MethodImpl(MethodImplOptions.InternalCall)]
+            [DispId(1610743861)]
+            [return: MarshalAs(UnmanagedType.Interface)]
+            get;
+        }
+    }
+
+    /// <summary>
+    /// The iTunes application object: new iTunesApp() starts or attaches to iTunes through its
+    /// class id.
+    /// </summary>
+    [Guid("9DD6680B-3EDC-40DB-A771-E6FE4832E34A")]
+    [CoClass(typeof(iTunesAppClass))]
+    [ComImport]
+    public interface iTunesApp : IiTunes
+    {
+    }
+
+    [Guid("DC0C2640-1415-4644-875C-6F4D769839BA")]
+    [ClassInterface(ClassInterfaceType.None)]
+    [ComImport]
+    public class iTunesAppClass
+    {
+    }
 }
