@@ -124,11 +124,9 @@ namespace DownloadVideo
 
         private void Downloads_DownloadAdded(MediaGrabber obj)
         {
-            // The UI item subscribes to this grabber's own events, in addition to the
+            // The grabber's completion and failure reach the window once, through the
             // manager-level events.
             SingleDownloadItem sdi = new SingleDownloadItem(obj);
-            sdi.Grabber.DownloadCompleted += Grabber_DownloadCompleted;
-            sdi.Grabber.DownloadFailed += Grabber_DownloadFailed;
 
             sdi.ContextMenuOpened += Sdi_ContextMenuOpened;
             sdi.OnmenuRemoveAllClick += Sdi_OnmenuRemoveAllClick;
@@ -239,21 +237,21 @@ namespace DownloadVideo
 
         private void Downloads_PlaylistFinished(MediaInfo info)
         {
-            MainWnd.getPanel<PlaylistPanel>(MainWindow.PLAYLIST_PANEL).showListInfo(info);
+            MainWnd.getPanel<PlaylistPanel>(DownloadVideo.MainWindow.PLAYLIST_PANEL).showListInfo(info);
         }
 
         private void Downloads_PlaylistProcessed(MediaGrabber grabber)
         {
             execInDispatcher(() =>
             {
-                PlaylistPanel pp = MainWnd.getPanel<PlaylistPanel>(MainWindow.PLAYLIST_PANEL);
+                PlaylistPanel pp = MainWnd.getPanel<PlaylistPanel>(DownloadVideo.MainWindow.PLAYLIST_PANEL);
                 MainWnd.showPlaylist(true);
             });
         }
 
         private void Downloads_NewItemAdded(MediaGrabber grabber)
         {
-            MainWnd.getPanel<PlaylistPanel>(MainWindow.PLAYLIST_PANEL).addNewItem(true, Prefs.DownloadSubtitles, grabber);
+            MainWnd.getPanel<PlaylistPanel>(DownloadVideo.MainWindow.PLAYLIST_PANEL).addNewItem(true, Prefs.DownloadSubtitles, grabber);
         }
 
         private void Downloads_MergeInProgress(MediaGrabber grabber, MediaInfo Info, IDisplayItem uiItem, double percent, long totalBytes)

@@ -469,8 +469,8 @@ namespace DownloaderCommon
                         // than Original that differs from the downloaded extension.
                         if (Info.grabber._audioExt != chosenFormat && soundFormat != FormatOutput.Original)
                         {
-                            convertToDiffFormatWithMediaFoundation(chosenFormat);
                             setState(DownloadState.Converting);
+                            convertToDiffFormatWithMediaFoundation(chosenFormat);
                         }
                         else if (Info.grabber._audioExt == M4A || Info.grabber._audioExt == AAC)
                         {
@@ -531,9 +531,16 @@ namespace DownloaderCommon
                 var targetPath = Utils.GetUniqueFileName(chosenFormat);
                 using (IWaveSource source = CSCore.Codecs.CodecFactory.Instance.GetCodec(Info.targetPath))
                 {
+                    // WAV is written as it is decoded; the other formats go through their encoder.
+                    Func<WaveFormat, string, int, CSCore.MediaFoundation.MediaFoundationEncoder> createEncoder =
+                        chosenFormat == MP3 ? CSCore.MediaFoundation.MediaFoundationEncoder.CreateMP3Encoder
+                        : chosenFormat == WMA ? CSCore.MediaFoundation.MediaFoundationEncoder.CreateWMAEncoder
+                        : (Func<WaveFormat, string, int, CSCore.MediaFoundation.MediaFoundationEncoder>)CSCore.MediaFoundation.MediaFoundationEncoder.CreateAACEncoder;
+                    if (chosenFormat == WAV)
+                        source.WriteToFile(targetPath);
                     // abr is in kbps, so 128 becomes 128000 bps. With no abr known, 192000 is
                     // used.
-                    using (var encoder = CSCore.MediaFoundation.MediaFoundationEncoder.CreateMP3Encoder(source.WaveFormat, targetPath, (_audio_bitrate <= 0 ? 192000 : _audio_bitrate * 1000)))
+                    else using (var encoder = createEncoder(source.WaveFormat, targetPath, (_audio_bitrate <= 0 ? 192000 : _audio_bitrate * 1000)))
                     {
 
                         try
@@ -584,7 +591,7 @@ namespace DownloaderCommon
                 {
                     StartInfo = new ProcessStartInfo()
                     {
-                        FileName = Path.Combine(path, "ffmpeg.exe"),
+                        FileName = Utils.findProgram("ffmpeg.exe"),
                         UseShellExecute = false,
                         RedirectStandardError = true,
                         RedirectStandardOutput = true,
@@ -734,7 +741,7 @@ namespace DownloaderCommon
                 {
                     StartInfo = new ProcessStartInfo()
                     {
-                        FileName = Path.Combine(path, "ffmpeg.exe"),
+                        FileName = Utils.findProgram("ffmpeg.exe"),
                         UseShellExecute = false,
                         RedirectStandardError = true,
                         RedirectStandardOutput = true,
@@ -772,10 +779,11 @@ namespace DownloaderCommon
                     process.WaitForExit();
                     // Releases this target's name reservation in _usedFileNames.
                     _usedFileNames.Remove(Info.targetPath.ToLower());
-                    if (!String.IsNullOrEmpty(targetPath2))
+                    if (process.ExitCode == 0 && File.Exists(targetPath2))
                     {
+                        processSuccess = true;
                         FileUtils.safeDelete(Info.targetPath, false, false);
-                        File.Copy(targetPath2, Info.targetPath);
+                        Utils.moveFile(targetPath2, Info.targetPath);
                     }
                     process.Close();
                 }
@@ -901,8 +909,9 @@ namespace DownloaderCommon
                             excptn = new Exception(Properties.Strings.errVideoAudioMergeFailed);
                     }
                 }
-                // The temporary streams are deleted only once the merge has reached Finished.
-                if (Info.grabber.State == DownloadState.Finished)
+                // The temporary streams are deleted once the merge succeeded (with subtitles the
+                // state stays Merging until the subtitle folder is arranged).
+                if (Info.grabber.State == DownloadState.Finished || (DownloadSubtitles && Info.grabber.State == DownloadState.Merging && excptn == null))
                 {
                     FileUtils.safeDelete(videoTmpPath, false, false);
                     FileUtils.safeDelete(audioTmpPath, false, false);
@@ -1059,7 +1068,7 @@ namespace DownloaderCommon
                 {
                     StartInfo = new ProcessStartInfo()
                     {
-                        FileName = Path.Combine(ffmpegInstallLocation, "ffmpeg.exe"),
+                        FileName = Utils.findProgram("ffmpeg.exe"),
                         UseShellExecute = false,
                         RedirectStandardError = true,
                         RedirectStandardOutput = true,
@@ -1121,7 +1130,7 @@ namespace DownloaderCommon
                 {
                     StartInfo = new ProcessStartInfo()
                     {
-                        FileName = Path.Combine(path, "ffmpeg.exe"),
+                        FileName = Utils.findProgram("ffmpeg.exe"),
                         UseShellExecute = false,
                         RedirectStandardError = true,
                         RedirectStandardOutput = true,
@@ -1770,7 +1779,7 @@ namespace DownloaderCommon
 
                 if (ext == WEBM)
                 {
-                    if (_convertOptions == ConvertOptions.ConvertToMp4)
+                    if (_convertOptions == ConvertOptions.ConvertToMp4 && !secondAttempt)
                     {
                         Logging.LOGEXT("Setting is Mp4LowerQuality, skipping...");
                         continue; // webm format is only supported by Firefox, Opera and Chrome browsers
@@ -1843,7 +1852,7 @@ namespace DownloaderCommon
                 audioFormat = audioBestQuality;
             }
 
-            // Try again by allowing MP4 container
+            // Try again allowing WebM, which the merge converts to MP4
             if (videoFormat == null && _convertOptions == ConvertOptions.ConvertToMp4 && !secondAttempt)
             {
                 findBestFormats(qual, formats, out videoFormat, out audioFormat, true);

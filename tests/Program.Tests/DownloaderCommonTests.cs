@@ -1,0 +1,215 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using DownloaderCommon;
+using Xunit;
+
+namespace Program.Tests
+{
+    /// <summary>
+    /// DownloadVideo's downloads through GrabbersManager and MediaGrabber: the page extractor
+    /// (Debian's yt-dlp) reads a URL on a local server the test runs, the grabber downloads the
+    /// media it finds, ffmpeg converts audio. Needs yt-dlp and ffmpeg.
+    /// </summary>
+    public class DownloaderCommonTests : IDisposable
+    {
+        readonly string _site = newFolder(), _output = newFolder();
+        readonly HttpListener _server = new HttpListener();
+        readonly string _baseUrl;
+
+        public DownloaderCommonTests()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            _baseUrl = "http://127.0.0.1:" + port + "/";
+            _server.Prefixes.Add(_baseUrl);
+            _server.Start();
+            new Thread(serve) { IsBackground = true }.Start();
+        }
+
+        public void Dispose() => _server.Close();
+
+        static string newFolder()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "download-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            return dir;
+        }
+
+        void serve()
+        {
+            while (_server.IsListening)
+            {
+                HttpListenerContext context;
+                try
+                {
+                    context = _server.GetContext();
+                }
+                catch (Exception)
+                {
+                    return;
+                }
+                string file = Path.Combine(_site, context.Request.Url.AbsolutePath.TrimStart('/'));
+                var response = context.Response;
+                if (!File.Exists(file))
+                    response.StatusCode = 404;
+                else
+                {
+                    string ext = Path.GetExtension(file);
+                    response.ContentType = ext == ".mp4" ? "video/mp4" : ext == ".m4a" ? "audio/mp4" : "text/html";
+                    byte[] body = File.ReadAllBytes(file);
+                    response.ContentLength64 = body.Length;
+                    if (context.Request.HttpMethod != "HEAD")
+                    {
+                        try
+                        {
+                            response.OutputStream.Write(body, 0, body.Length);
+                        }
+                        catch (Exception)
+                        {
+                            // the client went away
+                        }
+                    }
+                }
+                try
+                {
+                    response.Close();
+                }
+                catch (Exception)
+                {
+                }
+            }
+        }
+
+        string makeMedia(string name, string ffmpegInput)
+        {
+            string path = Path.Combine(_site, name);
+            using (var p = Process.Start(new ProcessStartInfo("ffmpeg", "-hide_banner -loglevel error -y " + ffmpegInput + " \"" + path + "\"") { UseShellExecute = false }))
+                p.WaitForExit();
+            return path;
+        }
+
+        static string probeFormat(string path)
+        {
+            var info = new ProcessStartInfo("ffprobe", "-v error -show_entries format=format_name -of default=nw=1:nk=1 \"" + path + "\"")
+            {
+                RedirectStandardOutput = true,
+                UseShellExecute = false,
+            };
+            using (var p = Process.Start(info))
+            {
+                string text = p.StandardOutput.ReadToEnd().Trim();
+                p.WaitForExit();
+                return text;
+            }
+        }
+
+        class Result
+        {
+            public readonly ManualResetEventSlim Done = new ManualResetEventSlim();
+            public bool Completed;
+            public Exception Failure;
+        }
+
+        static Result watch(GrabbersManager manager)
+        {
+            var result = new Result();
+            manager.DownloadCompleted += (info, ui, grabber) => { result.Completed = true; result.Done.Set(); };
+            manager.DownloadFailed += (info, grabber, ui, ex) => { result.Failure = ex ?? new Exception("failed"); result.Done.Set(); };
+            return result;
+        }
+
+        [Fact]
+        public void AVideoPageIsAnalysed_AndItsMediaDownloadedIntoTheOutputFolder()
+        {
+            string source = makeMedia("clip.mp4", "-f lavfi -i testsrc=d=1:s=160x120 -f lavfi -i sine=d=1 -c:v mpeg4 -c:a aac -shortest");
+            var manager = new GrabbersManager { IsVideo = true };
+            var result = watch(manager);
+
+            MediaGrabber grabber = manager.addDownload(_baseUrl + "clip.mp4", _output);
+
+            Assert.True(result.Done.Wait(TimeSpan.FromSeconds(120)), "the download never ended");
+            Assert.Null(result.Failure);
+            Assert.True(result.Completed);
+            Assert.Equal("clip", grabber.Info.title);
+            Assert.Equal(Path.Combine(_output, "clip.mp4"), grabber.targetPath);
+            Assert.Equal(File.ReadAllBytes(source), File.ReadAllBytes(grabber.targetPath));
+            Assert.Equal(DownloadState.Finished, grabber.State);
+            Assert.False(manager.hasActiveDownloads());
+        }
+
+        [Fact]
+        public void AudioOnly_IsDownloadedAndRemuxedForPlayers()
+        {
+            string source = makeMedia("song.m4a", "-f lavfi -i sine=d=1 -c:a aac");
+            var manager = new GrabbersManager { IsVideo = false, AudioFormat = FormatOutput.Original };
+            var result = watch(manager);
+
+            MediaGrabber grabber = manager.addDownload(_baseUrl + "song.m4a", _output);
+
+            Assert.True(result.Done.Wait(TimeSpan.FromSeconds(120)), "the download never ended");
+            Assert.Null(result.Failure);
+            Assert.Equal(Path.Combine(_output, "song.m4a"), grabber.targetPath);
+            Assert.Equal(new[] { grabber.targetPath }, Directory.GetFiles(_output));
+            Assert.Contains("m4a", probeFormat(grabber.targetPath));
+            Assert.Equal(new FileInfo(source).Length, grabber.BytesReceived);
+            Assert.Null(grabber.Info.partialFile);
+            Assert.False(File.Exists(grabber.Info.audioPartialFile));
+        }
+
+        [Fact]
+        public void SeparateVideoAndAudio_AreDownloadedInParallelAndMerged_AndTheirTempFilesDeleted()
+        {
+            makeMedia("video.mp4", "-f lavfi -i testsrc=d=1:s=160x120 -c:v mpeg4 -an");
+            makeMedia("audio.m4a", "-f lavfi -i sine=d=1 -c:a aac");
+            var page = new Dictionary<string, object>
+            {
+                { "title", "movie" }, { "ext", "mp4" },
+                { "formats", new object[]
+                    {
+                        new Dictionary<string, object> { { "format_id", "v" }, { "url", _baseUrl + "video.mp4" }, { "ext", "mp4" }, { "protocol", "http" }, { "vcodec", "mp4v" }, { "acodec", "none" }, { "height", 120 } },
+                        new Dictionary<string, object> { { "format_id", "a" }, { "url", _baseUrl + "audio.m4a" }, { "ext", "m4a" }, { "protocol", "http" }, { "vcodec", "none" }, { "acodec", "mp4a.40.2" }, { "abr", 128 } },
+                    } },
+            };
+            // With subtitles on: the page has none, so only the merged file is left.
+            var grabber = new MediaGrabber(new MediaInfo { url = _baseUrl + "video.mp4" }, true, true) { DownloadPath = _output };
+            var done = new ManualResetEventSlim();
+            Exception failure = null;
+            grabber.DownloadCompleted += (i, ui, g) => done.Set();
+            grabber.DownloadFailed += (i, g, ui, ex) => { failure = ex; done.Set(); };
+
+            Assert.Equal(DownloadState.Analyzed, grabber.parseVideoInfo(page));
+            grabber.downloadParsedVideo(true, false);
+
+            Assert.True(done.Wait(TimeSpan.FromSeconds(120)), "the download never ended");
+            Assert.Null(failure);
+            Assert.Equal(Path.Combine(_output, "movie.mp4"), grabber.targetPath);
+            Assert.Equal(new[] { grabber.targetPath }, Directory.GetFiles(_output));
+            Assert.False(File.Exists(grabber.Info.partialFile), "temp video left");
+            Assert.False(File.Exists(grabber.Info.audioPartialFile), "temp audio left");
+            Assert.Equal(DownloadState.Finished, grabber.State);
+        }
+
+        [Fact]
+        public void APageWithNoMedia_IsReportedFailed()
+        {
+            File.WriteAllText(Path.Combine(_site, "page.html"), "<html><body>No media here</body></html>");
+            var manager = new GrabbersManager { IsVideo = true };
+            var result = watch(manager);
+
+            MediaGrabber grabber = manager.addDownload(_baseUrl + "page.html", _output);
+
+            Assert.True(result.Done.Wait(TimeSpan.FromSeconds(120)), "the failure was never reported");
+            Assert.False(result.Completed);
+            Assert.Equal(DownloaderCommon.Properties.Strings.videoNotFound, result.Failure.Message);
+            Assert.Equal(DownloadState.AnalyzingFailed, grabber.State);
+            Assert.Empty(Directory.GetFiles(_output));
+        }
+    }
+}
