@@ -5,7 +5,7 @@ namespace ConvertAudio {
     public sealed class ContainerToStringConverter : EnumToStringConverter<AudioOutputContainer> { }
 
     /// <summary>
-    /// Supplies the enum entries as Key/Value pairs for the format combo box.
+    /// Supplies the enum values for the format combo box.
     /// </summary>
     public sealed class ContainerEnumExtension : EnumToStringExtension<AudioOutputContainer> { }
 }

@@ -8,6 +8,7 @@ namespace ConvertAudio {
     public partial class DropPanel : System.Windows.Controls.UserControl {
         public DropPanel() {
             InitializeComponent();
+            DataContext = App.Prefs;
         }
 
         /// <summary>

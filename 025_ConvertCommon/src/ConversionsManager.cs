@@ -162,8 +162,9 @@ namespace ConvertCommon
         /// </summary>
         public void cancelAll()
         {
-            // Cancel is called on every engine, running or not, and all engines stay in the list.
-            _grabbers.ForEach(g => g.Cancel());
+            // Cancel is called on every engine that has not finished, and all engines stay in the
+            // list; a finished one keeps its state.
+            _grabbers.Where(g => g._state != ConvertEngine.ConversionState.Converted && g._state != ConvertEngine.ConversionState.AddedToiTunes).ToList().ForEach(g => g.Cancel());
         }
 
         // INTERFACE ///////////////////////////////////////////////////////////////

@@ -46,7 +46,7 @@ namespace ToolboxCommon
 
         public void save(DependencyProperty property)
         {
-            TypeConverter converter = TypeDescriptor.GetConverter(property.PropertyType);
+            TypeConverter converter = converterFor(property.PropertyType);
             object value = GetValue(property);
             try
             {
@@ -96,7 +96,7 @@ namespace ToolboxCommon
                         continue;
                     try
                     {
-                        SetValue(property, TypeDescriptor.GetConverter(property.PropertyType).ConvertFromInvariantString(text));
+                        SetValue(property, converterFor(property.PropertyType).ConvertFromInvariantString(text));
                     }
                     catch (Exception e)
                     {

@@ -103,6 +103,9 @@ namespace Program.Tests
             Assert.Equal(format, probeFormat(engine.DestVideoPath));
             Assert.Equal(ConvertEngine.ConversionState.Converted, engine._state);
             Assert.False(new ConversionsManager().hasActiveConversion());
+            // "Cancel all" leaves a finished conversion as it is.
+            new ConversionsManager().cancelAll();
+            Assert.Equal(ConvertEngine.ConversionState.Converted, engine._state);
         }
 
         [Fact]
