@@ -99,9 +99,7 @@ namespace DownloadVideo
             {
                 progressPanel.removeDownloadItemFromStack(App.downloads, item);
                 App.downloads.removeGrabber(item.Grabber);
-                App.Prefs.PendingDownloads.RemoveAll(f => f.ID == item.Grabber.ID);
             }
-            App.Prefs.SavePendingDownloads();
         }
 
         public void clearAll()
@@ -115,6 +113,7 @@ namespace DownloadVideo
         public void ForceClose()
         {
             _forceClose = true;
+            savePendingPositions();
             App.downloads?.cancelAll();
             Close();
         }
@@ -124,9 +123,26 @@ namespace DownloadVideo
             if (_forceClose || App.downloads == null || !App.downloads.hasActiveDownloads())
                 return;
             if (MsgBox.showModal(DownloaderCommon.Properties.Strings.cancelDownloads, Utils.getCurrentToolName(), MsgBoxButton.YesNo, MsgBoxImage.Warning) == MsgBoxResult.Yes)
+            {
+                savePendingPositions();
                 App.downloads.cancelAll();
+            }
             else
                 e.Cancel = true;
+        }
+
+        /// <summary>The resume list gets how far each unfinished download got.</summary>
+        void savePendingPositions()
+        {
+            if (App.downloads == null)
+                return;
+            foreach (MediaGrabber grabber in App.downloads.Grabbers)
+            {
+                int index = App.Prefs.PendingDownloads.FindIndex(f => f.ID == grabber.ID);
+                if (index >= 0)
+                    App.Prefs.PendingDownloads[index] = Helpers.getDownloadFile(grabber.Info, grabber.targetPath);
+            }
+            App.Prefs.SavePendingDownloads();
         }
     }
 }

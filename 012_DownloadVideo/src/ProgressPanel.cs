@@ -37,10 +37,13 @@ namespace DownloadVideo
         public void Grabber_OnInCompleteDownload(MediaInfo info)
             => (info.grabber?.uiItem as SingleDownloadItem)?.downloadFailed(info.grabber, new Exception(DownloadState.Pending.ToString()));
 
+        /// <summary>The item leaves the lists, and the resume list: a removed download is not resumed.</summary>
         public void removeDownloadItemFromStack(GrabbersManager manager, SingleDownloadItem item)
         {
             SpDownloads.Children.Remove(item);
             SpPastDownloads.Children.Remove(item);
+            App.Prefs.PendingDownloads.RemoveAll(f => f.ID == item.Grabber.ID);
+            App.Prefs.SavePendingDownloads();
         }
     }
 }

@@ -130,7 +130,7 @@ namespace DownloaderCommon
             {
                 foreach (MediaGrabber item in items)
                 {
-                    item.start(playlist.DownloadPath, quality, options, format, true);
+                    item.start(playlist.Info.targetPath, quality, options, format, true);
                     item.parseWaiter.WaitOne();
                 }
                 Utils.execInDispatcher(() => PlaylistFinished?.Invoke(playlist.Info));

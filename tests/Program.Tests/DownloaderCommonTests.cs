@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Threading;
 using DownloaderCommon;
 using Xunit;
@@ -194,6 +195,28 @@ namespace Program.Tests
             Assert.False(File.Exists(grabber.Info.partialFile), "temp video left");
             Assert.False(File.Exists(grabber.Info.audioPartialFile), "temp audio left");
             Assert.Equal(DownloadState.Finished, grabber.State);
+        }
+
+        [Fact]
+        public void ConvertToMp4_TakesTheWebmFormatsWhenThePageHasNoOther()
+        {
+            var page = new Dictionary<string, object>
+            {
+                { "title", "clip" }, { "ext", "webm" },
+                { "formats", new object[]
+                    {
+                        new Dictionary<string, object> { { "format_id", "v" }, { "url", _baseUrl + "v.webm" }, { "ext", "webm" }, { "protocol", "http" }, { "vcodec", "vp9" }, { "acodec", "none" }, { "height", 720 }, { "filesize", 1000 } },
+                        new Dictionary<string, object> { { "format_id", "a" }, { "url", _baseUrl + "a.webm" }, { "ext", "webm" }, { "protocol", "http" }, { "vcodec", "none" }, { "acodec", "opus" }, { "abr", 160 }, { "filesize", 100 } },
+                    } },
+            };
+            var grabber = new MediaGrabber(new MediaInfo { url = _baseUrl + "v.webm" }, true, false) { DownloadPath = _output };
+            // The option start() sets from the user's choice.
+            typeof(MediaGrabber).GetField("_convertOptions", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(grabber, ConvertOptions.ConvertToMp4);
+
+            Assert.Equal(DownloadState.Analyzed, grabber.parseVideoInfo(page));
+            Assert.Equal("webm", grabber.VidExt);
+            Assert.Equal(1100, grabber.Info.fullSize);
+            Assert.Equal(Path.Combine(_output, "clip.mp4"), grabber.targetPath);
         }
 
         [Fact]
