@@ -33,7 +33,7 @@ namespace DownloadVideo
             main.btnDownload.Click += (s, e) => startDownload(main);
             panels.add(PanelTypes.Main, main, Strings.download);
             panels.add(PanelTypes.Progress, new ProgressPanel());
-            panels.add(PLAYLIST_PANEL, new PlaylistPanel());
+            panels.add(PLAYLIST_PANEL, new PlaylistPanel(), Strings.playlist);
             panels.add(PanelTypes.About, new AboutPanel());
             panels.add(PanelTypes.Preferences, new PrefPanel());
             enableTopPanelButton(PLAYLIST_PANEL, false);

@@ -124,5 +124,12 @@ namespace DownloadVideo.Properties {
                 return ResourceManager.GetString("finished", resourceCulture);
             }
         }
+
+        /// <summary>Looks up "Playlist".</summary>
+        public static string playlist {
+            get {
+                return ResourceManager.GetString("playlist", resourceCulture);
+            }
+        }
     }
 }
