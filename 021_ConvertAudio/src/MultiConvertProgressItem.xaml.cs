@@ -257,6 +257,8 @@ namespace ConvertAudio {
         /// engine's container and the global folder.
         /// </summary>
         private void onParsingComplete(ConvertEngine conversion, ConvertEngine.ConversionState newState) {
+            if (newState != ConvertEngine.ConversionState.Parsed)
+                return; // a failed probe is reported through ConversionFailed
             TotalFileProgress = ConvertCommon.Properties.Strings.parsed;
             KnownFolders knownFolder = App.Prefs.Location;
             AudioOutputContainer outputContainer = conversion.AudioContainerFromExt;
