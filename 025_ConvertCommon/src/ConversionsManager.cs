@@ -131,7 +131,7 @@ namespace ConvertCommon
             }
 
             // Calculate the progress percent value
-            var progress = (double)progressaccum / (double)(100 * activeConversions);
+            var progress = activeConversions > 0 ? (double)progressaccum / (double)(100 * activeConversions) : 0;
             // Example: two engines converting at 40 and 80 give 120 / (100 * 2) = 0.6. The value
             // sent is a fraction from 0 to 1, not a percent.
             OverallProgressChanged?.Invoke(this, progress, state);
@@ -162,8 +162,9 @@ namespace ConvertCommon
         /// </summary>
         public void cancelAll()
         {
-            // Cancel is called on every engine, running or not, and all engines stay in the list.
-            _grabbers.ForEach(g => g.Cancel());
+            // Cancel is called on every engine that has not finished, and all engines stay in the
+            // list; a finished one keeps its state.
+            _grabbers.Where(g => g._state != ConvertEngine.ConversionState.Converted && g._state != ConvertEngine.ConversionState.AddedToiTunes).ToList().ForEach(g => g.Cancel());
         }
 
         // INTERFACE ///////////////////////////////////////////////////////////////
@@ -173,7 +174,11 @@ namespace ConvertCommon
             None,
             Converting,
             Analyzing,
-            Failed
+            Failed,
+            // The names ConvertAudio uses.
+            Started = Analyzing,
+            Running = Converting,
+            Error = Failed
         }
 
         /// <summary>

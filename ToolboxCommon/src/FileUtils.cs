@@ -3,53 +3,43 @@ using System.IO;
 
 namespace ToolboxCommon
 {
-    /// <summary>File helpers (smallest version; H7 owns this file).</summary>
+    /// <summary>File-system helpers that log instead of throwing.</summary>
     public static partial class FileUtils
     {
         public static bool FileOrDirectoryExists(string path) => File.Exists(path) || Directory.Exists(path);
 
-        public static void safeDelete(string path)
+        /// <summary>
+        /// The path of <paramref name="name"/> in <paramref name="dir"/>; when it is taken,
+        /// "name(1).ext", "name(2).ext" … whichever is free first.
+        /// </summary>
+        public static string createNonDuplicatedFilename(string dir, string name)
         {
+            string path = Path.Combine(dir, name);
+            string stem = Path.GetFileNameWithoutExtension(name), ext = Path.GetExtension(name);
+            for (int i = 1; FileOrDirectoryExists(path); i++)
+                path = Path.Combine(dir, stem + "(" + i + ")" + ext);
+            return path;
+        }
+
+        /// <summary>
+        /// Deletes a file; with <paramref name="includeFolders"/> also a folder at that path, with its
+        /// content when <paramref name="recursive"/>. A missing path or a failure is only logged.
+        /// </summary>
+        public static void safeDelete(string path, bool includeFolders = false, bool recursive = false)
+        {
+            if (string.IsNullOrEmpty(path))
+                return;
             try
             {
                 if (File.Exists(path))
                     File.Delete(path);
+                else if (includeFolders && Directory.Exists(path))
+                    Directory.Delete(path, recursive);
             }
             catch (Exception e)
             {
                 Logging.PTLog("Failed to delete {0}: {1}", path, e.Message);
             }
-        }
-
-        /// <summary>Deletes a file, or a folder (with its content when <paramref name="recursive"/>), logging instead of throwing.</summary>
-        public static bool safeDelete(string path, bool isFolder, bool recursive)
-        {
-            try
-            {
-                if (isFolder || Directory.Exists(path))
-                {
-                    if (Directory.Exists(path))
-                        Directory.Delete(path, recursive);
-                }
-                else if (File.Exists(path))
-                    File.Delete(path);
-                return true;
-            }
-            catch (Exception e)
-            {
-                Logging.LOG($"Failed to delete {path}: {e.Message}");
-                return false;
-            }
-        }
-
-        /// <summary>A path in <paramref name="folder"/> for <paramref name="fileName"/> that names no existing file: "name (2).ext" and on.</summary>
-        public static string createNonDuplicatedFilename(string folder, string fileName)
-        {
-            string path = Path.Combine(folder, fileName);
-            string name = Path.GetFileNameWithoutExtension(fileName), ext = Path.GetExtension(fileName);
-            for (int i = 2; File.Exists(path) || Directory.Exists(path); i++)
-                path = Path.Combine(folder, $"{name} ({i}){ext}");
-            return path;
         }
     }
 }

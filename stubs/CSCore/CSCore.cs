@@ -1,6 +1,7 @@
-// Stand-in for CSCore, with only the members RecordCommon calls. No sound device is driven: the
-// one capture device and the one playback device it lists give silence in real time, so the code
-// above them runs. The AAC encoder hands the PCM it is given to the ffmpeg program.
+// Stand-in for CSCore (not served on NuGet for this build), with only the members RecordCommon and
+// DownloaderCommon call. No sound device is driven: the one capture device and the one playback
+// device it lists give silence in real time, so the code above them runs. Decoding and encoding are
+// handed to the ffmpeg program (ffmpeg.exe in the program's folder, else ffmpeg on the PATH).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -18,6 +19,11 @@ namespace CSCore
         public int Channels { get; }
         public int BytesPerSecond => SampleRate * Channels * BitsPerSample / 8;
 
+        /// <summary>A format not known until the source is decoded.</summary>
+        internal WaveFormat()
+        {
+        }
+
         public WaveFormat(int sampleRate, int bits, int channels)
         {
             SampleRate = sampleRate;
@@ -25,7 +31,79 @@ namespace CSCore
             Channels = channels;
         }
     }
+
+    /// <summary>A decodable audio source: here the file it reads.</summary>
+    public interface IWaveSource : IDisposable
+    {
+        WaveFormat WaveFormat { get; }
+    }
+
+    internal sealed class FileWaveSource : IWaveSource
+    {
+        public FileWaveSource(string path) => Path = path;
+
+        public string Path { get; }
+
+        public WaveFormat WaveFormat { get; } = new WaveFormat();
+
+        public void Dispose()
+        {
+        }
+    }
+
+    public static class Extensions
+    {
+        /// <summary>Writes the source as a PCM WAV file.</summary>
+        public static void WriteToFile(this IWaveSource source, string filename)
+            => FFmpeg.run(string.Format("-i \"{0}\" -vn -c:a pcm_s16le -f wav \"{1}\"", ((FileWaveSource)source).Path, filename));
+    }
+
+    internal static class FFmpeg
+    {
+        internal static string program
+        {
+            get
+            {
+                string local = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ffmpeg.exe");
+                return File.Exists(local) ? local : MediaFoundation.MediaFoundationEncoder.FfmpegPath;
+            }
+        }
+
+        internal static void run(string arguments)
+        {
+            var info = new ProcessStartInfo(program, "-y -hide_banner -loglevel error " + arguments)
+            {
+                UseShellExecute = false,
+                CreateNoWindow = true,
+                RedirectStandardError = true,
+            };
+            using (var process = Process.Start(info))
+            {
+                string error = process.StandardError.ReadToEnd();
+                process.WaitForExit();
+                if (process.ExitCode != 0)
+                    throw new InvalidOperationException("ffmpeg failed: " + error);
+            }
+        }
+    }
 }
+
+namespace CSCore.Codecs
+{
+    public class CodecFactory
+    {
+        public static CodecFactory Instance { get; } = new CodecFactory();
+
+        /// <summary>The source of an audio (or video) file; it is decoded when encoded.</summary>
+        public IWaveSource GetCodec(string filename)
+        {
+            if (!File.Exists(filename))
+                throw new FileNotFoundException("No file to decode", filename);
+            return new FileWaveSource(filename);
+        }
+    }
+}
+
 
 namespace CSCore.CoreAudioAPI
 {
@@ -170,37 +248,68 @@ namespace CSCore.SoundIn
 
 namespace CSCore.MediaFoundation
 {
-    /// <summary>Encodes PCM into an AAC .mp4 file, through ffmpeg.</summary>
+    /// <summary>
+    /// Encodes into one target file with one audio encoder and bit rate, through ffmpeg: PCM that is
+    /// written to it streams into ffmpeg; a whole source is encoded from its file.
+    /// </summary>
     public class MediaFoundationEncoder : IDisposable
     {
         /// <summary>The program that encodes.</summary>
         public static string FfmpegPath = "ffmpeg";
 
-        readonly Process _process;
-        readonly Stream _input;
+        readonly WaveFormat _format;
+        readonly string _targetFile, _encoder;
+        readonly int _bitRate;
+        Process _process;
+        Stream _input;
 
-        MediaFoundationEncoder(WaveFormat format, string targetFilename, int bitRate)
+        MediaFoundationEncoder(WaveFormat format, string targetFile, string encoder, int bitRate)
         {
-            var info = new ProcessStartInfo(FfmpegPath)
-            {
-                Arguments = string.Format("-y -loglevel error -f s{0}le -ar {1} -ac {2} -i - -c:a aac -b:a {3} -f mp4 \"{4}\"",
-                    format.BitsPerSample, format.SampleRate, format.Channels, bitRate, targetFilename),
-                UseShellExecute = false,
-                RedirectStandardInput = true,
-                CreateNoWindow = true,
-            };
-            _process = Process.Start(info);
-            _input = _process.StandardInput.BaseStream;
+            _format = format;
+            _targetFile = targetFile;
+            _encoder = encoder;
+            _bitRate = bitRate;
         }
 
+        public static MediaFoundationEncoder CreateMP3Encoder(WaveFormat sourceFormat, string targetFilename, int bitRate = 192000)
+            => new MediaFoundationEncoder(sourceFormat, targetFilename, "libmp3lame -f mp3", bitRate);
+
         public static MediaFoundationEncoder CreateAACEncoder(WaveFormat sourceFormat, string targetFilename, int bitRate = 192000)
-            => new MediaFoundationEncoder(sourceFormat, targetFilename, bitRate);
+            => new MediaFoundationEncoder(sourceFormat, targetFilename, "aac -f mp4", bitRate);
 
-        public void Write(byte[] buffer, int offset, int count) => _input.Write(buffer, offset, count);
+        public static MediaFoundationEncoder CreateWMAEncoder(WaveFormat sourceFormat, string targetFilename, int bitRate = 192000)
+            => new MediaFoundationEncoder(sourceFormat, targetFilename, "wmav2 -f asf", bitRate);
 
-        /// <summary>Ends the input and waits for the file to be finished.</summary>
+        /// <summary>Encodes the whole source into the encoder's file.</summary>
+        public static void EncodeWholeSource(MediaFoundationEncoder encoder, IWaveSource source)
+        {
+            var file = (FileWaveSource)source;
+            FFmpeg.run(string.Format("-i \"{0}\" -vn -c:a {1} -b:a {2} \"{3}\"", file.Path, encoder._encoder, encoder._bitRate, encoder._targetFile));
+        }
+
+        public void Write(byte[] buffer, int offset, int count)
+        {
+            if (_process == null)
+            {
+                var info = new ProcessStartInfo(FFmpeg.program)
+                {
+                    Arguments = string.Format("-y -loglevel error -f s{0}le -ar {1} -ac {2} -i - -c:a {3} -b:a {4} \"{5}\"",
+                        _format.BitsPerSample, _format.SampleRate, _format.Channels, _encoder, _bitRate, _targetFile),
+                    UseShellExecute = false,
+                    RedirectStandardInput = true,
+                    CreateNoWindow = true,
+                };
+                _process = Process.Start(info);
+                _input = _process.StandardInput.BaseStream;
+            }
+            _input.Write(buffer, offset, count);
+        }
+
+        /// <summary>Ends the streamed input, if any, and waits for the file to be finished.</summary>
         public void Dispose()
         {
+            if (_process == null)
+                return;
             try
             {
                 _input.Close();
