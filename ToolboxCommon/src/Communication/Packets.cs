@@ -112,6 +112,18 @@ namespace ToolboxCommon.Communication
 
     public partial class Client
     {
+        System.Threading.Tasks.Task _iconSends = System.Threading.Tasks.Task.CompletedTask;
+
+        /// <summary>
+        /// Sends the tool's icon to the agent in the background, in the order given, so that a job's
+        /// progress never waits for an agent that does not answer.
+        /// </summary>
+        public void sendCommand(ImagePacket packet)
+        {
+            lock (this)
+                _iconSends = _iconSends.ContinueWith(_ => sendCommand((PacketBase)packet));
+        }
+
         /// <summary>Sends a packet to the agent and returns its answer; null when there is none.</summary>
         public PacketBase sendCommand(PacketBase packet)
         {
