@@ -883,6 +883,7 @@ namespace ResizeImages
 
 				FinalizeProgress();
 
+				ResizeEngine.RemoveAllInputBitmaps();
 				filesList.Items.Clear();
 				imageCount = 0;
 			});
@@ -909,7 +910,9 @@ namespace ResizeImages
 				// > this needs to be done because Explorer opens up to the folder where images were first opened.
 				if (convertedImagesFolder.EnumerateFiles().Count() == 1)
 				{
-					var userFilesLocation = App.FolderPrefs.getFolderPath(FolderCheckAction.OpenLastFolder);
+					// null is "next to the source" (SameAsSource).
+					var userFilesLocation = App.FolderPrefs.getFolderPath(FolderCheckAction.OpenLastFolder)
+						?? Path.GetDirectoryName(filesList.Items.OfType<SingleImageItem>().First().ItemPath);
 					var filename = firstConvertedImage.Name;
 
 					// A single result is copied under a free name into the user's last folder,
@@ -923,6 +926,7 @@ namespace ResizeImages
 				Utils.showFileInExplorer(pathToOpen);
 				FinalizeProgress();
 
+				ResizeEngine.RemoveAllInputBitmaps();
 				filesList.Items.Clear();
 				imageCount = 0;
 			});
