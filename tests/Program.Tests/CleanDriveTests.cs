@@ -81,6 +81,33 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void TheChosenCategories_AreKeptBetweenRuns()
+        {
+            string stored = Path.Combine(ToolPreferences.PreferencesFolder, "CleanDrive.xml");
+            if (File.Exists(stored))
+                File.Delete(stored);
+            try
+            {
+                var prefs = new CleanDrive.CleanDrivePreferences();
+                var defaults = prefs.Items;   // nothing stored yet
+                Assert.Contains(CleanItemsType.RecycleBin, defaults);
+                prefs.addItem(CleanItemsType.DownloadsFolder);
+                prefs.removeItem(CleanItemsType.RecycleBin);
+                prefs.saveItems();
+                // WPF writes a changed preference at once; Mono's WindowsBase does not tell, so it is written here.
+                prefs.save(CleanDrive.CleanDrivePreferences.CheckedItemsProp);
+
+                var next = new CleanDrive.CleanDrivePreferences();
+                Assert.Equal(string.Join(" ", defaults.Where(x => x != CleanItemsType.RecycleBin)) + " DownloadsFolder", string.Join(" ", next.Items));
+            }
+            finally
+            {
+                if (File.Exists(stored))
+                    File.Delete(stored);
+            }
+        }
+
+        [Fact]
         public void EveryCategory_HasItsTextItsOwnCleanerAndTheAttributesTheListReads()
         {
             var texts = Utils.getEnumStringsFromAssembly<CleanItemsType>(typeof(CleanItemsType).Assembly);

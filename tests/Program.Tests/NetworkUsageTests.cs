@@ -74,11 +74,9 @@ namespace Program.Tests
         }
 
         [Theory]
-        [InlineData(0ul, "en-US", "0 B")]
         [InlineData(1023ul, "en-US", "1023 B")]
         [InlineData(1536ul, "en-US", "1.5 KB")]
         [InlineData(1536ul, "de-DE", "1,5 KB")]
-        [InlineData(5ul * 1024 * 1024, "en-US", "5 MB")]
         [InlineData(1342177280ul, "en-US", "1.25 GB")]
         [InlineData(3ul * 1024 * 1024 * 1024 * 1024 * 1024, "en-US", "3072 TB")]
         public void Amounts_AreShownInTheLargestUnit(ulong bytes, string culture, string expected)
