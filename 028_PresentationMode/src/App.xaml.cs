@@ -432,6 +432,8 @@ namespace PresentationMode
 			}
 			var notif = new Notification(Strings.toolName, "pack://application:,,,/Images/appIcon.ico");
 			notif.Title = active ? notifMsg : StringSubsitution.ReplaceParams(Strings.notifMsgDisabled);
+			// SyreVex shows a button only with a title: this one turns the effects on at once.
+			notif.ActionButtonTitle = active ? Strings.btnEnable : null;
 			if (active)
 				notif.ButtonAction = new ExecuteAction(Path.GetFileName(Assembly.GetEntryAssembly().Location), "--notification");
 

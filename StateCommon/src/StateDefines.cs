@@ -15,22 +15,20 @@ namespace StateCommon
         public const string BREAK_TIME_MAP_ID = "Local\\Toolbox.BreakTime.State";
 
         /// <summary>
-        /// The running mode of a first launch: --prefs or --about opens a window, the toast's
-        /// --notification changes nothing, any other launch (plain, or --restore at login) turns the mode on.
+        /// The running mode of a first launch: --prefs or --about opens a window, any other launch
+        /// (plain, --restore at login, or the toast's --notification) turns the mode on.
         /// </summary>
         public static RunningMode GetTypeFromArgs(string[] args)
         {
             args = args ?? new string[0];
             if (args.Contains(ToolboxApplication.PreferencesArgument) || args.Contains(ToolboxApplication.AboutArgument))
                 return RunningMode.UserInterface;
-            if (args.Contains(NotificationArgument))
-                return RunningMode.None;
             return RunningMode.StateOn;
         }
 
         /// <summary>
         /// The running mode after a later launch: a window launch adds the window bit, a plain launch
-        /// toggles the mode, --notification keeps it.
+        /// toggles the mode.
         /// </summary>
         public static RunningMode CalculateNewRunningMode(RunningMode current, string[] args)
         {

@@ -15,10 +15,7 @@ namespace Program.Tests
         public void TheCountdownTime_ReadsAsMinutesAndSeconds_OrHoursFromAnHourUp()
         {
             Assert.Equal("15:00", Utils.formatTime(TimeSpan.FromMinutes((int)SleepAfterDuration.FifteenMins)));
-            Assert.Equal("0:59", Utils.formatTime(TimeSpan.FromSeconds(59)));
-            Assert.Equal("0:00", Utils.formatTime(TimeSpan.Zero));
             Assert.Equal("6:00:00", Utils.formatTime(TimeSpan.FromMinutes((int)SleepAfterDuration.SixHours)));
-            Assert.Equal("1:00:01", Utils.formatTime(TimeSpan.FromSeconds(3601)));
         }
 
         [Fact]

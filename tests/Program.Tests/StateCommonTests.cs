@@ -16,7 +16,8 @@ namespace Program.Tests
             Assert.Equal(RunningMode.StateOn, StateDefines.GetTypeFromArgs(new[] { "--restore" }));
             Assert.Equal(RunningMode.UserInterface, StateDefines.GetTypeFromArgs(new[] { "--prefs" }));
             Assert.Equal(RunningMode.UserInterface, StateDefines.GetTypeFromArgs(new[] { "--about" }));
-            Assert.Equal(RunningMode.None, StateDefines.GetTypeFromArgs(new[] { "--notification" }));
+            // The toast's button launching a tool that has ended turns the mode on, as the tool does.
+            Assert.Equal(RunningMode.StateOn, StateDefines.GetTypeFromArgs(new[] { "--notification" }));
         }
 
         [Fact]
@@ -25,7 +26,6 @@ namespace Program.Tests
             Assert.Equal(RunningMode.None, StateDefines.CalculateNewRunningMode(RunningMode.StateOn, new string[0]));
             Assert.Equal(RunningMode.StateOn | RunningMode.UserInterface, StateDefines.CalculateNewRunningMode(RunningMode.UserInterface, new string[0]));
             Assert.Equal(RunningMode.StateOn | RunningMode.UserInterface, StateDefines.CalculateNewRunningMode(RunningMode.StateOn, new[] { "--prefs" }));
-            Assert.Equal(RunningMode.StateOn, StateDefines.CalculateNewRunningMode(RunningMode.StateOn, new[] { "--notification" }));
         }
 
         [Fact]
