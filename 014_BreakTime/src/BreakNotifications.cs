@@ -39,7 +39,9 @@ public static class BreakNotifications
                     ActionButtonTitle = Properties.Strings.skipBreak,
                     OtherButtonTitle = Properties.Strings.snooze,
                 };
-                window.Clicked += onFullScreenClicked;
+                // The clicked window closes itself: only the others are closed by the answer.
+                window.Clicked += click => { _fullScreens.Remove(window); onFullScreenClicked(click); };
+                window.Closed += (s, e) => _fullScreens.Remove(window);
                 _fullScreens.Add(window);
                 window.Show();
             }
@@ -68,7 +70,8 @@ public static class BreakNotifications
             LogoImagePath = icon?.ToString(),
             IsCompleted = isCompleted,
         };
-        toast.Clicked += click => onToastClicked(toast, click);
+        // Answered once the click is over: the close button closes its toast itself after reporting.
+        toast.Clicked += click => toast.Dispatcher.BeginInvoke(new System.Action(() => onToastClicked(toast, click)));
         toast.Closed += (s, e) =>
         {
             if (_toast == toast)
@@ -99,7 +102,7 @@ public static class BreakNotifications
     {
         if (toast.IsCompleted || click == ClickType.Toast)
         {
-            if (click != ClickType.Toast)
+            if (click != ClickType.Toast && _toast == toast)
                 toast.forceClose();
             return;
         }

@@ -28,6 +28,7 @@ namespace SyreVex
         IPNCustomNotification _ipn;
         bool _loaded;
         bool _done;
+        bool _closing;
 
         public WebViewWindow()
         {
@@ -95,12 +96,14 @@ namespace SyreVex
             if (!string.IsNullOrEmpty(url))
                 IPNNotification.storeState(_ipn.Id, isButton ? IPNNotification.States.ActionButton : IPNNotification.States.Body);
             IPNManager.processNotificationClick(_ipn.Id, url, isButton);
-            Close();
+            if (!_closing)   // a window cannot be closed again while it closes
+                Close();
         }
 
         protected override void OnClosing(CancelEventArgs e)
         {
             base.OnClosing(e);
+            _closing = true;
             if (!_done && _ipn != null)
                 click(null, false);
         }

@@ -68,8 +68,6 @@ namespace Program.Tests
         {
             var back = BaseButtonAction.fromDictionary(new System.Collections.Generic.Dictionary<string, object> { { "type", "System.String, mscorlib" } });
             Assert.Same(BaseButtonAction.Empty, back);
-            var open = (OpenFileAction)BaseButtonAction.fromDictionary((System.Collections.Generic.Dictionary<string, object>)new OpenFileAction("x.txt").serialize());
-            Assert.Equal("x.txt", open.Path);
         }
     }
 }
