@@ -41,7 +41,7 @@ namespace RecordCommon
                 _audioDevicesCount = audioEndpoint.isMixed ? 2 : 1;
             }
 
-            var folder = FolderPrefs.getFolderPath();
+            var folder = FolderPrefs.getFolderPath() ?? FolderPreferences.resolve(FolderPrefs.DefaultFolder, null);
 
             FinalFilePath = Path.Combine(folder, ShortFileName + DefaultResultExtension);
             int idx = 1;

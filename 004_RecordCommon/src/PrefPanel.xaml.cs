@@ -12,6 +12,7 @@ namespace RecordCommon
         public PrefPanel()
         {
             InitializeComponent();
+            saveComboPanel.Preferences = RecordApplication.FolderPrefs;
             saveComboPanel.prepareComboBox();
         }
 

@@ -119,7 +119,7 @@ namespace DownloadVideo
 
         internal static string getDefaultDownloadPath()
         {
-            return FolderPrefs.getFolderPath(FolderCheckAction.FullOrMinimal);
+            return FolderPrefs.getFolderPath(FolderCheckAction.FullOrMinimal) ?? FolderPreferences.resolve(FolderPrefs.DefaultFolder, null);
         }
 
         private void Downloads_DownloadAdded(MediaGrabber obj)
@@ -494,6 +494,8 @@ namespace DownloadVideo
             CEP.log(CEP.ACTION_LAUNCH, new CEPDictionary() { { "Type", _launchType } });
 
             _lastArguments = args;
+            startWaitForExitHandlers(WaitHandlersType.exit);
+            startWaitForExitHandlers(WaitHandlersType.turnOff);
             // Run blocks until shutdown, so the quit event is logged only after the app has
             // stopped.
             Run(wnd);

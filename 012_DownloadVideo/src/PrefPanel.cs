@@ -13,7 +13,7 @@ namespace DownloadVideo
     {
         public PrefPanel()
         {
-            var folder = new SaveComboPanel();
+            var folder = new SaveComboPanel { Preferences = App.FolderPrefs };
             folder.prepareComboBox();
             var subtitles = new CheckBox { Content = Strings.downloadSubtitles, Margin = new Thickness(0, 10, 0, 0) };
             subtitles.SetBinding(CheckBox.IsCheckedProperty, new Binding("DownloadSubtitles") { Source = App.Prefs });

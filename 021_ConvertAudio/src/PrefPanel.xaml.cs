@@ -6,7 +6,8 @@ namespace ConvertAudio {
 	public partial class PrefPanel : ToolPrefsPanel {
 		public PrefPanel() {
 			InitializeComponent();
-			saveComboPanel?.prepareComboBox();
+			saveComboPanel.Preferences = ConvertAudioPrefs.FolderPrefs;
+			saveComboPanel.prepareComboBox();
 		}
 
 		/// <summary>

@@ -9,8 +9,8 @@ namespace ConvertCommon
         {
             DestPath = destPath;
             // With no destination path the location is forced to Empty, so a folder choice never
-            // stands without a path.
-            Location = DestPath != null ? location : KnownFolders.Empty;
+            // stands without a path; "same as source" needs none.
+            Location = DestPath != null || location == KnownFolders.SameAsSource ? location : KnownFolders.Empty;
         }
 
         public ConvertParams(KnownFolders location, AudioOutputContainer container, string destPath) : 

@@ -82,6 +82,8 @@ namespace ToolboxCommon
             return new FolderPreferences(folders, toolName);
         }
 
+        internal PreferencesOutputFolders Kind => _folders;
+
         /// <summary>The default when the user has chosen nothing.</summary>
         public KnownFolders DefaultFolder
         {

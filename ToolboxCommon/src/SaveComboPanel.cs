@@ -43,6 +43,8 @@ namespace ToolboxCommon
                 addEntry(folder, null, folder == KnownFolders.SameAsSource ? TS.sameAsSource : FolderPreferences.resolve(folder, null));
             if (current == KnownFolders.Custom && !string.IsNullOrEmpty(custom))
                 addEntry(KnownFolders.Custom, custom, custom);
+            if (Preferences.Kind.HasFlag(PreferencesOutputFolders.ConvertAudio))
+                addEntry(KnownFolders.iTunes, null, "iTunes");
             addEntry(KnownFolders.Empty, null, TS.chooseFolder);
             _combo.SelectedIndex = System.Math.Max(0, _entries.FindIndex(e => e.folder == current && (current != KnownFolders.Custom || e.path == custom)));
             _filling = false;

@@ -63,7 +63,7 @@ namespace Program.Tests
         }
 
         /// <summary>Adds and probes the file, and starts converting it once parsed, as the items do.</summary>
-        static (ConvertEngine, Run) convert(string file, AudioOutputContainer container, string outDir, Action<ConvertEngine> onProgress = null)
+        static (ConvertEngine, Run) convert(string file, AudioOutputContainer container, string outDir, Action<ConvertEngine> onProgress = null, KnownFolders location = KnownFolders.Custom)
         {
             var engine = new ConversionsManager().AddGrabber(file, (int)container, isVideo: false);
             var run = new Run();
@@ -71,7 +71,7 @@ namespace Program.Tests
             {
                 run.Parsed = state;
                 if (state == ConvertEngine.ConversionState.Parsed)
-                    e.Start(new ConvertAudioPrefParams(KnownFolders.Custom, e.AudioContainerFromExt, outDir));
+                    e.Start(new ConvertAudioPrefParams(location, e.AudioContainerFromExt, outDir));
             };
             engine.ConversionProgress += (e, percent, size) =>
             {
@@ -85,20 +85,22 @@ namespace Program.Tests
         }
 
         [Theory]
-        [InlineData(AudioOutputContainer.MP3, ".mp3", "mp3")]
-        [InlineData(AudioOutputContainer.OGG, ".ogg", "ogg")]
-        public void AWavIsProbedAndConvertedToTheChosenAudioFormat(AudioOutputContainer container, string ext, string format)
+        [InlineData(AudioOutputContainer.MP3, ".mp3", "mp3", KnownFolders.Custom)]
+        // Same as source, the first run's default: the folder preference gives no path.
+        [InlineData(AudioOutputContainer.OGG, ".ogg", "ogg", KnownFolders.SameAsSource)]
+        public void AWavIsProbedAndConvertedToTheChosenAudioFormat(AudioOutputContainer container, string ext, string format, KnownFolders location)
         {
-            string dir = newFolder(), outDir = newFolder();
+            string dir = newFolder();
+            string outDir = location == KnownFolders.SameAsSource ? null : newFolder();
             string wav = writeWav(dir, 1);
 
-            var (engine, run) = convert(wav, container, outDir);
+            var (engine, run) = convert(wav, container, outDir, location: location);
 
             Assert.True(run.Done.Wait(TimeSpan.FromSeconds(60)), "no end of conversion");
             Assert.Equal(ConvertEngine.ConversionState.Parsed, run.Parsed);
             Assert.Null(run.Failed);
             Assert.True(run.Completed);
-            Assert.Equal(Path.Combine(outDir, "tone" + ext), engine.DestVideoPath);
+            Assert.Equal(Path.Combine(outDir ?? dir, "tone" + ext), engine.DestVideoPath);
             Assert.True(File.Exists(engine.DestVideoPath));
             Assert.Equal(format, probeFormat(engine.DestVideoPath));
             Assert.Equal(ConvertEngine.ConversionState.Converted, engine._state);
