@@ -97,8 +97,6 @@ namespace RecordCommon
             }
             Type = GetStateToolTypeFromArgs(args);
             KeepPartsFiles = args.Contains(KEEP_FILES_ARG);
-            startWaitForExitHandlers(WaitHandlersType.Exit);
-            startWaitForExitHandlers(WaitHandlersType.TurnOff);
 
             Run();
             sendActiveState(false);

@@ -494,8 +494,6 @@ namespace DownloadVideo
             CEP.log(CEP.ACTION_LAUNCH, new CEPDictionary() { { "Type", _launchType } });
 
             _lastArguments = args;
-            startWaitForExitHandlers(WaitHandlersType.exit);
-            startWaitForExitHandlers(WaitHandlersType.turnOff);
             // Run blocks until shutdown, so the quit event is logged only after the app has
             // stopped.
             Run(wnd);

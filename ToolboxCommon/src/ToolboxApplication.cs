@@ -45,6 +45,8 @@ namespace ToolboxCommon
         {
             base.OnStartup(e);
             _licenseWatcher = LicenseManager.watch(() => Dispatcher.BeginInvoke(new Action(performOnLicenseExpiredAction)));
+            startWaitForExitHandlers(WaitHandlersType.Exit);
+            startWaitForExitHandlers(WaitHandlersType.TurnOff);
         }
 
         protected override void OnExit(ExitEventArgs e)
@@ -65,14 +67,17 @@ namespace ToolboxCommon
         /// <summary>The name of the event that the toolbox sets to send this request to the running tool.</summary>
         public static string getWaitHandleName(WaitHandlersType type) => $"Local\\Toolbox-{Utils.getCurrentToolName()}-{type}";
 
-        /// <summary>Waits in the background for the toolbox's request and runs its handler on the UI thread.</summary>
+        /// <summary>
+        /// Waits in the background for the toolbox's next request and runs its handler on the UI
+        /// thread. Both are waited for from the start; a handler that refuses the request waits again.
+        /// </summary>
         public void startWaitForExitHandlers(WaitHandlersType type)
         {
             var handle = new EventWaitHandle(false, EventResetMode.AutoReset, getWaitHandleName(type));
             Action handler = type == WaitHandlersType.Exit ? onExitEvent : onTurnOffEvent;
             var waiter = new Thread(() =>
             {
-                while (handle.WaitOne())
+                if (handle.WaitOne())
                     Dispatcher.BeginInvoke(handler);
             }) { IsBackground = true, Name = getWaitHandleName(type) };
             waiter.Start();
