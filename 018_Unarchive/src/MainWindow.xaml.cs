@@ -203,14 +203,19 @@ namespace Unarchive
 
 				var panel = getPanel<ArchiveCommon.ProgressPanel>(PanelTypes.progressTab);
 				panel.MoveToCompleted(archiver);
-				var completedList = App.Prefs.CompletedItemsList;
-				completedList.Add(new ArchiveCommon.CompletedItem
+				// A cancelled job has left the list and the history (cancelArchiving) before its end
+				// arrives, so it is not written back.
+				if (args.Status != ArchiveCommon.SevenZWrapper.FinishStatus.Cancelled)
 				{
-					name = archiver.SourceName,
-					statusString = args.getStatusText(archiver.TargetPath, stringsKeeper),
-					fullResultPath = archiver.TargetPath,
-				});
-				App.Prefs.CompletedItemsList = completedList;
+					var completedList = App.Prefs.CompletedItemsList;
+					completedList.Add(new ArchiveCommon.CompletedItem
+					{
+						name = archiver.SourceName,
+						statusString = args.getStatusText(archiver.TargetPath, stringsKeeper),
+						fullResultPath = archiver.TargetPath,
+					});
+					App.Prefs.CompletedItemsList = completedList;
+				}
 
 				// opened from cmd or from agent, now there's nothing else to do
 				if (CanShutdown() && !wasToolOpened && !_wasActivated)

@@ -45,6 +45,9 @@ namespace ToolboxCommon
         {
             base.OnStartup(e);
             _licenseWatcher = LicenseManager.watch(() => Dispatcher.BeginInvoke(new Action(performOnLicenseExpiredAction)));
+            // The toolbox's exit and turn-off requests reach onExitEvent and onTurnOffEvent from the start.
+            startWaitForExitHandlers(WaitHandlersType.Exit);
+            startWaitForExitHandlers(WaitHandlersType.TurnOff);
         }
 
         protected override void OnExit(ExitEventArgs e)

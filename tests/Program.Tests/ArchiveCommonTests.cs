@@ -151,16 +151,29 @@ namespace Program.Tests
         }
 
         [Fact]
-        public void History_IsKeptAsBytesAndReadBack()
+        public void UnarchiveHistory_IsKeptBetweenRuns()
         {
-            var items = new List<CompletedItem> { new CompletedItem { name = "a.zip", statusString = "Completed", fullResultPath = @"C:\a" } };
-            byte[] stored = BinarySerializer<CompletedItem>.DeSerialize(items);
+            string stored = Path.Combine(ToolPreferences.PreferencesFolder, "Unarchive.xml");
+            if (File.Exists(stored))
+                File.Delete(stored);
+            try
+            {
+                Assert.Empty(new Unarchive.UnarchivePreferences().CompletedItemsList);
 
-            var read = BinarySerializer<CompletedItem>.Serialize(stored);
+                var prefs = new Unarchive.UnarchivePreferences();
+                prefs.CompletedItemsList = new List<CompletedItem> { new CompletedItem { name = "a.zip", statusString = "Completed", fullResultPath = @"C:\a" } };
+                // WPF writes a changed preference at once; Mono's WindowsBase does not tell, so it is written here.
+                prefs.save(Unarchive.UnarchivePreferences.completedItemsProp);
 
-            Assert.Equal("a.zip", read.Single().name);
-            Assert.Equal(@"C:\a", read.Single().fullResultPath);
-            Assert.Empty(BinarySerializer<CompletedItem>.Serialize(null));
+                var read = new Unarchive.UnarchivePreferences().CompletedItemsList;
+                Assert.Equal("a.zip", read.Single().name);
+                Assert.Equal(@"C:\a", read.Single().fullResultPath);
+            }
+            finally
+            {
+                if (File.Exists(stored))
+                    File.Delete(stored);
+            }
         }
 
         [Fact]
