@@ -75,10 +75,10 @@ namespace Program.Tests
             string dir = tempDir();
             try
             {
-                // Each program writes its process id: ids are handed out in the order processes start.
+                // Each program writes its process id (whole, by a rename): ids are handed out in the order processes start.
                 string first = Path.Combine(dir, "first.sh"), second = Path.Combine(dir, "second.sh"), missing = Path.Combine(dir, "missing.txt");
                 foreach (string script in new[] { first, second })
-                    File.WriteAllText(script, "#!/bin/sh\necho $$ > \"$0.pid\"\n");
+                    File.WriteAllText(script, "#!/bin/sh\necho $$ > \"$0.tmp\" && mv \"$0.tmp\" \"$0.pid\"\n");
                 Process.Start("chmod", "+x \"" + first + "\" \"" + second + "\"").WaitForExit();
 
                 App.Prefs.launchFiles = new List<LaunchFile> { item(2, second, LaunchType.File), item(1, missing, LaunchType.File), item(0, first, LaunchType.File) };
