@@ -161,7 +161,8 @@ namespace Program.Tests
         public void CancelStopsARunningConversion()
         {
             string dir = newFolder(), outDir = newFolder();
-            string wav = writeWav(dir, 1800);
+            // Two hours of sound: ffmpeg takes seconds over it, so the cancel reaches it while it runs.
+            string wav = writeWav(dir, 7200);
             int cancelled = 0;
 
             var (engine, run) = convert(wav, AudioOutputContainer.MP3, outDir,

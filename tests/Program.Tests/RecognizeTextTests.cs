@@ -95,9 +95,12 @@ namespace Program.Tests
         {
             var recognizer = new Recognizer(new LanguageDownloader(RecognizeLanguage.English, false));
             string text = null;
-            int lastProgress = -1;
+            // WebClient raises its progress events from the thread pool here (no dispatcher), so they
+            // may arrive out of order and after the download's end: the highest one is what counts.
+            int maxProgress = -1;
+            var gate = new object();
             var done = new ManualResetEventSlim();
-            recognizer.OnDownloadChanged += (percent, language) => lastProgress = percent;
+            recognizer.OnDownloadChanged += (percent, language) => { lock (gate) maxProgress = Math.Max(maxProgress, percent); };
             recognizer.OnTextExtracted += t => { text = t; done.Set(); };
 
             recognizer.GetText(drawWord("TOOLBOX"));
@@ -105,7 +108,9 @@ namespace Program.Tests
             Assert.True(done.Wait(TimeSpan.FromSeconds(90)), "no text was extracted");
             Assert.Equal("GET http://download.toolbox.example/toolbox-win/text_recognition/eng.traineddata HTTP/1.1", _requested);
             Assert.Equal(_data.Length, new FileInfo(_target).Length);
-            Assert.Equal(100, lastProgress);
+            SpinWait.SpinUntil(() => { lock (gate) return maxProgress == 100; }, TimeSpan.FromSeconds(5));
+            lock (gate)
+                Assert.Equal(100, maxProgress);
             Assert.Contains("TOOLBOX", text);
         }
 
