@@ -852,6 +852,9 @@ namespace ResizeImages
 				_resizeWorker.ResizeCompleted += Rw_OnConversionCompleted;
 				_resizeWorker.ProgressChanged += p => Dispatcher.BeginInvoke(new Action(() => PercentValue = string.Format(Strings.processingMsg, Percent = p)));
 
+				// The run's folder goes into the output folder; null is next to the first source (SameAsSource).
+				ResizeEngine.ConvertBaseFolder = App.FolderPrefs.getFolderPath(FolderCheckAction.CreateIfNeeded)
+					?? Path.GetDirectoryName(filesList.Items.OfType<SingleImageItem>().First().ItemPath);
 				_resizeWorker.Start();
 
 				ResizeEngine.ResetCurrentConvertFolder();

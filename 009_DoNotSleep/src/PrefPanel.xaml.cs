@@ -24,6 +24,9 @@ namespace DoNotSleep
 
         private void doNotSleepDuration_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
+            // The binding's first selection, while the panel is made, is not the user's.
+            if (!IsLoaded)
+                return;
             Utils.execInDispatcher(() =>
             {
                 this.cmbDescription.Visibility = App.Prefs.DoNotSleepDuration == StateCommon.DurationOption.Until_the_end_of_the_day ? System.Windows.Visibility.Visible : Visibility.Collapsed;

@@ -75,7 +75,7 @@ namespace TakePhoto
         /// </summary>
         public void InitializeComponent()
         {
-            Resources.MergedDictionaries.Add( new ResourceDictionary { Source = new Uri( "/TakePhoto;component/src/Resources.xaml", UriKind.Relative ) } );
+            Resources.MergedDictionaries.Add( new ResourceDictionary { Source = new Uri( "/TakePhoto;component/Resources.xaml", UriKind.Relative ) } );
         }
 
         private enum States

@@ -24,7 +24,8 @@ namespace DownloadVideo
         public MainWindow(PanelTypes panel) : base(panel)
         {
             Closing += onClosing;
-            resumePendingDownloads();
+            // Resuming reaches App.MainWnd, which is stored once this constructor has returned.
+            Loaded += (s, e) => resumePendingDownloads();
         }
 
         protected override void preparePanels(ToolPanelCollection panels)

@@ -201,13 +201,14 @@ public static class Scheduler
     static void pauseForWorkHours()
     {
         switchOffWorkTracking();
+        // The event's handlers read when work resumes.
+        startNextWorkSchedule();
         if (!_outsideHours)
         {
             _outsideHours = true;
             Logging.PTLog("Work hours finished");
             OnWorkHoursFinished?.Invoke();
         }
-        startNextWorkSchedule();
     }
 
     /// <summary>The local time is on a work day, from the start up to the end of the work hours.</summary>

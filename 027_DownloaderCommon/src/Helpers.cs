@@ -42,7 +42,8 @@ namespace DownloaderCommon
                 if (process.ExitCode != 0)
                 {
                     Logging.LOG("The extractor failed for " + url + ": " + error);
-                    return error.IndexOf("Unable to download", StringComparison.OrdinalIgnoreCase) >= 0
+                    // An HTTP error is the server's answer (a missing page), not a lost connection.
+                    return error.IndexOf("Unable to download", StringComparison.OrdinalIgnoreCase) >= 0 && error.IndexOf("HTTP Error", StringComparison.OrdinalIgnoreCase) < 0
                         || error.IndexOf("urlopen error", StringComparison.OrdinalIgnoreCase) >= 0
                         ? DownloadState.ConnectionFailed : DownloadState.AnalyzingFailed;
                 }

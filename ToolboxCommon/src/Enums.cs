@@ -73,8 +73,9 @@ namespace ToolboxCommon
         PreferenceType = Preferences,
 
         RunByAutoState = 3,
-        ACTIVATOR = 4,
-        MODIFIER = 5,
+        /// <summary>EnergySaver's names for its About and Preferences launches.</summary>
+        ACTIVATOR = About,
+        MODIFIER = Preferences,
     }
 
     /// <summary>

@@ -32,7 +32,7 @@ namespace Program.Tests
             Scheduler.OnWorkDurationOver += _over = () => _events.Add("due");
             Scheduler.OnUserIdleEqualToBreakDuration += _idle = () => _events.Add("idle");
             Scheduler.OnReActivateUser += _back = () => _events.Add("back");
-            Scheduler.OnWorkHoursFinished += _finished = () => _events.Add("hours finished");
+            Scheduler.OnWorkHoursFinished += _finished = () => _events.Add("hours finished, resumes " + Scheduler.NextScheduleStart?.ToLocalTime().ToString("MM-dd HH:mm"));
             Scheduler.OnWorkHoursResumed += _resumed = () => _events.Add("hours resumed");
             Scheduler.OnBreakFinished += _breakFinished = () => _events.Add("break over");
             Scheduler.OnRestartWorkTimer += _restart = d => _events.Add("work until " + d.Value.ToLocalTime().ToString("HH:mm"));
@@ -113,7 +113,7 @@ namespace Program.Tests
 
             at(18, 0);
             Scheduler.tick();
-            Assert.Equal(new[] { "hours finished" }, _events);
+            Assert.Equal(new[] { "hours finished, resumes 12-15 09:00" }, _events);
             Assert.Equal(new DateTime(2026, 12, 15, 9, 0, 0), Scheduler.NextScheduleStart.Value.ToLocalTime());
 
             at(8, 59, 0, 15);
@@ -138,7 +138,7 @@ namespace Program.Tests
             _prefs.WorkDays = SelectedDaysInWeek.Weekdays;
             at(7, 0);
             Scheduler.startWorkTracking();
-            Assert.Equal(new[] { "hours finished" }, _events);
+            Assert.Equal(new[] { "hours finished, resumes 12-14 09:00" }, _events);
             Assert.True(Scheduler.IsOutsideSchedule);
         }
 

@@ -146,6 +146,42 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void ASavedPendingDownload_IsResumedAtTheNextStart_AsDownloadVideosWindowDoes()
+        {
+            string source = makeMedia("clip.mp4", "-f lavfi -i testsrc=d=1:s=160x120 -c:v mpeg4 -an");
+            string stored = Path.Combine(ToolboxCommon.ToolPreferences.PreferencesFolder, "DownloadVideo.xml");
+            File.Delete(stored);
+            try
+            {
+                var prefs = new DownloadVideo.DownloadVideoPrefs();
+                prefs.PendingDownloads.Add(new DownloadFile { ID = "1", Url = _baseUrl + "clip.mp4", Title = "clip", IsVideo = true });
+                prefs.SavePendingDownloads();
+                // WPF writes a changed preference at once; Mono's WindowsBase does not tell, so it is written here.
+                prefs.save(DownloadVideo.DownloadVideoPrefs.PendingDataProp);
+
+                // MainWindow.resumePendingDownloads, once the window is loaded
+                var manager = new GrabbersManager();
+                var result = watch(manager);
+                MediaGrabber added = null;
+                manager.DownloadAdded += g => added = g;
+                foreach (DownloadFile file in new DownloadVideo.DownloadVideoPrefs().PendingDownloads)
+                {
+                    manager.IsVideo = file.IsVideo;
+                    manager.resumeDownload(file, _output);
+                }
+
+                Assert.True(result.Done.Wait(TimeSpan.FromSeconds(120)), "the download never ended");
+                Assert.Null(result.Failure);
+                Assert.Equal("1", added.ID);
+                Assert.Equal(File.ReadAllBytes(source), File.ReadAllBytes(added.targetPath));
+            }
+            finally
+            {
+                File.Delete(stored);
+            }
+        }
+
+        [Fact]
         public void AudioOnly_IsDownloadedAndRemuxedForPlayers()
         {
             string source = makeMedia("song.m4a", "-f lavfi -i sine=d=1 -c:a aac");
@@ -219,16 +255,19 @@ namespace Program.Tests
             Assert.Equal(Path.Combine(_output, "clip.mp4"), grabber.targetPath);
         }
 
-        [Fact]
-        public void APageWithNoMedia_IsReportedFailed()
+        // A missing page is the server's answer (HTTP 404), not a lost connection to retry.
+        [Theory]
+        [InlineData("page.html")]
+        [InlineData("missing.html")]
+        public void APageWithNoMedia_OrNoPage_IsReportedFailed(string page)
         {
             File.WriteAllText(Path.Combine(_site, "page.html"), "<html><body>No media here</body></html>");
             var manager = new GrabbersManager { IsVideo = true };
             var result = watch(manager);
 
-            MediaGrabber grabber = manager.addDownload(_baseUrl + "page.html", _output);
+            MediaGrabber grabber = manager.addDownload(_baseUrl + page, _output);
 
-            Assert.True(result.Done.Wait(TimeSpan.FromSeconds(120)), "the failure was never reported");
+            Assert.True(result.Done.Wait(TimeSpan.FromSeconds(60)), "the failure was never reported");
             Assert.False(result.Completed);
             Assert.Equal(DownloaderCommon.Properties.Strings.videoNotFound, result.Failure.Message);
             Assert.Equal(DownloadState.AnalyzingFailed, grabber.State);

@@ -22,7 +22,7 @@ namespace Program.Tests
         public ResizeImagesTests()
         {
             Directory.CreateDirectory(_dir);
-            ResizeEngine.ConvertBaseFolder = Path.Combine(_dir, "out");
+            ResizeEngine.ConvertBaseFolder = Path.Combine(_dir, "out");   // the output folder, as DropPanel sets it
             ResizeEngine.RemoveAllInputBitmaps();
             ResizeEngine.ResetCurrentConvertFolder();
         }
@@ -89,6 +89,7 @@ namespace Program.Tests
 
             var kept = resize(new Resize(true, ResizeImageFormat.JPEG, 100, 0, false, ResizingMode.ImageSize, 0));
             Assert.Equal(new[] { "tall.jpg", "wide.jpg" }, kept.Select(Path.GetFileName));
+            Assert.Equal(Path.Combine(_dir, "out", "Converted images"), Path.GetDirectoryName(kept[0]));
             Assert.Equal(new Size(100, 300), sizeOf(kept[0]));
             Assert.Equal(new Size(100, 50), sizeOf(kept[1]));
             Assert.Equal(ImageFormat.Jpeg.Guid, Image.FromFile(kept[1]).RawFormat.Guid);

@@ -112,7 +112,7 @@ namespace ResizeImages
 
 		#region output folder
 
-		/// <summary>Where each run's outputs go, one new folder per run.</summary>
+		/// <summary>Where each run's outputs go, one new "Converted images" folder per run.</summary>
 		public static string ConvertBaseFolder { get; set; } = Path.Combine(Path.GetTempPath(), "ResizeImages");
 
 		static string _currentFolder;
@@ -150,7 +150,7 @@ namespace ResizeImages
 
 		static string newFolder()
 		{
-			string folder = Path.Combine(ConvertBaseFolder, DateTime.Now.ToString("yyyyMMdd-HHmmss") + "-" + Guid.NewGuid().ToString("N").Substring(0, 6));
+			string folder = ToolboxCommon.FileUtils.createNonDuplicatedFilename(ConvertBaseFolder, Properties.Strings.convertedImgs);
 			Directory.CreateDirectory(folder);
 			return folder;
 		}

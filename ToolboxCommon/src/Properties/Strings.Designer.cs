@@ -194,5 +194,19 @@ namespace ToolboxCommon.Properties {
                 return ResourceManager.GetString("mediaFoundationMissing", resourceCulture);
             }
         }
+
+        /// <summary>Looks up "About".</summary>
+        public static string about {
+            get {
+                return ResourceManager.GetString("about", resourceCulture);
+            }
+        }
+
+        /// <summary>Looks up "Preferences".</summary>
+        public static string preferences {
+            get {
+                return ResourceManager.GetString("preferences", resourceCulture);
+            }
+        }
     }
 }
