@@ -913,9 +913,8 @@ namespace ResizeImages
 				// > this needs to be done because Explorer opens up to the folder where images were first opened.
 				if (convertedImagesFolder.EnumerateFiles().Count() == 1)
 				{
-					// null is "next to the source" (SameAsSource).
-					var userFilesLocation = App.FolderPrefs.getFolderPath(FolderCheckAction.OpenLastFolder)
-						?? Path.GetDirectoryName(filesList.Items.OfType<SingleImageItem>().First().ItemPath);
+					// The run's folder was made in the output folder (or next to the source).
+					var userFilesLocation = convertedImagesFolder.Parent.FullName;
 					var filename = firstConvertedImage.Name;
 
 					// A single result is copied under a free name into the user's last folder,
