@@ -845,6 +845,9 @@ namespace ResizeImages
 				dictionary.Add("ResizeMode", resizingMode);
 				CEP.log(cepLogStatus, dictionary);
 
+				// Set before the worker, which takes the run's folder when made: the output folder; null is next to the first source (SameAsSource).
+				ResizeEngine.ConvertBaseFolder = App.FolderPrefs.getFolderPath(FolderCheckAction.CreateIfNeeded)
+					?? Path.GetDirectoryName(filesList.Items.OfType<SingleImageItem>().First().ItemPath);
 				_resizeWorker = new Resize(App.Prefs.PreserveProportions, App.Prefs.ImgFormat, width, height, App.Prefs.KeepImageMetadata, resizingMode, this.GetSizeInKB());
 
 				_resizeWorker.OnConversionCancelled += Rw_OnConversionCancelled;
@@ -852,9 +855,6 @@ namespace ResizeImages
 				_resizeWorker.ResizeCompleted += Rw_OnConversionCompleted;
 				_resizeWorker.ProgressChanged += p => Dispatcher.BeginInvoke(new Action(() => PercentValue = string.Format(Strings.processingMsg, Percent = p)));
 
-				// The run's folder goes into the output folder; null is next to the first source (SameAsSource).
-				ResizeEngine.ConvertBaseFolder = App.FolderPrefs.getFolderPath(FolderCheckAction.CreateIfNeeded)
-					?? Path.GetDirectoryName(filesList.Items.OfType<SingleImageItem>().First().ItemPath);
 				_resizeWorker.Start();
 
 				ResizeEngine.ResetCurrentConvertFolder();
