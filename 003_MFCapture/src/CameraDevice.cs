@@ -91,6 +91,7 @@ namespace MFCapture
 		{
 			IntPtr callback = Marshal.GetIUnknownForObject(this);
 			_native.setCallback(callback);
+			Marshal.Release(callback);
 			_state = state;
 
 			// request frames

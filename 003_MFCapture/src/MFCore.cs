@@ -18,6 +18,7 @@ namespace MFCapture
 		{
 			IntPtr callback = Marshal.GetIUnknownForObject(this);
 			_native = CreateMFCore(callback);
+			Marshal.Release(callback);
 		}
 
 		~MFCore()

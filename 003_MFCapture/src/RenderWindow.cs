@@ -35,6 +35,12 @@ namespace MFCapture
 			if (sample == IntPtr.Zero)
 				return;
 
+			// the format may have become valid only after attachCamera
+			if (_bmp == null)
+				createBitmap();
+			if (_bmp == null)
+				return;
+
 			// copy frame into bitmap
 			CaptureFormat format = _camera.CurrentFormat;
 			try

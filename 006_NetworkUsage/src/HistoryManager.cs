@@ -37,7 +37,8 @@ namespace NetworkUsage {
       if (res.Count == 0) { // just for safety
         var newDt = new DateTime(dt.Year, dt.Month, dt.Day, 0, 0, 0, 0, DateTimeKind.Local);
         res.Add(DataEntriesList.createNew(newDt));
-        saveEntriesToFile(fileName, res);
+        if (!File.Exists(fileName)) // an unreadable month file keeps its history
+          saveEntriesToFile(fileName, res);
       }
 
       return res;

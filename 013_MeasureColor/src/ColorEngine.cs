@@ -128,7 +128,7 @@ namespace MeasureColor
             if (hue < 0.0f)
                 hue += 360.0f;
 
-            return new HSL((int)Math.Round(hue, 0), (byte)Math.Round(saturation * 100, 0), (byte)Math.Round(luminosity * 100, 0));
+            return new HSL((int)Math.Round(hue, 0) % 360, (byte)Math.Round(saturation * 100, 0), (byte)Math.Round(luminosity * 100, 0));
         }
     }
 

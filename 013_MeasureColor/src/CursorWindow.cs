@@ -94,7 +94,7 @@ namespace MeasureColor
             {
                 WNDCLASSEX cls = new WNDCLASSEX();
                 cls.cbSize = Marshal.SizeOf<WNDCLASSEX>();
-                cls.hInstance = Process.GetCurrentProcess().Handle;
+                cls.hInstance = Process.GetCurrentProcess().MainModule.BaseAddress; // as in GetModuleHandle(NULL)
                 return cls;
             }
         }
@@ -155,7 +155,7 @@ namespace MeasureColor
                     Win32Api.WS_EX_TOOLWINDOW | Win32Api.WS_EX_TRANSPARENT,
                     WndClassAtom, "", Win32Api.WS_POPUP,
                     center.x - WND_SIZE / 2, center.y - WND_SIZE / 2, WND_SIZE, WND_SIZE,
-                    IntPtr.Zero, IntPtr.Zero, Process.GetCurrentProcess().Handle, IntPtr.Zero);
+                    IntPtr.Zero, IntPtr.Zero, _wndClass.hInstance, IntPtr.Zero);
                 Win32Api.ShowWindow(_handle, Win32Api.SW_SHOW);
             }
         }

@@ -232,6 +232,7 @@ namespace PresentationMode
 		void TurnOff()
 		{
 			Logging.PTLog("Turning off Presentation Mode...");
+			_notificationTimer?.Stop();
 			sendState(false);
 			PresModeMainLogic(false);
 			StateEnabled = false;
@@ -449,7 +450,7 @@ namespace PresentationMode
 			_notificationTimer = new DispatcherTimer();
 			_notificationTimer.Interval = TimeSpan.FromSeconds(4);
 			_notificationTimer.Tick += (s, e) => {
-				_notificationTimer.Stop();
+				((DispatcherTimer)s).Stop();
 				PresModeMainLogic(true);
 				tryShutdown();
 			};

@@ -73,6 +73,28 @@ namespace Program.Tests
             }
         }
 
+        [Fact]
+        public void AnUnreadableMonthFile_IsNotOverwrittenWhenItsEntriesAreAskedFor()
+        {
+            string root = Path.Combine(Path.GetTempPath(), "networkusage-" + Guid.NewGuid().ToString("N"));
+            string saved = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", root);
+            try
+            {
+                Directory.CreateDirectory(HistoryManager.DataFolderPath);
+                string month = Path.Combine(HistoryManager.DataFolderPath, "202603.json");
+                File.WriteAllText(month, "[{\"Id\":");
+                Assert.Single(HistoryManager.getEntriesForMonth(at(14, 0, 0, 0)));
+                Assert.Equal("[{\"Id\":", File.ReadAllText(month));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("XDG_DATA_HOME", saved);
+                if (Directory.Exists(root))
+                    Directory.Delete(root, true);
+            }
+        }
+
         [Theory]
         [InlineData(1023ul, "en-US", "1023 B")]
         [InlineData(1536ul, "en-US", "1.5 KB")]
