@@ -246,7 +246,7 @@ public partial class MainWindow : ToolMainWindow
         if (e.AllowedEffects == DragDropEffects.Link)
         {
             e.Effects = DragDropEffects.None;
-            Mouse.SetCursor(Cursors.None);
+            Mouse.SetCursor(Cursors.No);
         }
     }
 

@@ -43,7 +43,7 @@ public partial class App : ToolboxApplication, ISingleInstanceApp, IInitializabl
             _mainWnd = new (panelId);
             _mainWnd.ShowActivated = true;
             _mainWnd.Closed += mainWnd_Closed;
-            Activated += (s, e) => _wasToolOpened = true;
+            _mainWnd.Activated += (s, e) => _wasToolOpened = true;
         }
         else if (_mainWnd != null)
         {
@@ -166,7 +166,7 @@ public partial class App : ToolboxApplication, ISingleInstanceApp, IInitializabl
         {
             // The value after --locale and every argument starting with -- are dropped, so neither
             // is taken for a file.
-            var filesInArgs = args.Contains("--locale") ? SevenZWrapper.GetFilesFromArgs(args.Where(x => x != args[System.Array.IndexOf(args, "--locale") + 1])) : args;
+            var filesInArgs = args.Contains("--locale") && System.Array.IndexOf(args, "--locale") + 1 < args.Length ? SevenZWrapper.GetFilesFromArgs(args.Where(x => x != args[System.Array.IndexOf(args, "--locale") + 1])) : args;
             filesInArgs = SevenZWrapper.GetFilesFromArgs(filesInArgs.Where(x => !x.StartsWith("--")));
 
             if (filesInArgs.Length == 0)

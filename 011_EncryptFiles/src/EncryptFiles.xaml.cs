@@ -182,9 +182,10 @@ namespace EncryptFiles
 
         private void onDrop(object sender, DragEventArgs e)
         {
-            // Drops are refused while a job runs.
+            // Drops are refused while a job runs; the drag animation still stops.
             if (_mainPanel.CurrentlyInProgress)
             {
+                onDragLeave(sender, e);
                 MsgBox.showModal(Strings.errProcessInProgress, Strings.toolName, MsgBoxButton.cancel, MsgBoxImage.warning);
                 return;
             }
@@ -221,11 +222,11 @@ namespace EncryptFiles
 
         private void onDragOver(object sender, DragEventArgs e)
         {
-            // Link-only drags are rejected and the cursor is hidden.
+            // Link-only drags are rejected with the not-allowed cursor.
             if (e.AllowedEffects == DragDropEffects.Link)
             {
                 e.Effects = DragDropEffects.None;
-                Mouse.SetCursor(Cursors.None); // <-- Sets the mouse cursor to None
+                Mouse.SetCursor(Cursors.No);
             }
         }
 
@@ -236,6 +237,13 @@ namespace EncryptFiles
                 // Ctrl+V with files on the clipboard is handled like a drop.
                 if (e.Key == Key.V && Clipboard.ContainsFileDropList())
                 {
+                    // Like a drop, a paste is refused while a job runs.
+                    if (_mainPanel.CurrentlyInProgress)
+                    {
+                        MsgBox.showModal(Strings.errProcessInProgress, Strings.toolName, MsgBoxButton.cancel, MsgBoxImage.warning);
+                        return;
+                    }
+
                     // handle paste
                     string[] droppedPath = (string[])Clipboard.GetData(DataFormats.FileDrop);
                     if (determineIfEncryptOrDecryptMode(droppedPath))

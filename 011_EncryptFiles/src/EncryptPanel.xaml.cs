@@ -76,7 +76,7 @@ namespace EncryptFiles
 
 						if (insertAtIdx < 0)
 						{
-							insertAtIdx = 0;
+							insertAtIdx = _items.Count(x => x.IsDirectory);
 						}
 					}
 					else

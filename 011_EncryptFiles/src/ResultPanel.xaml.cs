@@ -120,9 +120,8 @@ namespace EncryptFiles
 			if (attr.HasFlag(FileAttributes.Directory))
 			{
 				DirectoryInfo dir	= new DirectoryInfo(FileOrFolderPath);
-				// Only files directly in the folder are summed. A folder holding two 1 KB files
-				// and a subfolder with 5 KB reports 2 KB.
-				FileSizeString		= SizeNomination.makeString(dir.EnumerateFiles().Sum(file => file.Length));
+				// Every file in the folder and its subfolders is summed.
+				FileSizeString		= SizeNomination.makeString(dir.EnumerateFiles("*", SearchOption.AllDirectories).Sum(file => file.Length));
 				// From here on the property holds only the name, not a usable path.
 				FileOrFolderPath	= dir.Name;
 			}

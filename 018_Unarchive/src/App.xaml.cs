@@ -56,7 +56,7 @@ namespace Unarchive
                 _mainWnd.Closed += mainWnd_Closed;
                 // Activation marks that the user has actually seen the tool. Later launches then
                 // open restored instead of minimized.
-                this.Activated += (s, e) =>
+                _mainWnd.Activated += (s, e) =>
                 {
                     _wasToolOpened = true;
                 };

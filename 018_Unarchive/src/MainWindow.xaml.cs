@@ -270,6 +270,7 @@ namespace Unarchive
 		{
 			var fp = new Microsoft.Win32.OpenFileDialog();
 			fp.AddExtension = true;
+			fp.Multiselect = true;
 			fp.DefaultExt = ".zip";
 			// also some files cannot be open on windows, but can unarchived by 7z
 			fp.Filter = "Archive files|*.7z;*.apm;*.ar;*.a;*.deb;*.lib;*.arj;*.bz2;*.bzip2;*.tbz2;*.tbz;*.cab;*.hxs;*.hxi;*.hxr;*.hxq;*.hxw;*.lit;*.cpio;*.cramfs;*.dmg;*.elfv;*.ext;*.ext2;*.ext3;*.ext4;*.img;*.fat;*.img;*.gz;*.gzip;*.tgz;*.tpz;*.gpt;*.mbr;*.hfs;*.hfsx;*.ihex;*.iso;*.img;*.lzh;*.lha;*.lzma;*.lzma86;*.macho;*.mbr;*.mslz;*.mub;*.nsis;*.ntfs;*.img;*.sys;*.te;*.pmd;*.qcow;*.qcow2;*.qcow2c;*.rar;*.r00;*.rar;*.r00;*.rpm;*.001;*.squashfs;*.swf;*.swf;*.tar;*.ova;*.udf;*.iso;*.img;*.scap;*.uefif;*.vdi;*.vhd;*.vmdk;*.wim;*.swm;*.esd;*.xar;*.pkg;*.xz;*.txz;*.z;*.taz;*.zip;*.zipx;*.xpi;*.odt;*.ods";
@@ -491,6 +492,8 @@ namespace Unarchive
 		{
 			var list = new List<ArchiveCommon.SevenZWrapper>(passwordQuestions.ToArray());
 			list.Remove(archiverToRemove);
+			// ToArray lists the top first; reversed, the rebuilt stack keeps its order.
+			list.Reverse();
 			passwordQuestions = new Stack<ArchiveCommon.SevenZWrapper>(list);
 			
 			if (passwordQuestions.Count > 0)
@@ -533,7 +536,7 @@ namespace Unarchive
 			if (e.AllowedEffects == DragDropEffects.Link)
 			{
 				e.Effects = DragDropEffects.None;
-				Mouse.SetCursor(Cursors.None);
+				Mouse.SetCursor(Cursors.No);
 			}
 		}
 
