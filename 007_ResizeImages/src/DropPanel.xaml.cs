@@ -1170,10 +1170,11 @@ namespace ResizeImages
 					var item = (filesList.Items[0]) as SingleImageItem;
                     item.Style = (Style)FindResource("ListItemStyle");
 					int newWidth = 0;
-					if (!String.IsNullOrEmpty(_txtWidth.Text))
+					// Pasted text that is not a width (letters, or past int's range) clears both
+					// boxes like empty text.
+					if (Int32.TryParse(_txtWidth.Text, out newWidth))
 					{
-						
-						newWidth = Convert.ToInt32(_txtWidth.Text);
+
 						// Passing 0 for height asks for the height that keeps this file's ratio at
 						// the typed width.
 						int newHeight = ResizeEngine.CalculateAspectRatioWidthHeight(item.ItemPath, newWidth, 0);
@@ -1223,10 +1224,9 @@ namespace ResizeImages
 				{
 					var item = (filesList.Items[0]) as SingleImageItem;
 					int newWidth = 0;
-					if (!String.IsNullOrEmpty(_txtHeight.Text))
+					if (Int32.TryParse(_txtHeight.Text, out newWidth))
 					{
 
-						newWidth = Convert.ToInt32(_txtHeight.Text);
 						// Called with width 0, so the result is the width that keeps the ratio at
 						// the typed height.
 						int newHeight = ResizeEngine.CalculateAspectRatioWidthHeight(item.ItemPath, 0, newWidth);

@@ -49,8 +49,8 @@ namespace ResizeImages
 			var nextPanel = getPanelIdByIndex(nextIdx);
 
 			// The size must be saved before returnToDefaultWindow changes Width and Height, or the
-			// compact size would be stored.
-			if (prevPanel == PanelIds.DropPanel)
+			// compact size would be stored; it is the user's only while the list is shown.
+			if (prevPanel == PanelIds.DropPanel && _dropPanel.HasChildren())
 			{
 				SaveWindowSize();
 			}				
@@ -266,7 +266,7 @@ namespace ResizeImages
 			if (e.AllowedEffects == DragDropEffects.Link)
 			{
 				e.Effects = DragDropEffects.None;
-				Mouse.SetCursor(Cursors.None);
+				Mouse.SetCursor(Cursors.No);
 			}
 		}
 

@@ -65,12 +65,12 @@ namespace BarcodeGenerator
         /// Handles both PreviewKeyDown and PreviewKeyUp. On key down, Text still holds the value
         /// from before the key, so the key-up pass renders the updated text. &amp;&amp; binds
         /// tighter than ||, so the grid is disabled either for Back/Delete on empty text or
-        /// whenever the length is at MaxLength.
+        /// when the text is past MaxLength (0 is no limit); text at MaxLength is rendered.
         /// </summary>
         private void onTxtToEncodeKeyDown(object sender, KeyEventArgs e)
         {
             if ((e.Key == Key.Back || e.Key == Key.Delete) && string.IsNullOrEmpty(_txtToEncode.Text) ||
-                _txtToEncode.Text.Length >= _txtToEncode.MaxLength)
+                _txtToEncode.MaxLength > 0 && _txtToEncode.Text.Length > _txtToEncode.MaxLength)
             {
                 btnGrid.IsEnabled = false;
                 return;

@@ -162,7 +162,7 @@ namespace Launch
 				AddLinkToPanelAndSave(txt);
 				droplist.LaunchGrid.Visibility = Visibility.Visible;
 				droplist.FilesPanel.Visibility = Visibility.Visible;
-                dropFileCanvas.EnableDisableDropGridUI(true);
+                dropFileCanvas.EnableDisableDropGridUI(false);
 
                 return true;
 			}
@@ -174,7 +174,7 @@ namespace Launch
                 AddFilesToPanelAndSave(droppedfiles);
                 droplist.LaunchGrid.Visibility = Visibility.Visible;
 				droplist.FilesPanel.Visibility = Visibility.Visible;
-                dropFileCanvas.EnableDisableDropGridUI(true);
+                dropFileCanvas.EnableDisableDropGridUI(false);
 
                 return true;
 			}

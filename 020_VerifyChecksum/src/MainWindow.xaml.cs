@@ -124,7 +124,7 @@ namespace VerifyChecksum {
         private void MainWindow_DragOver(object sender, DragEventArgs e) {
             if (e.AllowedEffects == DragDropEffects.Link) {
                 e.Effects = DragDropEffects.None;
-                Mouse.SetCursor(Cursors.None);
+                Mouse.SetCursor(Cursors.No);
             }
         }
 
@@ -173,9 +173,12 @@ namespace VerifyChecksum {
             verifyPanel.dropFileCanvas.hideActionBtn();
 
             // The running worker is cancelled before the field is replaced, because afterwards
-            // nothing holds a reference that could cancel it.
-            if (HasActiveCalculation)
+            // nothing holds a reference that could cancel it. It no longer counts as active, and
+            // its late events are ignored once a newer calculation runs.
+            if (HasActiveCalculation) {
                 hashWorker.cancel();
+                HasActiveCalculation = false;
+            }
 
             hashWorker = new HashAlgorithms(fileName);
 
@@ -197,8 +200,8 @@ namespace VerifyChecksum {
             hashWorker.CalculationCanceled += OnCalculationCanceled;
 
             verifyPanel.prepareUIForCalculations(fileName);
-            // Set before start so the quit prompt covers the whole run. Each completion handler
-            // clears it on the dispatcher.
+            // Set before start so the quit prompt covers the whole run. This worker's completion
+            // handlers clear it on the dispatcher.
             HasActiveCalculation = true;
 
             hashWorker.start();
@@ -215,8 +218,10 @@ namespace VerifyChecksum {
 
         void OnCalculationFailed(HashAlgorithms ve) {
             // Worker events arrive from the background calculation, so UI work is marshalled to
-            // the dispatcher.
+            // the dispatcher. A replaced worker's event is dropped while a newer one runs.
             Utils.execInDispatcher(() => {
+                if (ve != hashWorker && HasActiveCalculation)
+                    return;
                 MsgBox.showModal(
                     String.Format(MS.errCorruptedFile, ve.FilePath),
                     MS.toolName,
@@ -236,6 +241,8 @@ namespace VerifyChecksum {
 
         void OnCalculationCompleted(HashAlgorithms ve) {
             Utils.execInDispatcher(() => {
+                if (ve != hashWorker && HasActiveCalculation)
+                    return;
                 verifyPanel.setResult(ve.Result);
                 
                 CEP.log(CEP.ACTION_STOP, new CEPDictionary {
@@ -249,6 +256,10 @@ namespace VerifyChecksum {
 
         void OnCalculationCanceled() {
             Utils.execInDispatcher(() => {
+                // Only a replaced worker (or one stopped by closing) is cancelled, so while a
+                // calculation is active the cancel is a replaced worker's.
+                if (HasActiveCalculation)
+                    return;
                 // A cancel hides the progress and shows the copy button again, but leaves any
                 // shown result in place.
                 verifyPanel._progress.Visibility = Visibility.Hidden;

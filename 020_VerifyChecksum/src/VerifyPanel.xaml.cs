@@ -174,8 +174,8 @@ namespace VerifyChecksum
             }
 
             // No verdict is shown while either side is empty or while the result still shows the
-            // "no file yet" placeholder.
-            if((CalculatedHash != "") && (_compareString.Text != "") && (CalculatedHash != Properties.Strings.uploadedFileChecksum) && (_compareString.Text != Properties.Strings.compareTxt))
+            // "no file yet" placeholder or the progress text.
+            if((CalculatedHash != "") && (_compareString.Text != "") && (CalculatedHash != Properties.Strings.uploadedFileChecksum) && (CalculatedHash != Properties.Strings.progressString) && (_compareString.Text != Properties.Strings.compareTxt))
             {
                 // An exact, case-sensitive match is required. Computed hashes are lowercase, so an
                 // uppercase pasted value shows as a mismatch.
@@ -197,6 +197,8 @@ namespace VerifyChecksum
             }
             else
             {
+                // Without a verdict neither box keeps a verdict's colour.
+                _resultRect.BorderBrush = _compareRect.BorderBrush = LightGray;
                 _match.Visibility = Visibility.Hidden;
             }
 
