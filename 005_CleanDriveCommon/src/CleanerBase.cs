@@ -536,14 +536,17 @@ namespace CleanDriveCommon
                         }
                         catch {}
 
-                        // A file vetoed by canRemoveFile counts as a failure too. Its parent path
-                        // is then dropped from the recursive delete, but only when that parent is
-                        // one of the recorded top-level subdirectories; a deeper parent is not a
-                        // key there.
+                        // A file vetoed by canRemoveFile counts as a failure too. Every folder
+                        // above it is then dropped from the recursive delete, so the recorded
+                        // top-level subdirectory holding it stays, however deep the file sits.
                         if (!success)
                         {
-                            var dirListener = Path.GetDirectoryName(_files[i].Name).ToLower();
-                            _dirs.Remove(dirListener);                        
+                            var dirListener = Path.GetDirectoryName(_files[i].Name);
+                            while (!String.IsNullOrEmpty(dirListener))
+                            {
+                                _dirs.Remove(dirListener.ToLower());
+                                dirListener = Path.GetDirectoryName(dirListener);
+                            }
                         }
 
                         if (fileDelay.TotalMilliseconds < 10 && DateTime.Now < endTime)
@@ -573,8 +576,8 @@ namespace CleanDriveCommon
             }
 
             /// <summary>
-            /// Returning false keeps the file and, when its parent is a recorded top-level
-            /// subdirectory, that directory as well.
+            /// Returning false keeps the file and the recorded top-level subdirectory that holds
+            /// it.
             /// </summary>
             public virtual Boolean canRemoveFile(String file)
             {

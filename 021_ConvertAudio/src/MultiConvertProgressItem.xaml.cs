@@ -330,6 +330,7 @@ namespace ConvertAudio {
                 startInfo.UseShellExecute = true;
                 process.StartInfo = startInfo;
                 process.Start();
+                process.Dispose();
             }
         }
 
@@ -339,8 +340,7 @@ namespace ConvertAudio {
 
         /// <summary>
         /// With an error, only the title and text are set. Otherwise the buttons act on FinalPath.
-        /// With iTunes, the entry executable is relaunched with the path in quotes directly after
-        /// the flag.
+        /// With iTunes, the entry executable is relaunched with the flag and then the path in quotes.
         /// </summary>
         public void showNotification(String text = null, Exception error = null, bool iTunes = false) {
             Notification notification = new Notification(Properties.Strings.toolName, "pack://application:,,,/Images/appIcon.ico");
@@ -359,11 +359,11 @@ namespace ConvertAudio {
                     notification.InformativeText = ConvertCommon.Properties.Strings.notifyTextiTunes;
                     notification.ButtonAction = new ExecuteAction(
                       Path.GetFileName(Assembly.GetEntryAssembly().Location),
-                      "--notification-action\"" + MultiConversionsInfo.FinalPath + "\"");
+                      "--notification-action \"" + MultiConversionsInfo.FinalPath + "\"");
 
                     notification.ToastAction = new ExecuteAction(
                         Path.GetFileName(Assembly.GetEntryAssembly().Location),
-                        "--notification-toast\"" + MultiConversionsInfo.FinalPath + "\"");
+                        "--notification-toast \"" + MultiConversionsInfo.FinalPath + "\"");
 
                 } else {
                     notification.InformativeText = ConvertCommon.Properties.Strings.notifyText;

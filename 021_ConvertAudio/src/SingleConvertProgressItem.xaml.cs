@@ -161,8 +161,8 @@ namespace ConvertAudio {
 
 				if( iTunes ) {
 					n.InformativeText = ConvertCommon.Properties.Strings.notifyTextiTunes;
-					n.ButtonAction = new ExecuteAction( Path.GetFileName( Assembly.GetEntryAssembly().Location ) , "--notification-action\"" + _converter.DestVideoPath+"\"" );
-					n.ToastAction = new ExecuteAction(Path.GetFileName( Assembly.GetEntryAssembly().Location ) , "--notification-toast\""+_converter.DestVideoPath+"\"");
+					n.ButtonAction = new ExecuteAction( Path.GetFileName( Assembly.GetEntryAssembly().Location ) , "--notification-action \"" + _converter.DestVideoPath+"\"" );
+					n.ToastAction = new ExecuteAction(Path.GetFileName( Assembly.GetEntryAssembly().Location ) , "--notification-toast \""+_converter.DestVideoPath+"\"");
 				} else {
 					n.InformativeText = ConvertCommon.Properties.Strings.notifyText;
 					n.ToastAction = new OpenInFolderAction( _converter.DestVideoPath);
@@ -346,10 +346,12 @@ namespace ConvertAudio {
 				EstTime?.Stop();
 				SetProgress( progressValue );
 				// Zero progress gives no basis for an estimate, so the calculating text is shown
-				// instead.
-				if( progressValue > 0 )
+				// instead. The bar's change above showed the previous estimate, so the new one is
+				// shown once set.
+				if( progressValue > 0 ) {
 					EstTime.setEstimate( progressValue );
-				else
+					TimerValue = EstTime.getTimeLeft();
+				} else
 					TimerValue = ConvertCommon.Properties.Strings.calculatingText;
 			} );
 		}
@@ -397,6 +399,7 @@ namespace ConvertAudio {
 			// UseShellExecute opens the file with its associated program.
 			myProcess.StartInfo = new ProcessStartInfo()   {FileName     = FilePath, UseShellExecute = true};
 			myProcess.Start();
+			myProcess.Dispose();
 		}
 
 		private void ContextMenu_Opened( object sender , RoutedEventArgs e ) {

@@ -31,8 +31,9 @@ namespace CleanDrive
 
         private void onBtnLocationClick(object sender, RoutedEventArgs e)
         {
-            // A folder is opened through the shell; a file is shown selected in Explorer instead.
-            if ((File.GetAttributes(_file.Name) & FileAttributes.Directory) == FileAttributes.Directory)
+            // A folder is opened through the shell; a file, or a path gone since the scan, is shown
+            // selected in Explorer instead.
+            if (Directory.Exists(_file.Name))
             {
                 Process p = new Process();
                 p.StartInfo = new ProcessStartInfo()

@@ -19,6 +19,7 @@ namespace CleanDrive
         private static List<UICleanLogic> _infos = new List<UICleanLogic>();
         private static State _state = State.Wait;
         private static long _lastSize = 0;
+        private static int _pending = 0;
 
         private Brush _brush;
         private UICleanItem _uiItem;
@@ -84,7 +85,7 @@ namespace CleanDrive
 
                 var cleaner = methodInfo.Invoke(new object[] { }) as CleanerBase;
                 // Each cleaner reports on its own, so the shared handlers run once per cleaner
-                // that finishes.
+                // that finishes and act only on the last one of the run.
                 cleaner.CalculationFinished += onCalculationFinished;
                 cleaner.CleanFinished += onCleanFinished;
                 _cleaners.Add(cleaner);
@@ -156,11 +157,14 @@ namespace CleanDrive
         }
 
         /// <summary>
-        /// Records the clean date and moves the next reminder delayAfterCleanMnths months ahead.
-        /// The state reset and the CleanFinished event follow half a second later on the timer.
+        /// Once the last cleaner of the run has finished, records the clean date and moves the next
+        /// reminder delayAfterCleanMnths months ahead. The state reset and the CleanFinished event
+        /// follow half a second later on the timer.
         /// </summary>
         private static void onCleanFinished()
         {
+            if (--_pending > 0)
+                return;
             App.CommonPrefs.LastCleanDate = DateTime.Now;
             App.CommonPrefs.CleanDriveShowNotifDate = DateTime.Now.AddMonths(CleanConstants.delayAfterCleanMnths);
             var timer = new DispatcherTimer();
@@ -218,11 +222,14 @@ namespace CleanDrive
         }
 
         /// <summary>
-        /// Rebuilds checks from the saved prefs. Items that are disabled or need elevation end up
-        /// unchecked. _lastSize keeps the full total for PreferredSize.
+        /// Once the last cleaner of the scan has finished, rebuilds checks from the saved prefs.
+        /// Items that are disabled or need elevation end up unchecked. _lastSize keeps the full
+        /// total for PreferredSize.
         /// </summary>
         private static void onCalculationFinished()
         {
+            if (--_pending > 0)
+                return;
             var items = App.Prefs.Items;
             foreach (var i in _infos)
             {
@@ -254,6 +261,7 @@ namespace CleanDrive
         {
             _state = State.Calculating;
             enableItems(false);
+            _pending = _infos.Count(x => !x.UIItem.NeedElevation);
 
             foreach (var i in _infos)
             {
@@ -331,6 +339,7 @@ namespace CleanDrive
             CEP.log(CEP.ACTION_START, null, null);
             _state = State.Cleaning;
             enableItems(false);
+            _pending = _infos.Count(x => x.UIItem.IsChecked);
 
             foreach (var i in _infos)
             {
