@@ -261,11 +261,11 @@ namespace ConvertAudio
 
         private void MainWindow_DragOver(object sender, DragEventArgs e)
         {
-            // A drag whose source offers only Link is refused and the cursor is hidden.
+            // A drag whose source offers only Link is refused with the not-allowed cursor.
             if (e.AllowedEffects == DragDropEffects.Link)
             {
                 e.Effects = DragDropEffects.None;
-                Mouse.SetCursor(Cursors.None);
+                Mouse.SetCursor(Cursors.No);
             }
         }
 
