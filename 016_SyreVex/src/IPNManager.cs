@@ -197,7 +197,7 @@ namespace SyreVex
             request["product"] = (int)IPNProductType.PTB;
             request["product_locale"] = getLocale();
             request["build_number"] = getBuildNumber();
-            request["os_type"] = (int)IPNOSType.MacOS;
+            request["os_type"] = (int)IPNOSType.Windows;
             request["ab"] = getAB();
             request["license_model"] = new
             {

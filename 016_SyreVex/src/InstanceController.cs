@@ -45,7 +45,7 @@ namespace SyreVex
                 {
                     // Connect to pipe and send user's preferences. 
                     pipeClient = new NamedPipeClientStream(".", pipeName, PipeDirection.InOut, PipeOptions.Asynchronous);
-                    pipeClient.Connect();
+                    pipeClient.Connect(5000);
                     sendStringArray(args, pipeClient);
                 }
                 catch (Exception)
@@ -84,8 +84,15 @@ namespace SyreVex
                     this._pipeStream = prepareNamedAsyncPipeServer(pipeName, new AsyncCallback(waitForConnectionCallBack));
                 });
             }
+            catch (ObjectDisposedException)
+            {
+                // Closed at exit
+            }
             catch (Exception)
             {
+                // Wait for the next second instance all the same
+                (iar.AsyncState as NamedPipeServerStream)?.Close();
+                this._pipeStream = prepareNamedAsyncPipeServer(pipeName, new AsyncCallback(waitForConnectionCallBack));
             }
         }
 

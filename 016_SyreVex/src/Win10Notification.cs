@@ -140,12 +140,14 @@ namespace SyreVex
             {
                 // toast path can be limited to 250 characters, lets copy image into temp folder
                 string fn = getTempFileName(System.IO.Path.GetExtension(imagePath));
+                addTempFile(fn, tmpFiles);
                 try
                 {
-                    if (!imagePath.StartsWith("\\\\?\\") && !imagePath.StartsWith("//"))
+                    if (imagePath.StartsWith("\\\\") && !imagePath.StartsWith("\\\\?\\"))
+                        imagePath = "\\\\?\\UNC\\" + imagePath.Substring(2);
+                    else if (!imagePath.StartsWith("\\\\?\\") && !imagePath.StartsWith("//"))
                         imagePath = "\\\\?\\" + imagePath;
                     System.IO.File.Copy(imagePath, fn, true);
-                    addTempFile(fn, tmpFiles);
                     imagePath = fn;
                     Uri.TryCreate(imagePath, UriKind.RelativeOrAbsolute, out uri);
                 } catch

@@ -71,10 +71,9 @@ namespace RecognizeText
         // Handle download event
         void LanguageDownloader_OnDownloadProgressChanged(int progressValue, string language)
         {
-            // Cancel of invoked
+            // Cancelled: the download is already being stopped
             if (IsCancelled)
             {
-                Cancel();
                 return;
             }
 
@@ -108,6 +107,10 @@ namespace RecognizeText
         // OCR processing
         private void LanguageDownloader_OnLanguageTrainDataDownloaded()
         {
+            // Cancelled after the download could no longer be stopped
+            if (IsCancelled)
+                return;
+
             ThreadPool.QueueUserWorkItem(
                 e =>
                 {

@@ -134,6 +134,31 @@ namespace Program.Tests
             Assert.False(File.Exists(_target));
             Assert.False(downloader.DoesLanguagedTrainedDataExist(RecognizeLanguage.English));
         }
+
+        [Fact]
+        public void CancelThatComesAsTheDownloadEnds_DoesNotGoOnToRecognition()
+        {
+            var downloader = new LanguageDownloader(RecognizeLanguage.English, false);
+            Recognizer recognizer = null;
+            var cancelled = new ManualResetEventSlim();
+            // Answered before the recognizer hears of the finished download: the download can no longer be stopped.
+            downloader.OnLanguageTrainDataDownloaded += () =>
+            {
+                try { recognizer.Cancel(); } catch (Exception) { }   // no main window here to show the preview in
+                cancelled.Set();
+            };
+            recognizer = new Recognizer(downloader);
+            bool started = false;
+            recognizer.OnStartRecognizing += () => started = true;
+            recognizer.OnTextExtracted += t => started = true;
+
+            recognizer.GetText(drawWord("TOOLBOX"));
+
+            Assert.True(cancelled.Wait(TimeSpan.FromSeconds(30)), "the download did not end");
+            Thread.Sleep(2000);
+            Assert.True(recognizer.IsCancelled);
+            Assert.False(started);
+        }
     }
 
     // The proxy is the whole process's: no other test runs while these do.

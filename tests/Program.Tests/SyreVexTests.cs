@@ -233,6 +233,7 @@ namespace Program.Tests
 
             string request = _posts.First(p => p.path == "/api/v1/ipn").body;
             Assert.Contains("\"product\":1", request);
+            Assert.Contains("\"os_type\":0", request);   // Windows
             Assert.Contains("\"subscription\":{\"uuid\":null", request);
             Assert.Equal("{\"status\":3}", _posts.First(p => p.path == "/api/v1/ipn/7101/report").body);   // Shown
 
