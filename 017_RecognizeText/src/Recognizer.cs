@@ -71,9 +71,10 @@ namespace RecognizeText
         // Handle download event
         void LanguageDownloader_OnDownloadProgressChanged(int progressValue, string language)
         {
-            // Cancelled: the download is already being stopped
+            // Cancel of invoked
             if (IsCancelled)
             {
+                Cancel();
                 return;
             }
 
