@@ -349,7 +349,7 @@ namespace DownloadVideo
 		{
 			execInDispatcher(() =>
 			{
-                MainWnd.getPanel<ProgressPanel>(PanelTypes.Progress).downloadCompleted(grabber);
+                MainWnd?.getPanel<ProgressPanel>(PanelTypes.Progress).downloadCompleted(grabber);
 
                 MediaInfo parent = Info.parent;
 				if (parent != null)

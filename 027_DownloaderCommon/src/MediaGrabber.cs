@@ -411,7 +411,7 @@ namespace DownloaderCommon
             IsVideo = isVideo;
             IsVerbose = isVerbose;
 
-            ThreadPool.QueueUserWorkItem((o) => startDownloader());
+            ThreadPool.QueueUserWorkItem((o) => startDownloader(_soundFormat));
         }
 
         /// <summary>
@@ -550,6 +550,7 @@ namespace DownloaderCommon
                         catch (Exception ex)
                         {
                             Logging.LOG(string.Format("Failed to encode file: {0}", ex));
+                            throw;
                         }
                     }
                 }
@@ -557,8 +558,9 @@ namespace DownloaderCommon
                 GC.WaitForPendingFinalizers();
                 GC.WaitForFullGCComplete();
 
-                // The existence of the output file is the success signal. The source is deleted
-                // and the target renamed to the new extension before the move.
+                // A failed encoding went to the catch below, which keeps the downloaded copy;
+                // otherwise the existence of the output file is the success signal. The source is
+                // deleted and the target renamed to the new extension before the move.
                 if (File.Exists(targetPath))
                 {
                     FileUtils.safeDelete(Info.targetPath, false, false);
@@ -778,7 +780,8 @@ namespace DownloaderCommon
                     process.BeginErrorReadLine();
                     process.WaitForExit();
                     // Releases this target's name reservation in _usedFileNames.
-                    _usedFileNames.Remove(Info.targetPath.ToLower());
+                    lock (_usedFileNames)
+                        _usedFileNames.Remove(Info.targetPath.ToLower());
                     if (process.ExitCode == 0 && File.Exists(targetPath2))
                     {
                         processSuccess = true;
@@ -1225,7 +1228,8 @@ namespace DownloaderCommon
                     mergeSuccess = (_mergeProcess?.ExitCode == 0);
 
                     _mergeProcess = null;
-                    _usedFileNames.Remove(Info.targetPath.ToLower());
+                    lock (_usedFileNames)
+                        _usedFileNames.Remove(Info.targetPath.ToLower());
                     if (mergeSuccess)
                     {
                         try
@@ -1647,16 +1651,21 @@ namespace DownloaderCommon
                     // it, or, for items not in a playlist, if a folder with the same base name
                     // exists, since subtitles go into such a folder. Example: "Song.mp3" taken
                     // gives "Song (1).mp3", then "Song (2).mp3".
-                    while (File.Exists(Info.targetPath) || (!Info.isItemInPlaylist && Directory.Exists(targetDir)) || _usedFileNames.Contains(Info.targetPath.ToLower()))
+                    // Grabbers of a playlist reserve names at the same time, so the check and the
+                    // reservation are one step under the list's lock.
+                    lock (_usedFileNames)
                     {
-                        var name = string.Format("{0} ({1}){2}", sourceName, ix, fileExt);
-                        Info.targetPath = Path.Combine(downloadPath, name);
-                        targetDir = Path.Combine(downloadPath, Path.GetFileNameWithoutExtension(Info.targetPath));
-                        ++ix;
+                        while (File.Exists(Info.targetPath) || (!Info.isItemInPlaylist && Directory.Exists(targetDir)) || _usedFileNames.Contains(Info.targetPath.ToLower()))
+                        {
+                            var name = string.Format("{0} ({1}){2}", sourceName, ix, fileExt);
+                            Info.targetPath = Path.Combine(downloadPath, name);
+                            targetDir = Path.Combine(downloadPath, Path.GetFileNameWithoutExtension(Info.targetPath));
+                            ++ix;
+                        }
+                        Info.targetFileName = Path.GetFileName(Info.targetPath);
+                        // Stored lowercase so the check ignores case, as Windows paths do.
+                        _usedFileNames.Add(Info.targetPath.ToLower());
                     }
-                    Info.targetFileName = Path.GetFileName(Info.targetPath);
-                    // Stored lowercase so the check ignores case, as Windows paths do.
-                    _usedFileNames.Add(Info.targetPath.ToLower());
                 }
             }
             else
@@ -1670,7 +1679,8 @@ namespace DownloaderCommon
                     ++ix;
                 }
                 Info.targetFileName = Path.GetFileName(Info.targetPath);
-                _usedFileNames.Add(Info.targetPath.ToLower());
+                lock (_usedFileNames)
+                    _usedFileNames.Add(Info.targetPath.ToLower());
             }
         }
 
@@ -2263,7 +2273,8 @@ namespace DownloaderCommon
                 if (Info.finishedCount == Info.items.Count)
                 {
                     // Releases the directory name reserved in parsePlaylistInfo.
-                    _usedFileNames.Remove(Info.targetPath.ToLower());
+                    lock (_usedFileNames)
+                        _usedFileNames.Remove(Info.targetPath.ToLower());
                     if (Info.items.Count == 0)
                     {
                         if ((State != DownloadState.DownloadFailed) && (!_cancelled))

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
@@ -198,6 +199,48 @@ namespace Program.Tests
             Assert.Equal(new FileInfo(source).Length, grabber.BytesReceived);
             Assert.Null(grabber.Info.partialFile);
             Assert.False(File.Exists(grabber.Info.audioPartialFile));
+        }
+
+        // A page with only its address: the audio is taken out of what it serves, here a video
+        // with no sound, so nothing comes out and the downloaded file is kept.
+        [Fact]
+        public void AudioThatCannotBeExtracted_LeavesTheDownloadedFile()
+        {
+            string source = makeMedia("silent.mp4", "-f lavfi -i testsrc=d=1:s=160x120 -c:v mpeg4 -an");
+            var page = new Dictionary<string, object> { { "title", "silent" }, { "ext", "mp4" }, { "webpage_url", _baseUrl + "silent.mp4" } };
+            var grabber = new MediaGrabber(new MediaInfo { url = _baseUrl + "silent.mp4" }, false, false) { DownloadPath = _output };
+            var done = new ManualResetEventSlim();
+            grabber.DownloadCompleted += (i, ui, g) => done.Set();
+            grabber.DownloadFailed += (i, g, ui, ex) => done.Set();
+
+            Assert.Equal(DownloadState.Analyzed, grabber.parseVideoInfo(page));
+            grabber.downloadParsedVideo(false, false);
+
+            Assert.True(done.Wait(TimeSpan.FromSeconds(120)), "the download never ended");
+            Assert.Equal(File.ReadAllBytes(source), File.ReadAllBytes(grabber.targetPath));
+        }
+
+        // The items of a playlist are analysed at the same time, each taking a name in the folder.
+        [Fact]
+        public void ItemsAnalysedAtOnce_TakeDifferentNames()
+        {
+            var page = new Dictionary<string, object>
+            {
+                { "title", Guid.NewGuid().ToString("N") }, { "ext", "m4a" },
+                { "formats", new object[] { new Dictionary<string, object> { { "url", _baseUrl + "song.m4a" }, { "ext", "m4a" }, { "protocol", "http" }, { "acodec", "mp4a.40.2" }, { "filesize", 1000 } } } },
+            };
+            var grabbers = new List<MediaGrabber>();
+            for (int round = 0; round < 20; round++)
+            {
+                var items = Enumerable.Range(0, 20).Select(i => new MediaGrabber(new MediaInfo { url = _baseUrl + "song.m4a", parent = new MediaInfo() }, false, false) { DownloadPath = _output }).ToList();
+                var start = new Barrier(items.Count);
+                var threads = items.Select(g => new Thread(() => { start.SignalAndWait(); g.parseVideoInfo(page); })).ToList();
+                threads.ForEach(t => t.Start());
+                threads.ForEach(t => t.Join());
+                grabbers.AddRange(items);
+            }
+
+            Assert.Equal(grabbers.Count, grabbers.Select(g => g.targetPath).Distinct().Count());
         }
 
         [Fact]
