@@ -228,8 +228,8 @@ namespace ConvertCommon
                             {
                                 string filenameOnly = Path.GetFileName(DestVideoPath);
                                 // If the chosen folder refuses writes, the result goes to the
-                                // Desktop under the same file name, overwriting any file there.
-                                DestVideoPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Desktop), filenameOnly);
+                                // Desktop under the first free name there, as in the chosen folder.
+                                DestVideoPath = FileUtils.createNonDuplicatedFilename(Environment.GetFolderPath(Environment.SpecialFolder.Desktop), filenameOnly);
 
                                 File.Copy(TempVideoPath, DestVideoPath, true);
                                 File.Delete(TempVideoPath);
@@ -240,6 +240,14 @@ namespace ConvertCommon
                         catch (Exception e)
                         {
                             Logging.LOG(string.Format("An unexpected error occurred while copying to destination video path: {0}", e));
+                            // With no output written, the conversion is reported failed and its
+                            // temp output dropped.
+                            if (!File.Exists(DestVideoPath))
+                            {
+                                setState(ConversionState.Failed);
+                                completeConversion();
+                                return;
+                            }
                         }
 
                     }
@@ -319,6 +327,11 @@ namespace ConvertCommon
             catch (Exception e)
             {
                 Logging.PTLog("Unable to convert video", e.Data);
+                // A failure before ffmpeg runs (destination or arguments) is reported here, as
+                // completeConversion reports one after it.
+                IsFailed = true;
+                setState(ConversionState.Failed);
+                Utils.execInDispatcher(() => ConversionFailed?.Invoke(this, _state));
                 throw e;
             }
         }

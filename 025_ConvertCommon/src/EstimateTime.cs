@@ -105,9 +105,9 @@ namespace ConvertCommon
         /// <returns></returns>
         public string getTimeLeft()
         {
-            // Formats RemainTime as set by the last setEstimate call. The tick count does not
-            // reduce it.
-            return Utils.getTimeLeftString(RemainTime);
+            // Formats RemainTime as set by the last setEstimate call, less the seconds ticked
+            // since then.
+            return Utils.getTimeLeftString(RemainTime - TimeSpan.FromSeconds(tick));
         }
 
     }

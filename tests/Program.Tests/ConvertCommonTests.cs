@@ -157,6 +157,46 @@ namespace Program.Tests
             Assert.False(new ConversionsManager().hasActiveConversion());
         }
 
+        [Theory]
+        // Custom chosen with no folder picked: there is no destination, and the worker throws
+        // before ffmpeg runs.
+        [InlineData(null)]
+        // A folder gone by the time the result is copied there.
+        [InlineData("gone")]
+        public void AnOutputThatCannotBeWritten_IsReportedFailed(string folder)
+        {
+            string dir = newFolder();
+            var (engine, run) = convert(writeWav(dir, 1), AudioOutputContainer.MP3, folder == null ? null : Path.Combine(dir, folder));
+
+            Assert.True(run.Done.Wait(TimeSpan.FromSeconds(60)), "the failure was never reported");
+            Assert.False(run.Completed);
+            Assert.Equal(ConvertEngine.ConversionState.Failed, run.Failed);
+        }
+
+        [Fact]
+        public void AFolderThatRefusesWrites_SendsTheResultToTheDesktop_UnderAFreeName()
+        {
+            string dir = newFolder(), desktop = newFolder();
+            string kept = Path.Combine(desktop, "tone.mp3");
+            File.WriteAllText(kept, "kept");
+            string oldDesktop = Environment.GetEnvironmentVariable("XDG_DESKTOP_DIR");
+            Environment.SetEnvironmentVariable("XDG_DESKTOP_DIR", desktop);
+            try
+            {
+                // /sys refuses new files, even to root.
+                var (engine, run) = convert(writeWav(dir, 1), AudioOutputContainer.MP3, "/sys");
+
+                Assert.True(run.Done.Wait(TimeSpan.FromSeconds(60)), "no end of conversion");
+                Assert.True(run.Completed);
+                Assert.Equal(Path.Combine(desktop, "tone(1).mp3"), engine.DestVideoPath);
+                Assert.Equal("kept", File.ReadAllText(kept));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("XDG_DESKTOP_DIR", oldDesktop);
+            }
+        }
+
         [Fact]
         public void CancelStopsARunningConversion()
         {
