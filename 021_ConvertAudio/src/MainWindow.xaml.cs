@@ -525,7 +525,7 @@ namespace ConvertAudio
         {
             ProgressPanel progpan = getPanel<ProgressPanel>(PanelTypes.Window1);
 
-            var cman = new ConversionsManager();
+            var cman = conversions;
             // The same path identifies the item in videosToConvert and matches AudioPath in the
             // saved history.
             var finalPath = item.ItemType == ConvertItemTypes.File ? (item as SingleConvertProgressItem).FilePath : (item as MultiConvertProgressItem).FolderPath;
