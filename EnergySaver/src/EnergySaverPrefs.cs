@@ -16,8 +16,8 @@ namespace EnergySaver
         /// property.
         /// </summary>
         public static readonly DependencyProperty reduceBrightnessProp    = DependencyProperty.Register("reduceBrightness", typeof(bool), typeof(EnergySaverPrefs), new PowerPropertyMetadata(true, SaverOptionsGroups.REDUCE_BRIGHTNESS, optionsChanged));
-        public static readonly DependencyProperty cpuOptimizationProp     = DependencyProperty.Register("cpuOptimization", typeof(bool), typeof(EnergySaverPrefs), new PowerPropertyMetadata(true, SaverOptionsGroups.CPU_OPTMIZATION, optionsChanged));
-        public static readonly DependencyProperty videoOptimizationProp   = DependencyProperty.Register("videoOptimization", typeof(bool), typeof(EnergySaverPrefs), new PowerPropertyMetadata(true, SaverOptionsGroups.VIDEO_OPTMIZATION, optionsChanged));
+        public static readonly DependencyProperty cpuOptimizationProp     = DependencyProperty.Register("cpuOptimization", typeof(bool), typeof(EnergySaverPrefs), new PowerPropertyMetadata(true, SaverOptionsGroups.CPU_OPTIMIZATION, optionsChanged));
+        public static readonly DependencyProperty videoOptimizationProp   = DependencyProperty.Register("videoOptimization", typeof(bool), typeof(EnergySaverPrefs), new PowerPropertyMetadata(true, SaverOptionsGroups.VIDEO_OPTIMIZATION, optionsChanged));
         public static readonly DependencyProperty setupPowerPlanProp      = DependencyProperty.Register("setupPowerPlan", typeof(bool), typeof(EnergySaverPrefs), new PowerPropertyMetadata(true, SaverOptionsGroups.SET_POWER_TIMERS, optionsChanged));
         public static readonly DependencyProperty doNotShowDialogProp     = DependencyProperty.Register("doNotShowDialog", typeof(bool), typeof(EnergySaverPrefs), new UIPropertyMetadata(false));
 

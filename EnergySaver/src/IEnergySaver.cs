@@ -46,8 +46,8 @@ namespace EnergySaver
     {
         REDUCE_BRIGHTNESS = 1,
         SET_POWER_TIMERS = 2,
-        CPU_OPTMIZATION = 3,
-        VIDEO_OPTMIZATION = 4,
+        CPU_OPTIMIZATION = 3,
+        VIDEO_OPTIMIZATION = 4,
     }
 
     /// <summary>

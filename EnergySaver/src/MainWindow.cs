@@ -56,7 +56,7 @@ namespace EnergySaver
             }
 
             base.OnSourceInitialized(e);
-            ((System.Windows.Interop.HwndSource)PresentationSource.FromVisual(this)).AddHook(WP);
+            ((System.Windows.Interop.HwndSource)PresentationSource.FromVisual(this)).AddHook(WndProc);
         }
 
         private void hideWindow()
@@ -132,7 +132,7 @@ namespace EnergySaver
         /// <summary>
         /// Returns zero and leaves handled false so the message still reaches other hooks.
         /// </summary>
-        private IntPtr WP(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled)
+        private IntPtr WndProc(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled)
         {
             if (msg == PowerTunings.WM_POWERBROADCAST)
             {

@@ -97,13 +97,13 @@ namespace EnergySaver
 
         /// <summary>
         /// Builds a flag set from the enabled options. For example, only brightness and CPU on
-        /// yields REDUCE_BRIGHTNESS | CPU_OPTMIZATION.
+        /// yields REDUCE_BRIGHTNESS | CPU_OPTIMIZATION.
         /// </summary>
         internal static SaverOptionsGroups getSaverOptions() {
             return (SaverOptionsGroups)((App.Prefs.reduceBrightness  ? (int)SaverOptionsGroups.REDUCE_BRIGHTNESS  : 0) |
                                         (App.Prefs.setupPowerPlan    ? (int)SaverOptionsGroups.SET_POWER_TIMERS   : 0) |
-                                        (App.Prefs.cpuOptimization   ? (int)SaverOptionsGroups.CPU_OPTMIZATION    : 0) | 
-                                        (App.Prefs.videoOptimization ? (int)SaverOptionsGroups.VIDEO_OPTMIZATION  : 0));
+                                        (App.Prefs.cpuOptimization   ? (int)SaverOptionsGroups.CPU_OPTIMIZATION   : 0) | 
+                                        (App.Prefs.videoOptimization ? (int)SaverOptionsGroups.VIDEO_OPTIMIZATION : 0));
         }
 
         internal static void setActiveOptions() {

@@ -5,7 +5,7 @@ namespace EnergySaver
 {
     public partial class ToolEnableWindow : ToolboxCommon.AuxWindow {
         private bool _manualRun = false;
-        private bool _onBattery = false;
+        private bool _batteryOff = false;
 
         public ToolEnableWindow() {
             InitializeComponent();
@@ -40,7 +40,7 @@ namespace EnergySaver
             if(_manualRun) {
                 // When we run manually and battery was off
                 // make autostart enabled
-                if (_onBattery) {
+                if (_batteryOff) {
                     App.Prefs.doNotShowDialog = true;
                     App.Prefs.detectBattery = true;
                 }
@@ -58,7 +58,7 @@ namespace EnergySaver
         }
 
         /// <summary>
-        /// This variant hides the remember box and the learn-more link. _onBattery is set only
+        /// This variant hides the remember box and the learn-more link. _batteryOff is set only
         /// here, and enableBtnClick uses it to turn on autostart.
         /// </summary>
         internal void runManualBatteryOff() {
@@ -67,7 +67,7 @@ namespace EnergySaver
             learnMoreLink.Visibility  = System.Windows.Visibility.Collapsed;
             
             _manualRun = true;
-            _onBattery = true;
+            _batteryOff = true;
 
             showActive();
         }
