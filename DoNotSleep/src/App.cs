@@ -246,7 +246,7 @@ namespace DoNotSleep
                 {
                     newWindow = new MainWindow(PanelTypes.PAGE_TYPE_INFO);
                 }
-                newWindow.Closed += appWndindowClosed;
+                newWindow.Closed += appWindowClosed;
                 newWindow.Show();
                 newWindow.restoreAndActivate();
                 // The old window is closed only after the new one is shown.
@@ -255,7 +255,7 @@ namespace DoNotSleep
             }
         }
 
-        private void appWndindowClosed(object sender, EventArgs e)
+        private void appWindowClosed(object sender, EventArgs e)
         {
             //remove Preferences and Info
             if (sender == _appWindow)
