@@ -162,13 +162,13 @@ namespace SleepTimer
         {
             // --notification is checked first and returns early, so cancelling from a notification
             // never opens or activates a window.
-            if (args.Contains("--notification"))
+            if (args.Contains(StateDefines.NotificationArgument))
             {
                 notification_Action();
                 return;
             }
 
-            if (args.Contains("--about"))
+            if (args.Contains(AboutArgument))
             {
                 CEP.log(CEP.ACTION_OPEN_WINDOW, new CEPDictionary() { { "Window", "About" } });
                 getMainWindow(panelId: PanelTypes.AboutWindow).showPanel(PanelTypes.AboutWindow);
@@ -252,13 +252,13 @@ namespace SleepTimer
                 var totalTime = Prefs.TestSleepAfterDuration != 0 ? Prefs.TestSleepAfterDuration : (int)Prefs.SleepAfterDuration;
                 // Fraction elapsed. With 5 of 15 minutes left this is 1 - 5/15 = 0.667. At zero it
                 // is 1, which clears the agent text.
-                var count = 1 - _time.TotalMinutes / (double)totalTime;
-                _circleArea = calculateNewGeometry(count);
+                var progress = 1 - _time.TotalMinutes / totalTime;
+                _circleArea = calculateNewGeometry(progress);
                 if (_mainWnd != null)
                     _mainWnd.UpdateTimeFormat(_time);
                 if (_mainWnd != null)
                     _mainWnd.SendProgress(_circleArea);
-                sendProgressToAgent(count);
+                sendProgressToAgent(progress);
 
                 // On the final tick _timer is already null, so with no window left the process
                 // exits here. The order of the tests means IsEnabled is never read while _timer is
@@ -413,9 +413,9 @@ namespace SleepTimer
             // closes.
             if (_mainWnd != null)
                 _cachedDpi = VisualTreeHelper.GetDpi(_mainWnd).PixelsPerDip;
-            Image running_Image = FindResource("runningImage") as Image;
+            Image runningImage = FindResource("runningImage") as Image;
             // The image gets the remaining fraction, so progress 0.667 draws 0.333.
-            var data = Utils.prepareProgressImage(_cachedDpi, running_Image.Source, 1f - progress, 96f, Brushes.Red, formattedTime);
+            var data = Utils.prepareProgressImage(_cachedDpi, runningImage.Source, 1f - progress, 96f, Brushes.Red, formattedTime);
             var imagePacket = new ImagePacket();
             imagePacket.asTiff(data);
             _toolChannel.sendCommand(imagePacket);
@@ -438,7 +438,7 @@ namespace SleepTimer
             }
             // The button starts this executable again with --notification, which reaches
             // HandleArgs and cancels the countdown.
-            notif.ButtonAction = new ExecuteAction(Path.GetFileName(Assembly.GetEntryAssembly().Location), "--notification");
+            notif.ButtonAction = new ExecuteAction(Path.GetFileName(Assembly.GetEntryAssembly().Location), StateDefines.NotificationArgument);
 
             notif.show();
         }

@@ -59,7 +59,7 @@ namespace SleepTimer
 
         private void _timerPanel_OnCountdownStarted(object sender)
         {
-            CEP.log(CEP.ACTION_START, new CEPDictionary() { { "TimerAction", App.Prefs.TimerAction.ToString() } }, new CEPDictionary() { { "DurationMins", SleepTimerPrefs.ExtractNumberFromDurationString() }, { "TrialExpired", ToolboxCommon.License.LicenseManager.License.IsTrialExpired() } });
+            CEP.log(CEP.ACTION_START, new CEPDictionary() { { "TimerAction", App.Prefs.TimerAction.ToString() } }, new CEPDictionary() { { "DurationMins", SleepTimerPrefs.CountdownMinutes() }, { "TrialExpired", ToolboxCommon.License.LicenseManager.License.IsTrialExpired() } });
             OnCountdownStarted.Invoke(sender);
         }
 

@@ -36,7 +36,7 @@ namespace SleepTimer
         }
 
         /// <summary>The minutes of the countdown the tool runs.</summary>
-        public static int ExtractNumberFromDurationString()
+        public static int CountdownMinutes()
         {
             return App.Prefs.TestSleepAfterDuration != 0 ? App.Prefs.TestSleepAfterDuration : (int)App.Prefs.SleepAfterDuration;
         }

@@ -36,7 +36,7 @@ namespace SleepTimer
             if (!running)
             {
                 countdownShape.Data = null;
-                timeText.Text = Utils.formatTime(TimeSpan.FromMinutes(SleepTimerPrefs.ExtractNumberFromDurationString()));
+                timeText.Text = Utils.formatTime(TimeSpan.FromMinutes(SleepTimerPrefs.CountdownMinutes()));
             }
         }
 
@@ -59,7 +59,7 @@ namespace SleepTimer
         private void durationCombo_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             if (!_running && timeText != null)
-                timeText.Text = Utils.formatTime(TimeSpan.FromMinutes(SleepTimerPrefs.ExtractNumberFromDurationString()));
+                timeText.Text = Utils.formatTime(TimeSpan.FromMinutes(SleepTimerPrefs.CountdownMinutes()));
         }
 
         private void actionCombo_SelectionChanged(object sender, SelectionChangedEventArgs e)
