@@ -65,7 +65,7 @@ namespace PresentationMode
 
 			// The notification button relaunches the executable with "--notification"; this path
 			// applies the effects at once and then tries to shut down.
-			if (args.Contains("--notification"))
+			if (args.Contains(StateDefines.NotificationArgument))
 			{
 				sendState(true);
 				PresModeMainLogic(true);
@@ -100,11 +100,11 @@ namespace PresentationMode
 			_sharedToolState = new SharedMemory(StateDefines.PRES_MODE_MAP_ID);
 
 			// A conflicting sleep tool only raises a warning; startup continues.
-			var invalidTools = StateController.OtherToolsInConflict(ToolsConflicted.All_SleepTools);
-			if (invalidTools != ToolsConflicted.None)
+			var conflicts = StateController.OtherToolsInConflict(ToolsConflicted.All_SleepTools);
+			if (conflicts != ToolsConflicted.None)
 			{
-				string toolName = ToolsIDs.getLocalizedToolNameById("SleepTimer");
-				string message = string.Format(StateCommon.Properties.Strings.warningSleepTimer, toolName);
+				string sleepTimerName = ToolsIDs.getLocalizedToolNameById("SleepTimer");
+				string message = string.Format(StateCommon.Properties.Strings.warningSleepTimer, sleepTimerName);
 				MsgBox.showModal(StringSubsitution.ReplaceParams(message), Strings.toolName, MsgBoxButton.OK, MsgBoxImage.Warning);
 			} 
 
@@ -202,7 +202,7 @@ namespace PresentationMode
 
 		#endregion
 
-		#region PrimaryIntention
+		#region Turning On and Off
 
 		bool StateEnabled;
 		/// <summary>
@@ -405,8 +405,7 @@ namespace PresentationMode
 		{
 			// No caller passes permanent, so an enabled state is reported as Available.
 			var state = (permanent ? ToolStates.OnInAllSessions : ToolStates.Available);
-			var toolstate = toolEnabled ? state : ToolStates.Unavailable;
-			_toolChannel.SetToolState(toolstate, false);
+			_toolChannel.SetToolState(toolEnabled ? state : ToolStates.Unavailable, false);
 		}
 
 		void showNotification(bool active)
@@ -436,7 +435,7 @@ namespace PresentationMode
 			// SyreVex shows a button only with a title: this one turns the effects on at once.
 			notif.ActionButtonTitle = active ? Strings.btnEnable : null;
 			if (active)
-				notif.ButtonAction = new ExecuteAction(Path.GetFileName(Assembly.GetEntryAssembly().Location), "--notification");
+				notif.ButtonAction = new ExecuteAction(Path.GetFileName(Assembly.GetEntryAssembly().Location), StateDefines.NotificationArgument);
 
 			notif.show();
 		}
