@@ -121,7 +121,7 @@ namespace EjectVolumes
             // reported as is.
             if (eject_result == false && Marshal.GetLastWin32Error() == (long)Win32Errors.ERROR_INSUFFICIENT_BUFFER)
             {
-                // reallocate the buf* with a bigger size, given we have obtained a new data lenth
+                // reallocate the buffer with a bigger size, given we have obtained a new data length
                 data.Free();
                 data = GCHandle.Alloc(new byte[dataSize.ToInt32()], GCHandleType.Pinned);
                 eject_result = DoEjectEx((uint)getVolumeTypesToEject(), data.AddrOfPinnedObject(), out dataSize);

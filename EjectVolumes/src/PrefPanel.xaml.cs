@@ -15,12 +15,12 @@ namespace EjectVolumes
         /// Shared by both checkboxes. Enter or Space inverts IsChecked, and the binding stores the
         /// change in App.Prefs.
         /// </summary>
-        void combobox_KeyDown(object sender, KeyEventArgs e)
+        void checkbox_KeyDown(object sender, KeyEventArgs e)
         {
-            CheckBox selector = sender as CheckBox;
+            CheckBox checkbox = sender as CheckBox;
 
             if (e.Key == Key.Enter || e.Key == Key.Space)
-                selector.IsChecked = !selector.IsChecked;
+                checkbox.IsChecked = !checkbox.IsChecked;
         }
     }
 }
