@@ -621,7 +621,7 @@ namespace ConvertAudio
             if (grabber is null) return;
 
             // Interrupted engines are skipped so no history entry is written for them.
-            if (grabber._state == ConvertEngine.ConversionState.Interupted)
+            if (grabber._state == ConvertEngine.ConversionState.Interrupted)
                 return;
 
             // When no item matches, null falls into the batch branch, where
@@ -785,7 +785,7 @@ namespace ConvertAudio
         /// </summary>
         private void onSingleConversionFailed(ConvertEngine grabber, ConvertEngine.ConversionState state)
         {
-            if (grabber._state == ConvertEngine.ConversionState.Interupted)
+            if (grabber._state == ConvertEngine.ConversionState.Interrupted)
                 return;
 
             grabber.Cancel();

@@ -88,7 +88,7 @@ namespace ConvertCommon
         public void calcTotalProgress()
         {
             int activeConversions = 0;
-            int progressaccum = 0;
+            int progressSum = 0;
 
             OverallState state = OverallState.None;
 
@@ -106,7 +106,7 @@ namespace ConvertCommon
                     }
 
                     activeConversions++;
-                    progressaccum += grabber.Percent;
+                    progressSum += grabber.Percent;
                 }
                 else if (
                     grabber._state == ConvertEngine.ConversionState.Analyzing ||
@@ -131,7 +131,7 @@ namespace ConvertCommon
             }
 
             // Calculate the progress percent value
-            var progress = activeConversions > 0 ? (double)progressaccum / (double)(100 * activeConversions) : 0;
+            var progress = activeConversions > 0 ? (double)progressSum / (100 * activeConversions) : 0;
             // Example: two engines converting at 40 and 80 give 120 / (100 * 2) = 0.6. The value
             // sent is a fraction from 0 to 1, not a percent.
             OverallProgressChanged?.Invoke(this, progress, state);

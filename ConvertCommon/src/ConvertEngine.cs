@@ -274,7 +274,7 @@ namespace ConvertCommon
                 _cancelToken.ThrowIfCancellationRequested();
                 DestVideoPath = VideoFile;
 
-                string Ofile = Path.GetFileNameWithoutExtension(VideoFile);
+                string fileName = Path.GetFileNameWithoutExtension(VideoFile);
 
                 string destPath;
                 switch (prefParams.Location)
@@ -301,7 +301,7 @@ namespace ConvertCommon
                 do
                 {
                     _cancelToken.ThrowIfCancellationRequested();
-                    destVideoFile = Path.Combine(destPath, Ofile + (attempt > 0 ? "(" + attempt + ")" : string.Empty) + ext);
+                    destVideoFile = Path.Combine(destPath, fileName + (attempt > 0 ? "(" + attempt + ")" : string.Empty) + ext);
                     attempt++;
                 } while (File.Exists(destVideoFile));
 
@@ -375,10 +375,10 @@ namespace ConvertCommon
         private string saveInITunes()
         {
 
-            string Userprofile = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
+            string userProfile = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
             // iTunes output goes to the Home Videos folder under the user's profile, created on
             // first use. Failure to create it is logged and rethrown.
-            string destPath = Path.Combine(Userprofile, @"Music\iTunes\iTunes Media\Home Videos");
+            string destPath = Path.Combine(userProfile, @"Music\iTunes\iTunes Media\Home Videos");
 
             if (!Directory.Exists(destPath))
             {
@@ -484,9 +484,9 @@ namespace ConvertCommon
                 }
                 else
                 {
-                    JavaScriptSerializer j = new JavaScriptSerializer();
+                    JavaScriptSerializer serializer = new JavaScriptSerializer();
 
-                    IDictionary<string, object> result = j.DeserializeObject(this.output.ToString()) as IDictionary<string, object>;
+                    IDictionary<string, object> result = serializer.DeserializeObject(this.output.ToString()) as IDictionary<string, object>;
                     if (result == null || result.Count == 0)
                     {
                         this.IsFailed = true;
@@ -615,11 +615,11 @@ namespace ConvertCommon
                             {
                                 sp.sample_rate = Convert.ToInt32(stream["sample_rate"], invCulture);
                             }
-                            // The frame count is kept in nb_streams. When it is absent it stays 0,
+                            // The frame count is kept in nb_frames. When it is absent it stays 0,
                             // and GenerateArgsFromParsedVideo estimates it instead.
                             if (stream.ContainsKey("nb_frames"))
                             {
-                                sp.nb_streams = Convert.ToInt64(stream["nb_frames"], invCulture);
+                                sp.nb_frames = Convert.ToInt64(stream["nb_frames"], invCulture);
                             }
 
                             _inputParams.streams.Add(sp);
@@ -686,13 +686,13 @@ namespace ConvertCommon
                         // fps_den. For example, 10 s at 30000/1001 gives 299. The largest count
                         // over all video streams becomes the progress denominator.
                         long nb_frames = 0;
-                        if (stream.nb_streams == 0)
+                        if (stream.nb_frames == 0)
                         {
                             nb_frames = (long)(_inputParams.duration * stream.fps_num / stream.fps_den);
                         }
                         else
                         {
-                            nb_frames = stream.nb_streams;
+                            nb_frames = stream.nb_frames;
                         }
 
                         if (nb_frames > MaxFrames)
@@ -748,14 +748,14 @@ namespace ConvertCommon
                             // a source of 5000000 gives 2000000 and a source of 80000 gives
                             // 100000. With BitRate.None the source rate is used as is, and it
                             // stays 0 when ffprobe gave none.
-                            BitRate videoQualityFromPreferences = GetBitRateFromQuality(videoQuality);
-                            int api_bit_rate = this._inputParams.bit_rate;
-                            if (videoQualityFromPreferences != BitRate.None)
+                            BitRate maxBitRate = GetBitRateFromQuality(videoQuality);
+                            int video_bit_rate = this._inputParams.bit_rate;
+                            if (maxBitRate != BitRate.None)
                             {
-                                if (api_bit_rate > (int)videoQualityFromPreferences)
-                                    api_bit_rate = (int)videoQualityFromPreferences;
-                                if (api_bit_rate < 100000)
-                                    api_bit_rate = 100000;
+                                if (video_bit_rate > (int)maxBitRate)
+                                    video_bit_rate = (int)maxBitRate;
+                                if (video_bit_rate < 100000)
+                                    video_bit_rate = 100000;
                             }
 
                             video_args.Add("-s");
@@ -763,7 +763,7 @@ namespace ConvertCommon
                             video_args.Add(string.Format("-c:v:{0}", vstream_index));
                             video_args.Add(encoder);
                             video_args.Add(string.Format("-b:v:{0}", vstream_index));
-                            video_args.Add(api_bit_rate.ToString());
+                            video_args.Add(video_bit_rate.ToString());
                         }
                         vstream_index++;
                     }
@@ -773,12 +773,12 @@ namespace ConvertCommon
                     // For these containers only the first audio stream is kept. Later ones are
                     // skipped before their -map, and more than two channels are downmixed to
                     // stereo.
-                    if (container == 3 ||
-                        container == 1001 ||
-                        container == 1002 ||
-                        container == 1003 ||
-                        container == 1006 ||
-                        container == 1008)
+                    if (container == (int)VideoOutputContainer.FLV ||
+                        container == (int)AudioOutputContainer.AC3 ||
+                        container == (int)AudioOutputContainer.AIFF ||
+                        container == (int)AudioOutputContainer.FLAC ||
+                        container == (int)AudioOutputContainer.MP3 ||
+                        container == (int)AudioOutputContainer.WAV)
                     {
                         if (astream_index >= 1)
                         {
@@ -794,7 +794,7 @@ namespace ConvertCommon
 
                     // The sample rate snaps to 11025, 22050 or 44100, whichever is the first not
                     // below the source. For example, 16000 becomes 22050 and 48000 becomes 44100.
-                    if (container == 3)
+                    if (container == (int)VideoOutputContainer.FLV)
                     {
                         if (stream.sample_rate <= 11025)
                         {
@@ -810,9 +810,9 @@ namespace ConvertCommon
                         }
                     }
 
-                    if (container == 3 ||
-                        container == 4 ||
-                        container == 1009)
+                    if (container == (int)VideoOutputContainer.FLV ||
+                        container == (int)VideoOutputContainer.WMV ||
+                        container == (int)AudioOutputContainer.WMA)
                     {
                         if (stream.achannels > 2)
                         {
@@ -821,7 +821,7 @@ namespace ConvertCommon
                     }
                     // This container's output is cut to 29.99 s in mono. The duration is
                     // overwritten so that time-based progress reaches 100 at the cut.
-                    if (container == 1005)
+                    if (container == (int)AudioOutputContainer.M4R)
                     {
                         this._inputParams.duration = 29.99;
                         video_args.Add("-f mp4 -t 29.99 -ac 1");
@@ -837,7 +837,7 @@ namespace ConvertCommon
                     {
                         video_args.Add(string.Format("-c:a:{0}", astream_index));
                         video_args.Add(encoder);
-                        if (container == 1006)
+                        if (container == (int)AudioOutputContainer.MP3)
                         {
                             // The quality level depends on the whole file's bit rate, not this
                             // stream's: 4 at or below 129000, otherwise 2.
@@ -1016,7 +1016,7 @@ namespace ConvertCommon
             NoAudioTrackFound = NoAudioFound,
             NoAudioStream = NoAudioFound,
             VideoIsSilent = NoAudioFound,
-            Interupted = Cancelled
+            Interrupted = Cancelled
         }
         public void setState(ConversionState value)
         {
@@ -1174,9 +1174,9 @@ namespace ConvertCommon
                             // The fractional seconds are cut off at the first '.' after "time=".
                             // So "time=00:01:30.50" gives "00:01:30", and hours, minutes and
                             // seconds fold to 90.
-                            int tmpindex = e.Data.IndexOf(".", timeIndex);
+                            int dotIndex = e.Data.IndexOf(".", timeIndex);
                             timeIndex += "time=".Length;
-                            string value = e.Data.Substring(timeIndex, tmpindex - timeIndex);
+                            string value = e.Data.Substring(timeIndex, dotIndex - timeIndex);
                             if (!String.IsNullOrEmpty(value))
                             {
                                 string[] time = value.Split(':');
@@ -1199,8 +1199,8 @@ namespace ConvertCommon
                                 // The percentage divides by the floored duration, so the last
                                 // partial second still reaches 100. For example, 90 s of 180.4 s
                                 // gives 50, and Size gets TotalSize × 90 / 180.4.
-                                double tmpduration = Math.Floor(_inputParams.duration);
-                                _percent = progressValue = (int)((double)totalTime / (double)tmpduration * 100);
+                                double wholeDuration = Math.Floor(_inputParams.duration);
+                                _percent = progressValue = (int)(totalTime / wholeDuration * 100);
                                 this.Size = (long)(TotalSize * (totalTime / _inputParams.duration));
 
                             }
@@ -1290,10 +1290,10 @@ namespace ConvertCommon
             public int fps_den;
             public int width;
             public int height;
-            public int layaout;
+            public int layout;
             public String codec;
             public String profile;
-            public long nb_streams;
+            public long nb_frames;
             public int achannels;
         };
         public class InputParams

@@ -73,7 +73,7 @@ namespace ConvertCommon
         /// <summary>
         /// Adds file to the movies library in itunes.
         /// </summary>
-        public void addFileToiTunes(ConvertEngine cve)
+        public void addFileToiTunes(ConvertEngine engine)
         {
             // Runs on a thread-pool thread so the COM calls to iTunes do not block the UI thread.
             ThreadPool.QueueUserWorkItem(state =>
@@ -96,8 +96,8 @@ namespace ConvertCommon
                                 // found, and setiTunesAdded runs after each add.
                                 if (playlist != null && playlist.SpecialKind == ITUserPlaylistSpecialKind.ITUserPlaylistSpecialKindMovies)
                                 {
-                                    playlist.AddFile(cve.DestVideoPath);
-                                    cve.setiTunesAdded();
+                                    playlist.AddFile(engine.DestVideoPath);
+                                    engine.setiTunesAdded();
                                 }
                             }
                         }
