@@ -93,12 +93,12 @@ namespace ConvertAudio
 
         public void AddToPastConversionList()
         {
-            List<ConversionFile> listDownloadRegistry = App.Prefs.PastConversions;
+            List<ConversionFile> pastConversions = App.Prefs.PastConversions;
             // Entries are appended at the end when a conversion finishes, so walking backwards
             // adds the newest entries first and they appear at the top.
-            for (int i = listDownloadRegistry.Count - 1; i >= 0; i--)
+            for (int i = pastConversions.Count - 1; i >= 0; i--)
             {
-                ConversionFile file = listDownloadRegistry[i];
+                ConversionFile file = pastConversions[i];
                 // Entries whose output no longer exists are kept but shown as invalid rather than
                 // dropped.
                 if (!FileUtils.FileOrDirectoryExists(file.AudioPath)) file.IsInvalid = true;//if registry entry doesnt exist set IsInvalid = true;
@@ -150,16 +150,16 @@ namespace ConvertAudio
             }
             else
             {
-                MultiConvertProgressItem scpi = new MultiConvertProgressItem(file);
-                scpi.ContextMenuOpened += onContextMenuOpened;
-                scpi.IsInvalid = file.IsInvalid;
-                scpi.TotalFileProgress = file.ConvertStatus;
-                scpi.ActionButtonClick += onItemActionBtn;
-                scpi.MouseDoubleClick += onItemMouseDoubleClick;
-                scpi.menuRemoveFromlist.CommandParameter = scpi;
-                scpi.menuRemoveFromlist.Click += MenuRemoveFromlist_Click;
-                scpi.menuRemoveAll.Click += clearAllBtnClick;
-                progressPanel.spPastConversions.Children.Add(scpi);
+                MultiConvertProgressItem mcpi = new MultiConvertProgressItem(file);
+                mcpi.ContextMenuOpened += onContextMenuOpened;
+                mcpi.IsInvalid = file.IsInvalid;
+                mcpi.TotalFileProgress = file.ConvertStatus;
+                mcpi.ActionButtonClick += onItemActionBtn;
+                mcpi.MouseDoubleClick += onItemMouseDoubleClick;
+                mcpi.menuRemoveFromlist.CommandParameter = mcpi;
+                mcpi.menuRemoveFromlist.Click += MenuRemoveFromlist_Click;
+                mcpi.menuRemoveAll.Click += clearAllBtnClick;
+                progressPanel.spPastConversions.Children.Add(mcpi);
             }
         }
 
@@ -229,16 +229,16 @@ namespace ConvertAudio
             dropPanel.dropFileCanvas.startDragAnimation();
             // GetData returns null when the clipboard holds no file list, and both that and an
             // empty array end the paste early.
-            var datas = (string[])Clipboard.GetData(DataFormats.FileDrop);
-            if (datas == null || datas.Length == 0)
+            var files = (string[])Clipboard.GetData(DataFormats.FileDrop);
+            if (files == null || files.Length == 0)
             {
                 dropPanel.dropFileCanvas.stopDragAnimation();
                 return;
             }
 
-            if (datas.Length == 1)
-                LoadFile(datas[0]);
-            else LoadFiles(datas);
+            if (files.Length == 1)
+                LoadFile(files[0]);
+            else LoadFiles(files);
             dropPanel.dropFileCanvas.stopDragAnimation();
         }
 
@@ -295,24 +295,24 @@ namespace ConvertAudio
             MainWindow_DragLeave(sender, e);
             if (!checkDragType(e.Data))
                 return;
-            var datas = (string[])e.Data.GetData(DataFormats.FileDrop);
+            var files = (string[])e.Data.GetData(DataFormats.FileDrop);
 
-            if (datas.Length > 1)
-                LoadFiles(datas);
-            else LoadFile(datas[0]);
+            if (files.Length > 1)
+                LoadFiles(files);
+            else LoadFile(files[0]);
         }
 
         ///////////////////////////////////////////Grabber Load files////////////////////////////////////////////
         public void LoadFiles(string[] files)
         {
-            var onFileLoadToGra = new List<ConvertEngine>();
+            var engines = new List<ConvertEngine>();
 
             foreach (var file in files)
             {
                 ConvertEngine cve = conversions.AddGrabber(file, (int)App.Prefs.Container, isVideo: false);
-                onFileLoadToGra.Add(cve);
+                engines.Add(cve);
             }
-            onFileLoadToGrabber(onFileLoadToGra);
+            onFileLoadToGrabber(engines);
         }
 
         public void LoadFile(string fileName)
@@ -373,14 +373,14 @@ namespace ConvertAudio
             onFileLoadToGrabber(new List<ConvertEngine>() { cve });
         }
 
-        private void onFileLoadToGrabber(List<ConvertEngine> cve)
+        private void onFileLoadToGrabber(List<ConvertEngine> engines)
         {
             // One engine gets a single item. Any other count gets one batch item.
-            if (cve.Count == 1)
+            if (engines.Count == 1)
             {
-                loadSinglePanel(cve[0]);
+                loadSinglePanel(engines[0]);
             }
-            else loadMultiPanel(cve);
+            else loadMultiPanel(engines);
         }
 
         private void loadMultiPanel(List<ConvertEngine> multiFileGrabbers)
@@ -525,43 +525,42 @@ namespace ConvertAudio
         {
             ProgressPanel progpan = getPanel<ProgressPanel>(PanelTypes.Window1);
 
-            var cman = conversions;
             // The same path identifies the item in videosToConvert and matches AudioPath in the
             // saved history.
             var finalPath = item.ItemType == ConvertItemTypes.File ? (item as SingleConvertProgressItem).FilePath : (item as MultiConvertProgressItem).FolderPath;
-            var itemdd = item as UIElement;
+            var element = item as UIElement;
             // An item can sit in either list, and each list is checked.
-            if (progpan.spConvertingVideoItems.Children.Contains(itemdd))
+            if (progpan.spConvertingVideoItems.Children.Contains(element))
             {
                 CEP.log(CEP.ACTION_STOP, null, new CEPDictionary
                 {
                     { "Status", "Cancelled" }
                 });
                 videosToConvert.Remove(finalPath);
-                progpan.spConvertingVideoItems.Children.Remove(itemdd);
+                progpan.spConvertingVideoItems.Children.Remove(element);
             }
-            if (progpan.spPastConversions.Children.Contains(itemdd))
+            if (progpan.spPastConversions.Children.Contains(element))
             {
-                progpan.spPastConversions.Children.Remove(itemdd);
+                progpan.spPastConversions.Children.Remove(element);
                 // This removes every history entry with that path, so duplicates go together.
                 App.Prefs.PastConversions.RemoveAll(x => x.AudioPath == finalPath);
             }
 
-            if (itemdd is SingleConvertProgressItem) //stops audio extraction and removes it frm the list
+            if (element is SingleConvertProgressItem) //stops audio extraction and removes it frm the list
             {
-                if ((itemdd as SingleConvertProgressItem)._converter != null)
-                    cman.RemoveGrabber((itemdd as SingleConvertProgressItem)._converter);
-                (itemdd as SingleConvertProgressItem)._converter?.Cancel();
+                if ((element as SingleConvertProgressItem)._converter != null)
+                    conversions.RemoveGrabber((element as SingleConvertProgressItem)._converter);
+                (element as SingleConvertProgressItem)._converter?.Cancel();
             }
             else
             {
-                var pci = (MultiConvertProgressItem)itemdd;
+                var pci = (MultiConvertProgressItem)element;
                 if (pci.MultiConversionsInfo is not null)
                 {
                     foreach (var grab in pci.MultiConversionsInfo.conversions)
                     {
                         grab.IsRunning = false;
-                        cman.RemoveGrabber(grab);
+                        conversions.RemoveGrabber(grab);
                         grab.Cancel();
                     }
                 }
@@ -630,9 +629,9 @@ namespace ConvertAudio
 
             if (item is SingleConvertProgressItem)
             {
-                SingleConvertProgressItem itemdd = (SingleConvertProgressItem)item;
-                itemdd.Cve_OnConversionCompleted(grabber);
-                MoveToCompleted(itemdd, grabber);
+                SingleConvertProgressItem singleItem = (SingleConvertProgressItem)item;
+                singleItem.Cve_OnConversionCompleted(grabber);
+                MoveToCompleted(singleItem, grabber);
             }
             else
             {
@@ -662,8 +661,7 @@ namespace ConvertAudio
 
         public void MoveToCompleted(SingleConvertProgressItem itemToMove, ConvertEngine grabber)
         {
-            FileInfo inf = new FileInfo(grabber.DestVideoPath);
-            string filename = inf.Name;
+            string filename = new FileInfo(grabber.DestVideoPath).Name;
             if (itemToMove != null)
             {
                 try
@@ -672,7 +670,7 @@ namespace ConvertAudio
                     // returns when both lists end up empty.
                     if (itemToMove.IsInvalid == true)
                     {
-                        RemoveFromCurrentDownloads(itemToMove);
+                        RemoveFromCurrentConversions(itemToMove);
                         if (progressPanel.spPastConversions.Children.Count == 0)
                         {
                             progressPanel.pastConversionsHeader.Visibility = Visibility.Collapsed;
@@ -682,7 +680,7 @@ namespace ConvertAudio
                     }
                     else
                     {
-                        RemoveFromCurrentDownloads(itemToMove);
+                        RemoveFromCurrentConversions(itemToMove);
                         itemToMove.AudioName = filename;
                         itemToMove.ToolTip = itemToMove.IsInvalid ? itemToMove.PercentValue : filename;
                         progressPanel.AddToCompletedConversion(itemToMove);
@@ -705,10 +703,10 @@ namespace ConvertAudio
                 try
                 {
                     {
-                        // RemoveFromCurrentDownloads shows the history header, so the invalid
+                        // RemoveFromCurrentConversions shows the history header, so the invalid
                         // branch re-checks history and hides the header again when history is
                         // empty.
-                        RemoveFromCurrentDownloads(itemToMove);
+                        RemoveFromCurrentConversions(itemToMove);
                         if (!(itemToMove.IsInvalid is true))
                         {
                             progressPanel.AddToCompletedConversion(itemToMove);
@@ -716,7 +714,7 @@ namespace ConvertAudio
                         }
                         else
                         {
-                            RemoveFromCurrentDownloads(itemToMove);
+                            RemoveFromCurrentConversions(itemToMove);
                             if (progressPanel.spPastConversions.Children.Count == 0)
                             {
                                 progressPanel.pastConversionsHeader.Visibility = Visibility.Collapsed;
@@ -733,23 +731,23 @@ namespace ConvertAudio
             }
         }
 
-        public void RemoveFromCurrentDownloads(UIElement sdi)
+        public void RemoveFromCurrentConversions(UIElement element)
         {
             // The header is shown for every removal, and callers that add nothing to history
             // collapse it again.
             progressPanel.pastConversionsHeader.Visibility = Visibility.Visible;
-            progressPanel.spConvertingVideoItems.Children.Remove(sdi);
+            progressPanel.spConvertingVideoItems.Children.Remove(element);
         }
 
-        private void AddConvertedFileToRegistry(UIElement sdi)
+        private void AddConvertedFileToRegistry(UIElement element)
         {
-            ConversionFile df = GetDownloadFile(sdi);
+            ConversionFile file = GetConversionFile(element);
             // New entries go at the end of the list; AddToPastConversionList relies on this order.
             // The list is saved when the window closes.
-            App.Prefs.PastConversions.Add(df);
+            App.Prefs.PastConversions.Add(file);
         }
 
-        private ConversionFile GetDownloadFile(UIElement element)
+        private ConversionFile GetConversionFile(UIElement element)
         {
             if (element is SingleConvertProgressItem)
             {

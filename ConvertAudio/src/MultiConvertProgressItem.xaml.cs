@@ -86,7 +86,7 @@ namespace ConvertAudio {
         EstimateTime EstimateTime = new EstimateTime(DateTime.Now);
         /// <summary>
         /// Batch constructor. The list must not be empty, because the first file's folder is the
-        /// base when the location is SameAsAudio.
+        /// base when the location is SameAsSource.
         /// </summary>
         public MultiConvertProgressItem(List<ConvertCommon.ConvertEngine> conversions) {
             InitializeComponent();
@@ -128,7 +128,7 @@ namespace ConvertAudio {
         /// Runs once every non-failed conversion is ready. It moves each result into the dated
         /// folder, switches to the completed look, raises Complete and notifies.
         /// </summary>
-        private void onTotalSizeReached() {
+        private void onAllConversionsReady() {
             MultiConversionsInfo.FinalPath = FolderPath;
             var convertedFiles = MultiConversionsInfo.conversions
                        .Where(x => x.IsReady && !x.IsRunning && !x.IsFailed)
@@ -154,9 +154,7 @@ namespace ConvertAudio {
             Complete?.Invoke(this);
 
             // The notification subtitle is only the last segment of FinalPath.
-            var argument = new DirectoryInfo(MultiConversionsInfo.FinalPath).Name;
-
-            showNotification(argument);
+            showNotification(new DirectoryInfo(MultiConversionsInfo.FinalPath).Name);
         }
 
         /// <summary>
@@ -278,7 +276,7 @@ namespace ConvertAudio {
             if (this.MultiConversionsInfo.ReadyConversions == this.MultiConversionsInfo.Conversions) {
                 // Remove events for this conversions
                 deactivateEvents(conversion);
-                onTotalSizeReached();
+                onAllConversionsReady();
             } else {
                 updateProgressPanel(conversion, ConvertEngine.ConversionState.ParsingComplete);
             }

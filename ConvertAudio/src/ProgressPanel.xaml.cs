@@ -29,8 +29,7 @@ namespace ConvertAudio {
 		/// </summary>
 		public double TotalProgress() {
 			int    totalProgress   = 0;
-			int    acum            = 0;
-			double totalPercentage;
+			int    runningCount    = 0;
 
 			foreach( UIElement element in spConvertingVideoItems.Children ) {
 				// Because I used StackPanel that's the only way for now.
@@ -38,7 +37,7 @@ namespace ConvertAudio {
 					SingleConvertProgressItem singleItem = (SingleConvertProgressItem)element;
 					if( singleItem.IsRunning() ) {
 						totalProgress = totalProgress + singleItem.Percent;
-						acum          = acum + 1;
+						runningCount  = runningCount + 1;
 					}
 				} else {
 					// Any child that is not a single item must be a multi item, or this cast
@@ -47,18 +46,17 @@ namespace ConvertAudio {
 					foreach( ConvertEngine cve in multiItem.MultiConversionsInfo.conversions ) {
 						if( cve.IsRunning ) {
 							totalProgress = totalProgress + cve.Percent;
-							acum          = acum + 1;
+							runningCount  = runningCount + 1;
 						}
 					}
 				}
 			}
 
 			// Guards the division when nothing is running.
-			if( acum == 0 )
+			if( runningCount == 0 )
 				return 0;
 
-			totalPercentage = totalProgress / acum / 100.0;
-			return totalPercentage;
+			return totalProgress / runningCount / 100.0;
 		}
 
 		internal void ClearAllAction( object sender, RoutedEventArgs e ) {
@@ -92,17 +90,17 @@ namespace ConvertAudio {
 			OnClickAllClicked?.Invoke();
 		}
 
-		public void AddToCompletedConversion( SingleConvertProgressItem sdi ) {
+		public void AddToCompletedConversion( SingleConvertProgressItem scpi ) {
 			pastConversionsHeader.Visibility = Visibility.Visible;
-			if( !sdi.IsInvalid ) {
-				sdi.menuOpen.Visibility               = Visibility.Visible;
-				sdi.menuRemoveFromlist.Header         = Strings.removeFromList;
-				sdi.menuShowItemExplorer.Visibility   = Visibility.Visible;
-				sdi.Height                            = 50;
+			if( !scpi.IsInvalid ) {
+				scpi.menuOpen.Visibility              = Visibility.Visible;
+				scpi.menuRemoveFromlist.Header        = Strings.removeFromList;
+				scpi.menuShowItemExplorer.Visibility  = Visibility.Visible;
+				scpi.Height                           = 50;
 			}
 
 			// Index 0 keeps the newest completed item at the top.
-			spPastConversions.Children.Insert( 0, sdi );
+			spPastConversions.Children.Insert( 0, scpi );
 		}
 
 		public void AddToCompletedConversion( MultiConvertProgressItem mcp ) {

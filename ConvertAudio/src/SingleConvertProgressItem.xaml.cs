@@ -85,8 +85,7 @@ namespace ConvertAudio {
 			PercentValue    = conversionFile.ConvertStatus;
 			IsInvalid       = conversionFile.IsInvalid;
 
-			var bitmap = Utils.extractIcon(conversionFile.AudioPath , true);
-			thumbnail.Source = bitmap;
+			thumbnail.Source = Utils.extractIcon(conversionFile.AudioPath , true);
 
 			// Invalid entries are shown in red and keep the open and show-in-folder entries
 			// hidden.
@@ -115,8 +114,7 @@ namespace ConvertAudio {
 			
 			// Dependency properties can be set before InitializeComponent; the bindings read them
 			// once the tree is built.
-			var fi = new FileInfo( cve.VideoFile );
-			AudioName = fi.Name;
+			AudioName = new FileInfo( cve.VideoFile ).Name;
 			PercentValue = ConvertCommon.Properties.Strings.initialPercentDesc;
 			FilePath = cve.VideoFile;
 
@@ -126,8 +124,7 @@ namespace ConvertAudio {
 			_converter = cve;
 			Id = cve.Id;
 			
-			var bitmap = Utils.extractIcon( FilePath , true );
-			thumbnail.Source = bitmap;
+			thumbnail.Source = Utils.extractIcon( FilePath , true );
 			
 			// Handlers must be attached first, or events raised while parsing are not seen by this
 			// item.
@@ -218,8 +215,8 @@ namespace ConvertAudio {
 					PercentValue = ConvertCommon.Properties.Strings.parsed;
 					var chosenLocation = App.Prefs.Location;
 					var container = cve.AudioContainerFromExt;
-					var customInstallLocation = ConvertAudioPrefs.FolderPrefs.getFolderPath( FolderCheckAction.CreateIfNeeded );
-					cve.Start( new ConvertAudioPrefParams( chosenLocation , container, customInstallLocation) );
+					var customFolder = ConvertAudioPrefs.FolderPrefs.getFolderPath( FolderCheckAction.CreateIfNeeded );
+					cve.Start( new ConvertAudioPrefParams( chosenLocation , container, customFolder) );
 					
 					// The estimate clock starts when conversion starts, not when the item was
 					// added.
