@@ -235,8 +235,7 @@ namespace ConvertAudio {
             // reaching a nonzero value.
             progressBar.IsIndeterminate = Percent == 0;
             // The share of finished conversions. For example, 3 of 4 ready gives 75.
-            var percentage = ((100.0 * MultiConversionsInfo.ReadyConversions) / MultiConversionsInfo.Conversions);
-            Percent = (int)percentage;
+            Percent = (int)((100.0 * MultiConversionsInfo.ReadyConversions) / MultiConversionsInfo.Conversions);
         }
 
         private String getSizeProgressText() {
