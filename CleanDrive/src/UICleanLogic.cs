@@ -158,7 +158,7 @@ namespace CleanDrive
 
         /// <summary>
         /// Once the last cleaner of the run has finished, records the clean date and moves the next
-        /// reminder delayAfterCleanMnths months ahead. The state reset and the CleanFinished event
+        /// reminder delayAfterCleanMonths months ahead. The state reset and the CleanFinished event
         /// follow half a second later on the timer.
         /// </summary>
         private static void onCleanFinished()
@@ -166,7 +166,7 @@ namespace CleanDrive
             if (--_pending > 0)
                 return;
             App.CommonPrefs.LastCleanDate = DateTime.Now;
-            App.CommonPrefs.CleanDriveShowNotifDate = DateTime.Now.AddMonths(CleanConstants.delayAfterCleanMnths);
+            App.CommonPrefs.CleanDriveShowNotifDate = DateTime.Now.AddMonths(CleanConstants.delayAfterCleanMonths);
             var timer = new DispatcherTimer();
             timer.Interval = TimeSpan.FromMilliseconds(500);
             timer.Tick += (timerObj, e) =>

@@ -63,7 +63,7 @@ namespace CleanDriveCommon
     public static class CleanConstants
     {
         /// <summary>Months after a clean before the toolbox reminds the user to clean again.</summary>
-        public const int delayAfterCleanMnths = 1;
+        public const int delayAfterCleanMonths = 1;
     }
 
     #region Attributes of the CleanItemsType members

@@ -7,7 +7,6 @@ using System.Security.AccessControl;
 using System.Threading;
 using System.IO;
 using ToolboxCommon;
-using Orignial = CleanDriveCommon.Properties.Strings;
 
 namespace CleanDriveCommon
 {
@@ -72,10 +71,10 @@ namespace CleanDriveCommon
                 DateTime minDate = DateTime.Now + delay;
                 queryRecycleBin();
                 var now             = DateTime.Now;
-                var presudoDuration = minDate - now;
-                if (presudoDuration.TotalMilliseconds > 100)
+                var remainingTime = minDate - now;
+                if (remainingTime.TotalMilliseconds > 100)
                 {
-                    Thread.Sleep(presudoDuration);
+                    Thread.Sleep(remainingTime);
                 }
                 onCalculationFinished();
             }
@@ -99,10 +98,10 @@ namespace CleanDriveCommon
                     // the list with an extra null. All 26 drive letters need 26 × 4 + 1 = 105
                     // chars. The return value is the char count copied.
                     var buff = new char[1024];
-                    var x    = GetLogicalDriveStrings(1024, buff);
-                    if (x > 0)
+                    var length = GetLogicalDriveStrings(1024, buff);
+                    if (length > 0)
                     {
-                        querySizeOfEveryDiskInRecycleBin(x, buff);                        
+                        querySizeOfEveryDiskInRecycleBin(length, buff);                        
                     }
                     else
                     {
@@ -510,12 +509,12 @@ namespace CleanDriveCommon
                 DateTime endTime = DateTime.Now + delay;
                 // Keys are lower-cased so that lookups with failed files' parent paths ignore
                 // case.
-                var _dirs = new SortedDictionary<string, FileDetails>();
+                var dirsToDelete = new SortedDictionary<string, FileDetails>();
                 if (_directories != null)
                 {                    
                     foreach (var d in _directories)
 	                {
-                        _dirs[d.Name.ToLower()] = d;
+                        dirsToDelete[d.Name.ToLower()] = d;
 	                }
                 }
                 if (_files != null && _files.Count > 0)
@@ -541,11 +540,11 @@ namespace CleanDriveCommon
                         // top-level subdirectory holding it stays, however deep the file sits.
                         if (!success)
                         {
-                            var dirListener = Path.GetDirectoryName(_files[i].Name);
-                            while (!String.IsNullOrEmpty(dirListener))
+                            var parentDir = Path.GetDirectoryName(_files[i].Name);
+                            while (!String.IsNullOrEmpty(parentDir))
                             {
-                                _dirs.Remove(dirListener.ToLower());
-                                dirListener = Path.GetDirectoryName(dirListener);
+                                dirsToDelete.Remove(parentDir.ToLower());
+                                parentDir = Path.GetDirectoryName(parentDir);
                             }
                         }
 
@@ -563,7 +562,7 @@ namespace CleanDriveCommon
                 // Each delete is recursive, so it also removes anything inside the remaining
                 // directories that was not in _files, such as content created after calculation.
                 // Failures are ignored.
-                foreach (var dir in _dirs.Values)
+                foreach (var dir in dirsToDelete.Values)
                 {
                     try
                     {
