@@ -45,9 +45,9 @@ namespace CleanDrive
 
         internal static void updateValue()
         {
-            foreach (AmountSegment x in Instance.Children)
+            foreach (AmountSegment segment in Instance.Children)
             {
-                x.updateValue();
+                segment.updateValue();
             }
         }
     }

@@ -72,10 +72,10 @@ namespace CleanDrive
             }
         }
 
-        private void onStorageSizeClicked(CleanerBase cleanLogic)
+        private void onStorageSizeClicked(CleanerBase cleaner)
         {
             if (ItemSizeClicked != null)
-                ItemSizeClicked(cleanLogic);
+                ItemSizeClicked(cleaner);
         }
 
         private void HideSysDiskInfo()
@@ -134,19 +134,19 @@ namespace CleanDrive
         /// </summary>
         private void enableButtons()
         {
-            bool ok = false;
+            bool anyChecked = false;
 
             foreach (var info in UICleanLogic.Infos)
             {
                 var ui = info.UIItem;
                 if (ui.IsChecked)
                 {
-                    ok = true;
+                    anyChecked = true;
                     ui.ValueBlockEnabled = true;
                 }
             }
 
-            _cleanButton.IsEnabled = ok;
+            _cleanButton.IsEnabled = anyChecked;
         }
 
         private void onCleanFinished()

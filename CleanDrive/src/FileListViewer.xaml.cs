@@ -47,9 +47,9 @@ namespace CleanDrive
         /// </summary>
         internal static List<FileDetails> getCachedFiles(CleanItemsType type)
         {
-            List<FileDetails> fd;
-            if (_filesCache.TryGetValue(type, out fd))
-                return fd;
+            List<FileDetails> files;
+            if (_filesCache.TryGetValue(type, out files))
+                return files;
             else
                 return null;
         }
@@ -61,7 +61,6 @@ namespace CleanDrive
             if (all == null)
             {
                 all = new List<FileDetails>();
-                UICleanLogic ui = UICleanLogic.Infos.FirstOrDefault(x => x.Cleaner == _cleaner);
                 List<FileDetails> folders = _cleaner.Directories;
                 // Works on a copy so that removing matched files leaves the cleaner's own list
                 // untouched.

@@ -252,7 +252,6 @@ namespace CleanDrive
             {
                 _throbber.Visibility = Visibility.Hidden;
                 _valueBlock.Visibility = Visibility.Visible;
-                UICleanLogic info = UICleanLogic.getInfo(_cleaner.ItemType);
                 _valueBlock.Content = UICleanLogic.getTextForSize(_size);
                 // Any non-negative size re-enables both controls, undoing updateControlsOnZeroSize
                 // and DisableHighlightButton until they run again.

@@ -74,7 +74,7 @@ namespace CleanDrive
                 var backBrush = new SolidColorBrush(color);
                 var foreBrush = new SolidColorBrush(hoverColor);
                 var cleanerType = (CleanerTypeAttribute)field.GetCustomAttributes(typeof(CleanerTypeAttribute), true).FirstOrDefault();
-                var methodInfo = cleanerType.Value.GetConstructor(new Type[] { });
+                var constructor = cleanerType.Value.GetConstructor(new Type[] { });
                 var tooltipAttrib = field.GetCustomAttribute<ItemTooltipAttribute>();
                 string tooltip = "";
 
@@ -83,7 +83,7 @@ namespace CleanDrive
                     tooltip = ToolboxApplication.getResouceString(tooltipAttrib.Tooltip);
                 }
 
-                var cleaner = methodInfo.Invoke(new object[] { }) as CleanerBase;
+                var cleaner = constructor.Invoke(new object[] { }) as CleanerBase;
                 // Each cleaner reports on its own, so the shared handlers run once per cleaner
                 // that finishes and act only on the last one of the run.
                 cleaner.CalculationFinished += onCalculationFinished;
@@ -101,8 +101,8 @@ namespace CleanDrive
                 }
 
                 var visibilityCheckAttribute = field.GetCustomAttribute<CheckVisibilityAttribute>();
-                var ii = new UICleanItem(enumStrings[value], tooltip, cleaner, backBrush, foreBrush, needElevation, index++, visibilityCheckAttribute.Value);
-                _infos.Add(new UICleanLogic(backBrush, cleaner, ii));
+                var uiItem = new UICleanItem(enumStrings[value], tooltip, cleaner, backBrush, foreBrush, needElevation, index++, visibilityCheckAttribute.Value);
+                _infos.Add(new UICleanLogic(backBrush, cleaner, uiItem));
             }
         }
 
