@@ -52,7 +52,7 @@ namespace NetworkUsage {
         moveToDefaultPos();
       }
 
-      // enable acrilic blur
+      // enable acrylic blur
       WindowTweaks.enableWindowBlur(this);
     }
 
@@ -144,7 +144,7 @@ namespace NetworkUsage {
     private void prepareMonitorsList() {
       _monitors = new List<Monitor>();
       // The delegate only has to stay alive through the synchronous EnumDisplayMonitors call.
-      MonitorEnumProc callback = (IntPtr mon, IntPtr dc, IntPtr rectPtr, IntPtr nope) => {
+      MonitorEnumProc callback = (IntPtr mon, IntPtr dc, IntPtr rectPtr, IntPtr data) => {
         var m = new Monitor();
         m.handle = mon;
         var rect = Marshal.PtrToStructure<Win32Api.RECT>(rectPtr);
@@ -258,21 +258,21 @@ namespace NetworkUsage {
     /// The right and bottom checks run last, so they win over left and top when both are in range.
     /// With right 1280, width 200 and X 1070, X becomes 1080.
     /// </summary>
-    private void applyElastic(ref Point pt, Rect mon) {
-      if (Math.Abs(pt.X - mon.Left) <= ELASTIC_DIST) {
-        pt.X = mon.Left;
+    private void applyElastic(ref Point pt, Rect bounds) {
+      if (Math.Abs(pt.X - bounds.Left) <= ELASTIC_DIST) {
+        pt.X = bounds.Left;
       }
 
-      if (Math.Abs(pt.Y - mon.Top) <= ELASTIC_DIST) {
-        pt.Y = mon.Top;
+      if (Math.Abs(pt.Y - bounds.Top) <= ELASTIC_DIST) {
+        pt.Y = bounds.Top;
       }
 
-      if (Math.Abs(pt.X + ActualWidth - mon.Right) <= ELASTIC_DIST) {
-        pt.X = mon.Right - ActualWidth;
+      if (Math.Abs(pt.X + ActualWidth - bounds.Right) <= ELASTIC_DIST) {
+        pt.X = bounds.Right - ActualWidth;
       }
 
-      if (Math.Abs(pt.Y + ActualHeight - mon.Bottom) <= ELASTIC_DIST) {
-        pt.Y = mon.Bottom - ActualHeight;
+      if (Math.Abs(pt.Y + ActualHeight - bounds.Bottom) <= ELASTIC_DIST) {
+        pt.Y = bounds.Bottom - ActualHeight;
       }
     }
 

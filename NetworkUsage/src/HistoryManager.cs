@@ -23,9 +23,9 @@ namespace NetworkUsage {
     /// saves it.
     /// </summary>
     internal static DataEntriesList getWorkingEntryForDay(DateTime dt) {
-      var currDayForMonth = getEntriesForMonth(dt);
-      var todayEntry = currDayForMonth.Where(x => x.Timestamp.Date == dt.Date).OrderBy(x => x.Timestamp).ToList();
-      return todayEntry.Count == 0 ? DataEntriesList.createNew(dt) : todayEntry.Last();
+      var monthEntries = getEntriesForMonth(dt);
+      var dayEntries = monthEntries.Where(x => x.Timestamp.Date == dt.Date).OrderBy(x => x.Timestamp).ToList();
+      return dayEntries.Count == 0 ? DataEntriesList.createNew(dt) : dayEntries.Last();
     }
 
     // dt is the day, for which we need to get the entries
@@ -66,10 +66,10 @@ namespace NetworkUsage {
     /// replaces the one with the same Id in its month, or is appended, and the whole month file is
     /// rewritten.
     /// </summary>
-    internal static void updateEntries(DataEntriesList lst, List<NetworkChannelInfo> networks) {
+    internal static void updateEntries(DataEntriesList snapshot, List<NetworkChannelInfo> networks) {
       // Works on a copy, so removing matches leaves the caller's list intact.
       var leftNetworks = new List<NetworkChannelInfo>(networks);
-      foreach (var ent in lst.Entries) {
+      foreach (var ent in snapshot.Entries) {
         var match = leftNetworks.Find(x => x.Id.ToString().Equals(ent.ID, StringComparison.InvariantCultureIgnoreCase));
         if (match != null) {
           ent.update(match);
@@ -77,16 +77,16 @@ namespace NetworkUsage {
         }
       }
 
-      foreach (var lft in leftNetworks) {
-        lst.Entries.Add(new NetworkInfoEntry(lft));
+      foreach (var network in leftNetworks) {
+        snapshot.Entries.Add(new NetworkInfoEntry(network));
       }
 
-      var allForMonth = getEntriesForMonth(lst.Timestamp);
-      int idx = allForMonth.FindIndex((x => x.Id == lst.Id));
+      var allForMonth = getEntriesForMonth(snapshot.Timestamp);
+      int idx = allForMonth.FindIndex((x => x.Id == snapshot.Id));
       if (idx < 0) {
-        allForMonth.Add(lst);
+        allForMonth.Add(snapshot);
       } else {
-        allForMonth[idx] = lst;
+        allForMonth[idx] = snapshot;
       }
       saveMonthEntries(allForMonth);
     }
@@ -148,8 +148,7 @@ namespace NetworkUsage {
       // accumulate today's entries, that appear throughout the day
       try {
         using (var fs = File.CreateText(fileToExport)) {
-          string titleLine = $"Date,Network,Upload,Download,Total";
-          fs.WriteLine(titleLine);
+          fs.WriteLine("Date,Network,Upload,Download,Total");
           writeAccumulatedData(fs, allEntries);
           fs.Flush();
         }
@@ -307,8 +306,7 @@ namespace NetworkUsage {
 
     internal static DataEntriesList createNew(DateTime dt) {
       // ToLocalTime treats an Unspecified kind as UTC. Local values pass through unchanged.
-      var ret = new DataEntriesList() {Timestamp = dt.ToLocalTime(), Id = Guid.NewGuid()};
-      return ret;
+      return new DataEntriesList() {Timestamp = dt.ToLocalTime(), Id = Guid.NewGuid()};
     }
   }
 }
