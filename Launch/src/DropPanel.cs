@@ -20,7 +20,7 @@ namespace Launch
 		private UIElement _dummyDragSource = new UIElement();
 		public Object calllock = new object();
 
-		private bool _isBelow;
+		private bool _isMouseDown;
 		private bool _isDragging;
 		private Point _startPos;
 		private UIElement _realDragSource;
@@ -84,7 +84,7 @@ namespace Launch
 
 		
 
-		private void AddLaunchFileToRegistry(LaunchFilePanel li, LaunchType type)
+		private void AddLaunchFileToSet(LaunchFilePanel li, LaunchType type)
 		{
 
 			LaunchFile launchfile = new LaunchFile();
@@ -98,13 +98,13 @@ namespace Launch
 
 		private void AddFileToPanelAndSave(string file, LaunchType launchtype)
 		{
-			var args = GetLaunchFilePanel(file, launchtype);
+			var panel = GetLaunchFilePanel(file, launchtype);
 
 
-			if (!App.Prefs.launchFiles.Exists(x => x.LaunchPath == args.ItemPath))
+			if (!App.Prefs.launchFiles.Exists(x => x.LaunchPath == panel.ItemPath))
 			{
-				droplist.FilesPanel.Children.Add(args);
-				AddLaunchFileToRegistry(args, launchtype);
+				droplist.FilesPanel.Children.Add(panel);
+				AddLaunchFileToSet(panel, launchtype);
 				App.Prefs.SaveAll();
 				droplist.ScrollViewMain.ScrollToEnd();
 				return;
@@ -306,20 +306,20 @@ namespace Launch
 		private void droplistOnDropUIElement(UIElement droptarget)
 		{
 			int indexOfDroptarget = -1;
-			int indextmp = 0;
+			int index = 0;
 			foreach (UIElement elem in droplist.FilesPanel.Children)
 			{
 				if (elem.Equals(droptarget))
 				{
 					if (((LaunchFilePanel)elem).isBottom)
 					{
-						indexOfDroptarget = indextmp + 1;
+						indexOfDroptarget = index + 1;
 						break;
 					}
-					indexOfDroptarget = indextmp;
+					indexOfDroptarget = index;
 					break;
 				}
-				indextmp++;
+				index++;
 			}
 
 
@@ -327,7 +327,7 @@ namespace Launch
 			App.Prefs.setOrder(droplist.FilesPanel.Children.OfType<LaunchFilePanel>().Select(x => x.ItemPath));
 			App.Prefs.SaveAll();
 
-			_isBelow = false;
+			_isMouseDown = false;
 			_isDragging = false;
 			_realDragSource.ReleaseMouseCapture();
 		}
@@ -335,7 +335,7 @@ namespace Launch
         private void droplist_OnSpPreviewMouse(MouseEventArgs e)
         {
 
-            if (_isBelow && !_isDragging)
+            if (_isMouseDown && !_isDragging)
             {
                 if (Math.Abs(e.GetPosition(droplist.FilesPanel).X - _startPos.X) > SystemParameters.MinimumHorizontalDragDistance ||
                     Math.Abs(e.GetPosition(droplist.FilesPanel).Y - _startPos.Y) > SystemParameters.MinimumVerticalDragDistance)
@@ -354,7 +354,7 @@ namespace Launch
 		{
 			if (e.Source != droplist.FilesPanel)
 			{
-				_isBelow = true;
+				_isMouseDown = true;
 				_startPos = e.GetPosition(droplist.FilesPanel);
 			}
 		}
@@ -370,7 +370,7 @@ namespace Launch
 
 		private void sp_PreviewMouseLeftButtonUp(MouseEventArgs e)
 		{
-			_isBelow = false;
+			_isMouseDown = false;
 			_isDragging = false;
 			_realDragSource?.ReleaseMouseCapture();
 		}

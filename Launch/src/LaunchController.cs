@@ -121,7 +121,7 @@ namespace Launch
 					if ((errorMessage = ConvertLaunchResultToString(result, lfile.FileName)) != null)
 						showError(errorMessage);
 				}
-				catch (Exception) //Invalid File in reg
+				catch (Exception) //Invalid path in the set
 				{
 					retVal = false;
 				}

@@ -101,7 +101,7 @@ namespace Launch
 
 		private static string collectInvalidItems()
 		{
-			return "--notification" + string.Join("", App.Prefs.launchFiles.Where(lf => lf.IsInvalid).Select(x => " \"" + x.LaunchPath + "\""));
+			return App.NotificationArg + string.Join("", App.Prefs.launchFiles.Where(lf => lf.IsInvalid).Select(x => " \"" + x.LaunchPath + "\""));
 		}
 
 
