@@ -225,7 +225,7 @@ namespace MFCapture
 		{
 			lock(_syncObject)
 			{
-				_native?.freeLockedSample(sample); // save to call even if null
+				_native?.freeLockedSample(sample); // safe to call even if null
 			}
 		}
 

@@ -9,7 +9,7 @@ namespace MFCapture
 		public int height;			// height of frame
 		public int stride;			// number of bytes per row. zero value signals invalid format!
 		public int bytesPerPixel;	// bytes per pixel
-		public int fliped;			// vertically flipped
+		public int flipped;			// vertically flipped
 		public WpfSupportedFormats format;	// WPF BMP format (matches EFrameFormat)
 		#endregion
 

@@ -3,7 +3,7 @@ using System.Runtime.InteropServices;
 namespace MFCapture
 {
 	// only supporting those for now
-	public enum WpfSupportedFormats// originally EFrameFormat
+	public enum WpfSupportedFormats
 	{
 		FMT_RGB555 = 0,
 		FMT_RGB565 = 1,
@@ -22,7 +22,7 @@ namespace MFCapture
 	{
 		/// <summary>Setup capture format, this should be done just after initialization
 		/// If format change occurs during capture, we only signal that format was changed and current frame can't be used.
-		/// Expect it in the next text</summary>
+		/// Expect it in the next frame</summary>
 		/// <param name="width">Width in pixels</param>
 		/// <param name="height">Height in pixels</param>
 		/// <param name="outFmt">Struct to receive new format</param>
@@ -54,8 +54,8 @@ namespace MFCapture
 
 
 	/// <summary>
-	/// COM access. No member is called from managed code; the IID has to be the one MFCaptureCore.dll
-	/// gives its audio device (not in this repository), so the value here is a placeholder.
+	/// COM access. No member is called from managed code; the device is only handed back to
+	/// createCaptureDevice.
 	/// </summary>
 	[ComImport]
 	[Guid("4C1B7E52-9A3D-4F61-8E27-B5D0C93A6F14")]

@@ -330,9 +330,9 @@ namespace TakePhoto
             // example, 640x480 Bgr24 at 3 bytes gives a stride of 1920 and 921600 bytes.
             BitmapSource tmpSource = BitmapSource.Create( fmt.width, fmt.height, 96, 96, fmt.wpfFormat, null, data, fmt.width * fmt.bytesPerPixel );
 
-            // A nonzero fliped value mirrors the image vertically, so the first row ends up at the
+            // A nonzero flipped value mirrors the image vertically, so the first row ends up at the
             // bottom.
-            if( fmt.fliped != 0 )
+            if( fmt.flipped != 0 )
             {
                 ScaleTransform tfm = new ScaleTransform( 1, -1 );
                 tmpSource = new TransformedBitmap( tmpSource, tfm );
