@@ -27,7 +27,7 @@ namespace RecordCommon
         /// Recomputes every path for the next recording from the current time and audio setup. Call
         /// it before asking for any part file name.
         /// </summary>
-        internal static void update(CapturEndPoint audioEndpoint)
+        internal static void update(CaptureEndPoint audioEndpoint)
         {
             ShortFileName = Utils.defaultFormatDateTime(Strings.recordFileName, DateTime.Now, null);
 

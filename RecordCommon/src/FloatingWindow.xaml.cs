@@ -32,7 +32,7 @@ namespace RecordCommon
 
         internal FloatingWindow(string tipText) : this()
         {
-            _textBox.Text = tipText;
+            _textBlock.Text = tipText;
             updateSize();
         }
 
@@ -47,15 +47,15 @@ namespace RecordCommon
 
             // First, measure the text to set the initial width
             var formattedText = new FormattedText(
-                _textBox.Text,
+                _textBlock.Text,
                 System.Globalization.CultureInfo.CurrentUICulture,
                 FlowDirection.LeftToRight,
-                new Typeface(_textBox.FontFamily, _textBox.FontStyle, _textBox.FontWeight, _textBox.FontStretch),
-                _textBox.FontSize,
-                _textBox.Foreground,
+                new Typeface(_textBlock.FontFamily, _textBlock.FontStyle, _textBlock.FontWeight, _textBlock.FontStretch),
+                _textBlock.FontSize,
+                _textBlock.Foreground,
                 dpiScale);
 
-            double childWidth = formattedText.Width + _textBox.Margin.Left + _textBox.Margin.Right;
+            double childWidth = formattedText.Width + _textBlock.Margin.Left + _textBlock.Margin.Right;
 
             Width = childWidth + 12d;
 

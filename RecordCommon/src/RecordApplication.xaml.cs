@@ -45,14 +45,14 @@ namespace RecordCommon
         /// Must run before Run(): OnStartup and MainWindow read the static names and icon path set
         /// here, and sendActiveState needs _sharedMemory and _toolChannel.
         /// </summary>
-        public void initialize(string toolName, string toolIdentify,
+        public void initialize(string toolName, string toolId,
                                 RecordType toolType ,string toolAppIconPath,
                                 string toolboxIconPath, string toolboxActiveIconPath)
         {
             ToolName = toolName;
             ToolAppIconPath = toolAppIconPath;
             ToolType = toolType;
-            ToolId = toolIdentify;
+            ToolId = toolId;
 
             // On logoff or shutdown the agent is told the tool is inactive, and a running
             // recording is stopped instead of cut off.
@@ -61,7 +61,7 @@ namespace RecordCommon
                 forceFinalize();
             };
 
-            _toolChannel = new Client( new ToolIdentity(toolIdentify));
+            _toolChannel = new Client( new ToolIdentity(toolId));
             _toolChannel.OnExitFromTool += (s) =>
             {
                 if (Recorder.IsRecordInProgress)
@@ -75,7 +75,7 @@ namespace RecordCommon
                 Shutdown();
             };
 
-            Prefs = new RecordPreferences(toolIdentify);
+            Prefs = new RecordPreferences(toolId);
 
             toolboxIconImage = new BitmapImage(new Uri(toolboxIconPath));
             toolboxRedImage = new BitmapImage(new Uri(toolboxActiveIconPath));

@@ -82,9 +82,9 @@ namespace RecordCommon
         /// <summary>Seconds left before the recording starts.</summary>
         public int Countdown { get => _countdown; private set => set(ref _countdown, value, nameof(Countdown)); }
 
-        public IList<CapturEndPoint> AudioSources { get; }
+        public IList<CaptureEndPoint> AudioSources { get; }
 
-        public CapturEndPoint AudioSource
+        public CaptureEndPoint AudioSource
         {
             get => AudioSources.FirstOrDefault(s => s.Id == _prefs.AudioSource) ?? AudioSources[0];
             set { _prefs.AudioSource = value?.Id ?? NoSoundId; raise(nameof(AudioSource)); }
@@ -117,19 +117,19 @@ namespace RecordCommon
         void raise(string name) => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(name));
 
         /// <summary>No sound, each microphone, the speakers, and each microphone with the speakers.</summary>
-        static IList<CapturEndPoint> listAudioSources()
+        static IList<CaptureEndPoint> listAudioSources()
         {
-            var list = new List<CapturEndPoint> { new CapturEndPoint(NoSoundId, Strings.noSound, AudioDevType.None) };
+            var list = new List<CaptureEndPoint> { new CaptureEndPoint(NoSoundId, Strings.noSound, AudioDevType.None) };
             try
             {
                 using (var enumerator = new MMDeviceEnumerator())
                 {
                     var microphones = enumerator.EnumAudioEndpoints(DataFlow.Capture, DeviceState.Active).ToList();
                     foreach (MMDevice mic in microphones)
-                        list.Add(new CapturEndPoint(MicPrefix + mic.DeviceID, mic.FriendlyName, AudioDevType.Microphone, false, mic.DeviceID));
-                    list.Add(new CapturEndPoint(LoopbackId, Strings.systemSound, AudioDevType.Loopback));
+                        list.Add(new CaptureEndPoint(MicPrefix + mic.DeviceID, mic.FriendlyName, AudioDevType.Microphone, false, mic.DeviceID));
+                    list.Add(new CaptureEndPoint(LoopbackId, Strings.systemSound, AudioDevType.Loopback));
                     foreach (MMDevice mic in microphones)
-                        list.Add(new CapturEndPoint(MixedPrefix + mic.DeviceID, string.Format(Strings.micAndSystemSound, mic.FriendlyName), AudioDevType.Microphone, true, mic.DeviceID));
+                        list.Add(new CaptureEndPoint(MixedPrefix + mic.DeviceID, string.Format(Strings.micAndSystemSound, mic.FriendlyName), AudioDevType.Microphone, true, mic.DeviceID));
                 }
             }
             catch (Exception e)
@@ -177,7 +177,7 @@ namespace RecordCommon
         {
             lock (_sync)
             {
-                CapturEndPoint source = AudioSource;
+                CaptureEndPoint source = AudioSource;
                 FilesHelper.update(source);
                 try
                 {
@@ -197,7 +197,7 @@ namespace RecordCommon
             _recordingChanged?.Invoke(true);
         }
 
-        void startAudio(CapturEndPoint source)
+        void startAudio(CaptureEndPoint source)
         {
             var captures = new List<WasapiCapture>();
             using (var enumerator = new MMDeviceEnumerator())
@@ -369,7 +369,7 @@ namespace RecordCommon
             seconds.Tick += (s, e) =>
             {
                 if (Countdown > 1)
-                    countdownWindow._textBox.Text = string.Format(Strings.countdown, Countdown - 1);
+                    countdownWindow._textBlock.Text = string.Format(Strings.countdown, Countdown - 1);
                 countdownTick();
             };
             _startCountdown = delay =>

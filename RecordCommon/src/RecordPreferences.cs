@@ -14,7 +14,7 @@ namespace RecordCommon
         {
         }
 
-        /// <summary>The <see cref="CapturEndPoint.Id"/> of the sound source.</summary>
+        /// <summary>The <see cref="CaptureEndPoint.Id"/> of the sound source.</summary>
         public string AudioSource
         {
             get => (string)GetValue(AudioSourceProp);

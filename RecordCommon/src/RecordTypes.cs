@@ -44,7 +44,7 @@ namespace RecordCommon
     /// One choice of sound source. A mixed one records the microphone and the speakers into two
     /// parts that are mixed when the recording is merged.
     /// </summary>
-    public class CapturEndPoint
+    public class CaptureEndPoint
     {
         public string Id { get; }
         public string Name { get; }
@@ -53,7 +53,7 @@ namespace RecordCommon
         /// <summary>The capture device's id (Microphone).</summary>
         public string DeviceId { get; }
 
-        public CapturEndPoint(string id, string name, AudioDevType devType, bool mixed = false, string deviceId = null)
+        public CaptureEndPoint(string id, string name, AudioDevType devType, bool mixed = false, string deviceId = null)
         {
             Id = id;
             Name = name;
