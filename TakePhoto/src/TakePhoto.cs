@@ -125,8 +125,8 @@ namespace TakePhoto
         /// </summary>
         private void CaptureCore_DeviceChanged()
         {
-            var activePanel = Windows.OfType<MainWindow>().FirstOrDefault();
-            if( activePanel?.getActivePanel().ID == CAMERA_PANEL_ID )
+            var mainWindow = Windows.OfType<MainWindow>().FirstOrDefault();
+            if( mainWindow?.getActivePanel().ID == CAMERA_PANEL_ID )
             {
                 string camID = Prefs.cameraSource;
                 List<DeviceInfo> lst = CaptureCore.getVideoDevices();
