@@ -103,7 +103,7 @@ namespace MeasureColor
             if (Math.Abs(delta) > epsilon)
             {
                 // Lighter colours divide by (2 - max - min) so saturation stays within 0..1.
-                saturation = luminosity <= 0.5f ? (float)(delta / (fmax + fmin)) : (float)(delta / (2.0f - fmax - fmin));
+                saturation = luminosity <= 0.5f ? delta / (fmax + fmin) : delta / (2.0f - fmax - fmin);
 
                 // The hue sector depends on which channel is the maximum: red near 0, green 2,
                 // blue 4 (times 60 degrees).

@@ -58,7 +58,7 @@ namespace MeasureColor
             x = Math.Max(x, monitor.rect.Left + CURSOR_SHIFT);
             x = Math.Min(x, monitor.rect.Right - CURSOR_SHIFT - ch);
 
-            // make wnd
+            // move wnd
             Win32Api.SetWindowPos(wnd.Handle, Win32Api.HWND_TOPMOST, (int)(x - mh), (int)(y - mv), 0, 0, Win32Api.SetWindowPosFlags.SWP_NOSIZE);
         }
 

@@ -21,7 +21,7 @@ namespace MeasureColor
         private IntPtr _handle;
         private static ushort _wndClassAtom;
         /// <summary>
-        /// Static, so the WP delegate in the class record stays reachable for as long as the class
+        /// Static, so the wndProc delegate in the class record stays reachable for as long as the class
         /// is registered.
         /// </summary>
         private static WNDCLASSEX _wndClass;
@@ -123,7 +123,7 @@ namespace MeasureColor
                 {
                     _wndClass = WNDCLASSEX.create();
                     _wndClass.lpszClassName = "CursorWindowClass";
-                    _wndClass.lpfnWndProc = WP;
+                    _wndClass.lpfnWndProc = wndProc;
                     // Gives the cross cursor over this window.
                     _wndClass.hCursor = LoadCursor(IntPtr.Zero, IDC_CROSS);
                     _wndClassAtom = RegisterClassEx(ref _wndClass);
@@ -132,7 +132,7 @@ namespace MeasureColor
             }
         }
 
-        private static IntPtr WP(IntPtr hWnd, uint msg, IntPtr wParam, IntPtr lParam)
+        private static IntPtr wndProc(IntPtr hWnd, uint msg, IntPtr wParam, IntPtr lParam)
         {
             return DefWindowProc(hWnd, msg, wParam, lParam);
         }
@@ -169,8 +169,7 @@ namespace MeasureColor
             _keyboardHandler = keyboardHookHandler;
             _mouseHandler = mouseHookHandler;
 
-            IntPtr hInstance = Process.GetCurrentProcess().Handle;
-            hInstance = Process.GetCurrentProcess().MainModule.BaseAddress; // as in GetModuleHandle(NULL)
+            IntPtr hInstance = Process.GetCurrentProcess().MainModule.BaseAddress; // as in GetModuleHandle(NULL)
 
             // Thread id 0 makes the hook global.
             _keyboardHook = SetWindowsHookEx(Win32Api.WH_KEYBOARD_LL, _keyboardHandler, hInstance, 0);
@@ -247,7 +246,7 @@ namespace MeasureColor
                     }
                     catch (Exception ex)
                     {
-                        Logging.PTLog(String.Format("Failed to process keybourd hook message: {0}", ex));
+                        Logging.PTLog(String.Format("Failed to process keyboard hook message: {0}", ex));
                         // After any failure the hooks are removed so the callback stops firing.
                         releaseHooks();
                     }

@@ -29,13 +29,13 @@ namespace MeasureColor
         /// <summary>
         /// Reads a 5x5 screen block around the mouse. It also supplies the preview image.
         /// </summary>
-        private ScreenCapturer _cpt = new ScreenCapturer(5, 5);  // 5x5 area to compute average color
+        private ScreenCapturer _capturer = new ScreenCapturer(5, 5);
 
         public PickWindow()
         {
             InitializeComponent();
             DataContext = this;
-            _preview.Source = _cpt.ImageSource;
+            _preview.Source = _capturer.ImageSource;
         }
 
         /// <summary>
@@ -51,7 +51,7 @@ namespace MeasureColor
             }
             // Set only on success, so a failed start never invokes the callback.
             _finished = finished;
-            Mouse.OverrideCursor = Cursors.Cross;   // hide cursor
+            Mouse.OverrideCursor = Cursors.Cross;
             Show();
             return true;
         }
@@ -101,8 +101,8 @@ namespace MeasureColor
         {
             Activate();
             CursorHelper.setCursor(this, pt);
-            _cpt.copyScreen(pt.x - 2, pt.y - 2);
-            Color = ColorEngine.colorTransformer(_cpt.CenterColor, App.Prefs.Format);
+            _capturer.copyScreen(pt.x - 2, pt.y - 2);
+            Color = ColorEngine.colorTransformer(_capturer.CenterColor, App.Prefs.Format);
         }
 
         /// <summary>
@@ -111,9 +111,9 @@ namespace MeasureColor
         /// </summary>
         internal void pickAndSaveColor(POINT pt)
         {
-            _cpt.copyScreen(pt.x - 2, pt.y - 2);
+            _capturer.copyScreen(pt.x - 2, pt.y - 2);
             // Copied to a local so the dispatched lambda uses the colour from the click.
-            Color color  = _cpt.CenterColor;
+            Color color  = _capturer.CenterColor;
             Utils.execInDispatcher(() =>
             {
                 Color = ColorEngine.colorTransformer(color, App.Prefs.Format);
