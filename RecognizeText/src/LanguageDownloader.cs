@@ -71,7 +71,7 @@ namespace RecognizeText
         {
             ThreadPool.QueueUserWorkItem(e =>
             {
-                if (DoesLanguagedTrainedDataExist(LanguageChosen))
+                if (DoesLanguageTrainedDataExist(LanguageChosen))
                 {
                     OnLanguageTrainDataDownloaded?.Invoke();
                     return;
@@ -84,7 +84,7 @@ namespace RecognizeText
 
                 WebClient wc = _webClient = new WebClient();
                 {
-                    var fname = GetLanguageText(LanguageChosen) + LANG_FILES_EXT;
+                    var fname = GetLanguageCode(LanguageChosen) + LANG_FILES_EXT;
                     _downloadFile = Path.Combine(LanguagePath, fname);
                     wc.DownloadProgressChanged += wc_DownloadProgressChanged;
                     wc.DownloadFileCompleted += Wc_DownloadFileCompleted;
@@ -126,7 +126,7 @@ namespace RecognizeText
             OnDownloadProgressChanged?.Invoke(e.ProgressPercentage, LanguageChosen.ToString());
         }
 
-        public bool DoesLanguagedTrainedDataExist(RecognizeLanguage language)
+        public bool DoesLanguageTrainedDataExist(RecognizeLanguage language)
         {
             return LanguagePackExistsAndValid(language);
         }
@@ -135,12 +135,12 @@ namespace RecognizeText
         /* Local language pack check */
         public bool LanguagePackExistsAndValid(RecognizeLanguage language)
         {
-            var file = new FileInfo(System.IO.Path.Combine(LanguagePath, GetLanguageText(language) + LANG_FILES_EXT));
+            var file = new FileInfo(System.IO.Path.Combine(LanguagePath, GetLanguageCode(language) + LANG_FILES_EXT));
 
             return (file.Exists && (file.Length > 0));
         }
 
-        public static string GetLanguageText(RecognizeLanguage language)
+        public static string GetLanguageCode(RecognizeLanguage language)
         {
             switch (language)
             {

@@ -38,9 +38,9 @@ namespace RecognizeText
             _recognizer.OnStartRecognizing += Recognizer_OnStartRecognizing;
         }
 
-        public void changeQuality(bool hasHighquality)
+        public void changeQuality(bool useHighQuality)
         {
-            _languageDownloader.UseHighQuality = hasHighquality;
+            _languageDownloader.UseHighQuality = useHighQuality;
         }
 
         private void Recognizer_OnCancelled()
@@ -84,7 +84,7 @@ namespace RecognizeText
             {
                 _downloadProgressWnd.progressBar.IsIndeterminate = false;
 
-                // Close popup when download is compeleted
+                // Close popup when download is completed
                 if (value >= 100)
                 {
                     _downloadProgressWnd.Close();
@@ -124,7 +124,7 @@ namespace RecognizeText
                 _downloadProgressWnd?.Close();
                 _recognizeProgressWnd?.Close();
 
-                // If text not confrimed display MsgBox
+                // If no text was recognized display MsgBox
                 if (string.IsNullOrWhiteSpace(textConverted))
                 {
                     MsgBox.showModal(Strings.errNotConverted, Strings.toolName, MsgBoxButton.OK,
@@ -145,10 +145,10 @@ namespace RecognizeText
             Utils.execInDispatcher(() =>
             {
                 // Check language trained data
-                if (!_languageDownloader.DoesLanguagedTrainedDataExist(App.Prefs.Language))
+                if (!_languageDownloader.DoesLanguageTrainedDataExist(App.Prefs.Language))
                 {
                     string languageText = Recognizer.LocalizedLanguage;
-                    // Prompt user with log text
+                    // Ask the user to download the language data
                     var result = MsgBox.showModal(Strings.downloadLangQ,
                         string.Format(Strings.lbldownloadRequire, languageText),
                         MsgBoxButton.YesNo, MsgBoxImage.Question);

@@ -71,7 +71,7 @@ namespace RecognizeText
         // Handle download event
         void LanguageDownloader_OnDownloadProgressChanged(int progressValue, string language)
         {
-            // Cancel of invoked
+            // Cancel if invoked
             if (IsCancelled)
             {
                 Cancel();
@@ -81,7 +81,7 @@ namespace RecognizeText
             OnDownloadChanged?.Invoke(progressValue, language);
         }
 
-        // Public get text method - Download language or download if missing
+        // Public get text method - download the language data if missing, then recognize
         public void GetText(Bitmap imgsource)
         {
             IsCancelled = false;
@@ -126,7 +126,7 @@ namespace RecognizeText
             string extractedText = null;
             PageSegMode pageSegMode = determineLanguagePageSegMode(LanguageDownloader.LanguageChosen);
 
-            using (var engine = new TesseractEngine(LanguageDownloader.LanguagePath, global::RecognizeText.LanguageDownloader.GetLanguageText(LanguageDownloader.LanguageChosen), EngineMode.Default))
+            using (var engine = new TesseractEngine(LanguageDownloader.LanguagePath, global::RecognizeText.LanguageDownloader.GetLanguageCode(LanguageDownloader.LanguageChosen), EngineMode.Default))
             {
                 try
                 {

@@ -132,7 +132,7 @@ namespace Program.Tests
             Assert.False(downloaded);
             Assert.False(failed);
             Assert.False(File.Exists(_target));
-            Assert.False(downloader.DoesLanguagedTrainedDataExist(RecognizeLanguage.English));
+            Assert.False(downloader.DoesLanguageTrainedDataExist(RecognizeLanguage.English));
         }
 
         [Fact]
