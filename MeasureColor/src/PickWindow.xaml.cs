@@ -144,7 +144,7 @@ namespace MeasureColor
             base.OnClosing(e);
         }
 
-        internal FrameworkElement PreviewControl => _pickWindow;
+        internal FrameworkElement PreviewControl => _contentGrid;
 
         private void Window_SourceInitialized(object sender, EventArgs e)
         {
