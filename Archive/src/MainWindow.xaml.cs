@@ -12,8 +12,8 @@ using ToolboxCommon.Controls;
 using Archive.Properties;
 
 /// <summary>
-/// Archive's window, shaped like Unarchive's: the drop panel (which also asks for the password
-/// when archives are protected), the progress panel with the history, About and Preferences.
+/// Archive's window: the drop panel (which also asks for the password when archives are
+/// protected), the progress panel with the history, About and Preferences.
 /// </summary>
 public partial class MainWindow : ToolMainWindow
 {
@@ -33,7 +33,7 @@ public partial class MainWindow : ToolMainWindow
 
     private ProgressPanel Progress => getPanel<ProgressPanel>(PanelTypes.progressTab)!;
 
-    private DropPanel DropPanelOf => getPanel<DropPanel>(PanelTypes.dropTab)!;
+    private DropPanel DropPanel => getPanel<DropPanel>(PanelTypes.dropTab)!;
 
     protected override void preparePanels(ToolPanelCollection panels)
     {
@@ -62,7 +62,7 @@ public partial class MainWindow : ToolMainWindow
         enableTopPanelButton(PanelTypes.progressTab, progressPanel.ItemsCount() != 0);
     }
 
-    #region Jobs
+    #region Archiving
     /// <summary>Archives the files into (or as) the target: an existing folder gets a new archive named after the files.</summary>
     public void runArchivationToFolder(string[] files, string saveTo)
     {
@@ -159,11 +159,11 @@ public partial class MainWindow : ToolMainWindow
     {
         var (files, archivePath, _) = _passwordQuestions.Peek();
         showPanel(PanelTypes.dropTab);
-        DropPanelOf.dropFileCanvas.Visibility = Visibility.Collapsed;
-        DropPanelOf.passwordGrid.Visibility = Visibility.Visible;
-        DropPanelOf.title.Text = Strings.withPassword + " " + Path.GetFileName(archivePath);
-        DropPanelOf.txtPasswordbox.Password = string.Empty;
-        DropPanelOf.txtPasswordbox.txtPasswordbox.Focus();
+        DropPanel.dropFileCanvas.Visibility = Visibility.Collapsed;
+        DropPanel.passwordGrid.Visibility = Visibility.Visible;
+        DropPanel.title.Text = Strings.withPassword + " " + Path.GetFileName(archivePath);
+        DropPanel.txtPasswordbox.Password = string.Empty;
+        DropPanel.txtPasswordbox.txtPasswordbox.Focus();
     }
 
     private void closePasswordQuestion()
@@ -173,8 +173,8 @@ public partial class MainWindow : ToolMainWindow
             showPasswordQuestion();
             return;
         }
-        DropPanelOf.passwordGrid.Visibility = Visibility.Collapsed;
-        DropPanelOf.dropFileCanvas.Visibility = Visibility.Visible;
+        DropPanel.passwordGrid.Visibility = Visibility.Collapsed;
+        DropPanel.dropFileCanvas.Visibility = Visibility.Visible;
     }
 
     internal void onPasswordAccepted(string password)
@@ -236,7 +236,7 @@ public partial class MainWindow : ToolMainWindow
 
     private void MainWindow_Drop(object sender, DragEventArgs e)
     {
-        DropPanelOf.PasteCanvas_Drop(sender, e);
+        DropPanel.PasteCanvas_Drop(sender, e);
         MainWindow_DragLeave(sender, e);
     }
 
@@ -253,9 +253,9 @@ public partial class MainWindow : ToolMainWindow
     private void MainWindow_DragLeave(object sender, DragEventArgs e)
     {
         BorderBrush = SystemColors.ActiveBorderBrush;
-        DropPanelOf.dropFileCanvas.stopDragAnimation();
+        DropPanel.dropFileCanvas.stopDragAnimation();
     }
 
-    private void MainWindow_KeyDown(object sender, KeyEventArgs e) => DropPanelOf.onMainPanelKeyDown(e);
+    private void MainWindow_KeyDown(object sender, KeyEventArgs e) => DropPanel.onMainPanelKeyDown(e);
     #endregion
 }

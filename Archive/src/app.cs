@@ -146,12 +146,12 @@ public partial class App : ToolboxApplication, ISingleInstanceApp, IInitializabl
                     saveTo = isFolderPrefAvailable ? SevenZWrapper.CheckFileOrFolderExistAndIterateIfNeeded(saveTo, true, ArchivePreferences.FolderPrefs.getFolderPath(FolderCheckAction.Show)!)
                     : SevenZWrapper.CheckFileOrFolderExistAndIterateIfNeeded(saveTo, true, null);
                 }
-                var stringList = new System.Collections.Generic.List<string>();
+                var files = new System.Collections.Generic.List<string>();
                 index += 2;
                 for (; index < args.Length; index++)
-                    stringList.Add(args[index]);
+                    files.Add(args[index]);
 
-                mainWnd.runArchivationToFolder(stringList.ToArray(), saveTo);
+                mainWnd.runArchivationToFolder(files.ToArray(), saveTo);
             }
             else
             {

@@ -10,7 +10,7 @@ using Xunit;
 namespace Program.Tests
 {
     /// <summary>
-    /// Archive (001) and Unarchive (018) run their jobs through SevenZWrapper, made as they make
+    /// Archive and Unarchive run their jobs through SevenZWrapper, made as they make
     /// it (7z.exe in the install folder; here Debian's 7z on the PATH).
     /// </summary>
     public class ArchiveCommonTests : IDisposable
