@@ -61,9 +61,8 @@ namespace Unarchive
 
         private bool checkDragType(IDataObject data)
         {
-            // "FileDrop" is the same string as DataFormats.FileDrop, so only file drags start the
-            // animation.
-            return (data.GetFormats().Contains("FileDrop"));
+            // Only file drags start the animation.
+            return (data.GetFormats().Contains(DataFormats.FileDrop));
         }
 
         private void MainPanel_DragEnter(object sender, DragEventArgs e)

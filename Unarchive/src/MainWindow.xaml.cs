@@ -145,17 +145,17 @@ namespace Unarchive
 		public void createArchiver(string archivePath, string prefsPath = null, string password = null, bool wasToolOpened = true)
 		{
 			// With no prefsPath the output path is derived from the archive path alone.
-			var BasePath = prefsPath != null ? 
+			var targetPath = prefsPath != null ? 
 				ArchiveCommon.SevenZWrapper.GenerateOutputPathForExtract(archivePath, prefsPath) : 
 				ArchiveCommon.SevenZWrapper.GenerateOutputPathForExtract(archivePath);
 					
-			createArchiverWithTargetDir(archivePath, BasePath, password, wasToolOpened);
+			createArchiverWithTargetDir(archivePath, targetPath, password, wasToolOpened);
 		}
 
 		public void createArchiverWithBasePath(string archivePath, string basePath, string password = null, bool wasToolOpened = true)
 		{
-			var TargetPath = ArchiveCommon.SevenZWrapper.GenerateOutputPathForExtract(archivePath, basePath);
-			createArchiverWithTargetDir(archivePath, TargetPath, password, wasToolOpened);
+			var targetPath = ArchiveCommon.SevenZWrapper.GenerateOutputPathForExtract(archivePath, basePath);
+			createArchiverWithTargetDir(archivePath, targetPath, password, wasToolOpened);
 		}
 
 		private void createArchiverWithTargetDir(string archivePath, string targetPath, string password = null, bool wasToolOpened = true)
@@ -262,21 +262,20 @@ namespace Unarchive
 
 		public string GetTargetFromSelectFolderDialog(string startFrom)
 		{
-			var path = Win32Api.browseForFolder(startFrom, "", this, 1u);
-			return path;
+			return Win32Api.browseForFolder(startFrom, "", this, 1u);
 		}
 
 		internal bool onOpenButtonClicked()
 		{
-			var fp = new Microsoft.Win32.OpenFileDialog();
-			fp.AddExtension = true;
-			fp.Multiselect = true;
-			fp.DefaultExt = ".zip";
+			var dialog = new Microsoft.Win32.OpenFileDialog();
+			dialog.AddExtension = true;
+			dialog.Multiselect = true;
+			dialog.DefaultExt = ".zip";
 			// also some files cannot be open on windows, but can unarchived by 7z
-			fp.Filter = "Archive files|*.7z;*.apm;*.ar;*.a;*.deb;*.lib;*.arj;*.bz2;*.bzip2;*.tbz2;*.tbz;*.cab;*.hxs;*.hxi;*.hxr;*.hxq;*.hxw;*.lit;*.cpio;*.cramfs;*.dmg;*.elfv;*.ext;*.ext2;*.ext3;*.ext4;*.img;*.fat;*.img;*.gz;*.gzip;*.tgz;*.tpz;*.gpt;*.mbr;*.hfs;*.hfsx;*.ihex;*.iso;*.img;*.lzh;*.lha;*.lzma;*.lzma86;*.macho;*.mbr;*.mslz;*.mub;*.nsis;*.ntfs;*.img;*.sys;*.te;*.pmd;*.qcow;*.qcow2;*.qcow2c;*.rar;*.r00;*.rar;*.r00;*.rpm;*.001;*.squashfs;*.swf;*.swf;*.tar;*.ova;*.udf;*.iso;*.img;*.scap;*.uefif;*.vdi;*.vhd;*.vmdk;*.wim;*.swm;*.esd;*.xar;*.pkg;*.xz;*.txz;*.z;*.taz;*.zip;*.zipx;*.xpi;*.odt;*.ods";
-			if (fp.ShowDialog() == true)
+			dialog.Filter = "Archive files|*.7z;*.apm;*.ar;*.a;*.deb;*.lib;*.arj;*.bz2;*.bzip2;*.tbz2;*.tbz;*.cab;*.hxs;*.hxi;*.hxr;*.hxq;*.hxw;*.lit;*.cpio;*.cramfs;*.dmg;*.elfv;*.ext;*.ext2;*.ext3;*.ext4;*.img;*.fat;*.img;*.gz;*.gzip;*.tgz;*.tpz;*.gpt;*.mbr;*.hfs;*.hfsx;*.ihex;*.iso;*.img;*.lzh;*.lha;*.lzma;*.lzma86;*.macho;*.mbr;*.mslz;*.mub;*.nsis;*.ntfs;*.img;*.sys;*.te;*.pmd;*.qcow;*.qcow2;*.qcow2c;*.rar;*.r00;*.rar;*.r00;*.rpm;*.001;*.squashfs;*.swf;*.swf;*.tar;*.ova;*.udf;*.iso;*.img;*.scap;*.uefif;*.vdi;*.vhd;*.vmdk;*.wim;*.swm;*.esd;*.xar;*.pkg;*.xz;*.txz;*.z;*.taz;*.zip;*.zipx;*.xpi;*.odt;*.ods";
+			if (dialog.ShowDialog() == true)
 			{
-				foreach (var file in fp.FileNames)
+				foreach (var file in dialog.FileNames)
 				{
 					// Each chosen file goes to the user-picked folder. The return value tells
 					// whether the dialog was confirmed.
@@ -308,18 +307,18 @@ namespace Unarchive
 
 		private void SetToPasswordPanel(ArchiveCommon.SevenZWrapper archiver, bool clearPassword = true)
 		{
-			var dp = getPanel<DropPanel>(PanelTypes.dropTab);
+			var dropPanel = getPanel<DropPanel>(PanelTypes.dropTab);
 			// enable password grid
-			dp.passwordGrid.Visibility = Visibility.Visible;
+			dropPanel.passwordGrid.Visibility = Visibility.Visible;
 			// hide drop area
-			dp.dropFileCanvas.Visibility = Visibility.Collapsed;
+			dropPanel.dropFileCanvas.Visibility = Visibility.Collapsed;
 
-			dp.title.Text = string.Format(Strings.passwordQuestion, archiver.SourceName);
-			dp.incorrectPass.Visibility = archiver.GetFinishStatus() == ArchiveCommon.SevenZWrapper.FinishStatus.InvalidPass ? Visibility.Visible : Visibility.Collapsed;
+			dropPanel.title.Text = string.Format(Strings.passwordQuestion, archiver.SourceName);
+			dropPanel.incorrectPass.Visibility = archiver.GetFinishStatus() == ArchiveCommon.SevenZWrapper.FinishStatus.InvalidPass ? Visibility.Visible : Visibility.Collapsed;
 
 			if (clearPassword)
 			{
-				dp.txtPasswordbox.Password = string.Empty;
+				dropPanel.txtPasswordbox.Password = string.Empty;
 			}
 		}
 
@@ -331,11 +330,11 @@ namespace Unarchive
 				return;
 			}
 
-			var dp = getPanel<DropPanel>(PanelTypes.dropTab);
+			var dropPanel = getPanel<DropPanel>(PanelTypes.dropTab);
 			// disable password grid
-			dp.passwordGrid.Visibility = Visibility.Collapsed;
+			dropPanel.passwordGrid.Visibility = Visibility.Collapsed;
 			// show drop area
-			dp.dropFileCanvas.Visibility = Visibility.Visible;
+			dropPanel.dropFileCanvas.Visibility = Visibility.Visible;
 		}
 
 		private void OnWrongPassword(ArchiveCommon.SevenZWrapper archiver)
@@ -378,14 +377,14 @@ namespace Unarchive
 				{
 					// Pop throws on an empty stack when the button is clicked again. The catch
 					// below absorbs that.
-					var v = passwordQuestions.Pop();
-					v.ResetPasswordState();
+					var archiver = passwordQuestions.Pop();
+					archiver.ResetPasswordState();
 					// The waiting archiver is removed and cancelled, then replaced by a fresh one
 					// that has the same source and target and carries the typed password.
-					removeArchiverFromProgressTab(v);
-					v.Cancel();
-					createArchiverWithTargetDir(v.SourcePath, v.TargetPath, pass);
-					v.PassPassword(pass);
+					removeArchiverFromProgressTab(archiver);
+					archiver.Cancel();
+					createArchiverWithTargetDir(archiver.SourcePath, archiver.TargetPath, pass);
+					archiver.PassPassword(pass);
 				}
 				catch (Exception e) // File already processed
 				{
@@ -399,9 +398,9 @@ namespace Unarchive
 			CEP.log(CEP.ACTION_STOP, new CEPDictionary { { "Status", "PasswordCancelled" } });
 			if (passwordQuestions.Count > 0)
 			{
-				var v = passwordQuestions.Pop();
-				v.Cancel();
-				removeArchiverFromProgressTab(v);
+				var archiver = passwordQuestions.Pop();
+				archiver.Cancel();
+				removeArchiverFromProgressTab(archiver);
 			}
 
 			ClosePasswordPanel();
@@ -441,16 +440,16 @@ namespace Unarchive
 			}
 		}
 
-		private void cancelArchiving(ArchiveCommon.SingleArchiveProcess archiver)
+		private void cancelArchiving(ArchiveCommon.SingleArchiveProcess item)
 		{
-			archiver.Cancel();
+			item.Cancel();
 			var panel = getPanel<ArchiveCommon.ProgressPanel>(PanelTypes.progressTab);
-			panel.RemoveItem(archiver);
+			panel.RemoveItem(item);
 			// Cancelling also removes the item from the saved history and from any pending
 			// password question.
-			App.Prefs.CompletedItemsList = archiver.deleteFromCompleted(App.Prefs.CompletedItemsList);
+			App.Prefs.CompletedItemsList = item.deleteFromCompleted(App.Prefs.CompletedItemsList);
 			
-			CheckPasswordQuestion(archiver);
+			CheckPasswordQuestion(item);
 			
 			// Refreshes the taskbar and the agent with the total from the remaining items.
 			reportProgress(System.Windows.Shell.TaskbarItemProgressState.None);
@@ -469,15 +468,15 @@ namespace Unarchive
 			{
 				ArchiveCommon.SevenZWrapper archiverToRemove = null;
 				// Only the first matching question is removed.
-				foreach (var p in passwordQuestions)
+				foreach (var archiver in passwordQuestions)
 				{
-					if (singleArchiveProcess.IsSameArchiver(p))
+					if (singleArchiveProcess.IsSameArchiver(archiver))
 					{
-						archiverToRemove = p;
+						archiverToRemove = archiver;
 						break;
 					}
 				}
-				if ((object)archiverToRemove != null)
+				if (archiverToRemove != null)
 				{
 					RemoveArchiveQuestion(archiverToRemove);
 				}
