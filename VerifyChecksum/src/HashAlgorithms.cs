@@ -33,7 +33,7 @@ namespace VerifyChecksum
         /// Any type not listed here falls back to MD5. The caller does not dispose the result,
         /// because calculateHashAsync disposes it.
         /// </summary>
-        public static HashAlgorithm setHashAlgorithm(ChecksumType type) => type switch
+        public static HashAlgorithm createHashAlgorithm(ChecksumType type) => type switch
         {
             ChecksumType.MD5 => MD5.Create(),
             ChecksumType.SHA1 => SHA1.Create(),
@@ -47,7 +47,7 @@ namespace VerifyChecksum
         /// start does not await the task, so the outcome is seen only through the events and
         /// Result.
         /// </summary>
-        public void start() => calculateHashAsync(FilePath, setHashAlgorithm(Checksum), cts.Token);
+        public void start() => calculateHashAsync(FilePath, createHashAlgorithm(Checksum), cts.Token);
 
         public void cancel() => cts?.Cancel();
 

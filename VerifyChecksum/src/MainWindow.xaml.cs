@@ -17,8 +17,8 @@ namespace VerifyChecksum {
         private HashAlgorithms hashWorker = new HashAlgorithms();
 
         public const int VERIFY_PANEL_ID = 0;
-        const double STANDART_HEIGHT = 521;
-        const double STANDART_WIDTH = 300;
+        const double STANDARD_HEIGHT = 521;
+        const double STANDARD_WIDTH = 300;
 
         public bool HasActiveCalculation { get; private set; } = false;
 
@@ -39,7 +39,7 @@ namespace VerifyChecksum {
         public MainWindow(PanelTypes panel) : base(panel) {
             InitializeComponent();
 
-            verifyPanel.OpenButtonPressed += dropPanel_ButtonClick;
+            verifyPanel.OpenButtonPressed += verifyPanel_OpenButtonPressed;
             verifyPanel.RecalculateHash += recalculateHash;
         }
 
@@ -51,7 +51,7 @@ namespace VerifyChecksum {
             SizeToContent = SizeToContent.Manual;
             Height = SelectedHeight;
             Width = SelectedWidth;
-            MinHeight = STANDART_HEIGHT;
+            MinHeight = STANDARD_HEIGHT;
             Dispatcher.Invoke(UpdateLayout);
         }
 
@@ -65,9 +65,9 @@ namespace VerifyChecksum {
                 SelectedWidth = ActualWidth;
                 SelectedHeight = ActualHeight;
 
-                Width = STANDART_WIDTH;
-                MinHeight = STANDART_WIDTH;
-                Height = STANDART_WIDTH;
+                Width = STANDARD_WIDTH;
+                MinHeight = STANDARD_WIDTH;
+                Height = STANDARD_WIDTH;
             } else if (next == VERIFY_PANEL_ID) {
                 _currentPanel = next;
 
@@ -92,7 +92,7 @@ namespace VerifyChecksum {
             ResizeMode = ResizeMode.NoResize;
         }
 
-        private void dropPanel_ButtonClick() {
+        private void verifyPanel_OpenButtonPressed() {
             verifyPanel.dropFileCanvas.startDragAnimation();
 
             // Show OpenFileDialog
@@ -109,7 +109,7 @@ namespace VerifyChecksum {
         }
 
         protected override void preparePanels(ToolPanelCollection panels) {
-            panels.add(0, verifyPanel, CommonResources["DropButtonImg"], CommonResources["DropButtonPressedImg"]);
+            panels.add(PanelTypes.Verify, verifyPanel, CommonResources["DropButtonImg"], CommonResources["DropButtonPressedImg"]);
             enableTopPanelButton(VERIFY_PANEL_ID);
 
             panels.add(PanelTypes.About, new AboutPanel());
@@ -120,7 +120,7 @@ namespace VerifyChecksum {
             }
         }
 
-        #region Drap n' drop
+        #region Drag n' drop
         private void MainWindow_DragOver(object sender, DragEventArgs e) {
             if (e.AllowedEffects == DragDropEffects.Link) {
                 e.Effects = DragDropEffects.None;
@@ -216,22 +216,22 @@ namespace VerifyChecksum {
             }
         }
 
-        void OnCalculationFailed(HashAlgorithms ve) {
+        void OnCalculationFailed(HashAlgorithms worker) {
             // Worker events arrive from the background calculation, so UI work is marshalled to
             // the dispatcher. A replaced worker's event is dropped while a newer one runs.
             Utils.execInDispatcher(() => {
-                if (ve != hashWorker && HasActiveCalculation)
+                if (worker != hashWorker && HasActiveCalculation)
                     return;
                 MsgBox.showModal(
-                    String.Format(MS.errCorruptedFile, ve.FilePath),
+                    String.Format(MS.errCorruptedFile, worker.FilePath),
                     MS.toolName,
                     image: MsgBoxImage.Warning
                 );
                 
                 CEP.log(CEP.ACTION_STOP, new CEPDictionary {
-                    {"FailedToCalculate", ve.FilePath}
+                    {"FailedToCalculate", worker.FilePath}
                 }, new CEPDictionary {
-                    {"Algorithm", ve.Checksum}
+                    {"Algorithm", worker.Checksum}
                 });
 
                 verifyPanel.clearOldResult();
@@ -239,16 +239,16 @@ namespace VerifyChecksum {
             });
         }
 
-        void OnCalculationCompleted(HashAlgorithms ve) {
+        void OnCalculationCompleted(HashAlgorithms worker) {
             Utils.execInDispatcher(() => {
-                if (ve != hashWorker && HasActiveCalculation)
+                if (worker != hashWorker && HasActiveCalculation)
                     return;
-                verifyPanel.setResult(ve.Result);
+                verifyPanel.setResult(worker.Result);
                 
                 CEP.log(CEP.ACTION_STOP, new CEPDictionary {
-                    {"Calculated", ve.FilePath}
+                    {"Calculated", worker.FilePath}
                 }, new CEPDictionary {
-                    {"Algorithm", ve.Checksum}
+                    {"Algorithm", worker.Checksum}
                 });
                 HasActiveCalculation = false;
             });
@@ -290,7 +290,7 @@ namespace VerifyChecksum {
         }
 
         private bool checkDragType(IDataObject data) {
-            return data.GetDataPresent(DataFormats.FileDrop) ? true : false;
+            return data.GetDataPresent(DataFormats.FileDrop);
         }
 
         private void MainWindow_Closing(object sender, CancelEventArgs e) {

@@ -15,8 +15,8 @@ namespace VerifyChecksum
         /// CalculatedHash holds either a real hash or placeholder text. hashChangedEventHandler
         /// checks for the placeholder to decide whether to compare.
         /// </summary>
-        public new static readonly DependencyProperty CalculatedHashProp = DependencyProperty.Register(nameof(CalculatedHash), typeof(string), typeof(VerifyPanel),new UIPropertyMetadata(string.Empty));
-        public new static readonly DependencyProperty CheckHashProp = DependencyProperty.Register(nameof(CheckHash), typeof(string), typeof(VerifyPanel),new UIPropertyMetadata(string.Empty));
+        public static readonly DependencyProperty CalculatedHashProp = DependencyProperty.Register(nameof(CalculatedHash), typeof(string), typeof(VerifyPanel),new UIPropertyMetadata(string.Empty));
+        public static readonly DependencyProperty CheckHashProp = DependencyProperty.Register(nameof(CheckHash), typeof(string), typeof(VerifyPanel),new UIPropertyMetadata(string.Empty));
 
         public Action OpenButtonPressed;
         public event Action<VerifyPanel> RecalculateHash;

@@ -38,7 +38,7 @@ namespace Program.Tests
             string seenInHandler = null;
             worker.CalculationCompleted += w => seenInHandler = w.Result;
 
-            string result = worker.calculateHashAsync(path, HashAlgorithms.setHashAlgorithm(type), CancellationToken.None).Result;
+            string result = worker.calculateHashAsync(path, HashAlgorithms.createHashAlgorithm(type), CancellationToken.None).Result;
 
             Assert.Equal(expected, result);
             Assert.Equal(expected, seenInHandler);
@@ -62,7 +62,7 @@ namespace Program.Tests
             worker.CalculationFailed += w => failed = w;
             worker.CalculationCompleted += w => completed = true;
 
-            string result = worker.calculateHashAsync(path, HashAlgorithms.setHashAlgorithm(ChecksumType.SHA256), CancellationToken.None).Result;
+            string result = worker.calculateHashAsync(path, HashAlgorithms.createHashAlgorithm(ChecksumType.SHA256), CancellationToken.None).Result;
 
             Assert.Null(result);
             Assert.Same(worker, failed);
@@ -77,7 +77,7 @@ namespace Program.Tests
             bool canceled = false;
             worker.CalculationCanceled += () => canceled = true;
 
-            string result = worker.calculateHashAsync(path, HashAlgorithms.setHashAlgorithm(ChecksumType.MD5), new CancellationToken(true)).Result;
+            string result = worker.calculateHashAsync(path, HashAlgorithms.createHashAlgorithm(ChecksumType.MD5), new CancellationToken(true)).Result;
 
             Assert.Null(result);
             Assert.True(canceled);
