@@ -240,8 +240,7 @@ namespace BarcodeGenerator
                 }
                 else if (_txtToEncode.Text.Length != (barcodeLength - 1))
                 {
-                    string descErrDigitsLength = string.Format(Strings.descErrDigitsLength, barcodeLength - 1, barcodeLength);
-                    markError(descErrDigitsLength);
+                    markError(string.Format(Strings.descErrDigitsLength, barcodeLength - 1, barcodeLength));
                     return false;
                 }
             }
@@ -314,9 +313,9 @@ namespace BarcodeGenerator
                     case EncodedTypes.QR_CODE:
                         // The preview for square types uses the smaller scaled side, e.g. 450x300
                         // gives 300.
-                        var r = Math.Min(realHeight, realWidth);
-                        writer.Options.Height = r;
-                        writer.Options.Width = r;
+                        var side = Math.Min(realHeight, realWidth);
+                        writer.Options.Height = side;
+                        writer.Options.Width = side;
                         // The Image element is sized in device-independent units to 70% of the
                         // panel, not in scaled pixels.
                         imageBarcodeEncoder.Height = (int)(height * SCALING_FACTOR);
@@ -499,11 +498,10 @@ namespace BarcodeGenerator
             saveImageToFile(randomTempSavePath, imageToSave);
            
             var fileList = new string[] { randomTempSavePath };
-            var effect = DragDropEffects.All;
 
             // DoDragDrop returns only when the drag ends, so the temp file stays in place for the
             // drop target until then and is deleted afterwards.
-            DragDrop.DoDragDrop(imageBarcodeEncoder, new DataObject(DataFormats.FileDrop, fileList), effect);
+            DragDrop.DoDragDrop(imageBarcodeEncoder, new DataObject(DataFormats.FileDrop, fileList), DragDropEffects.All);
 
             FileUtils.safeDelete(randomTempSavePath);
         }
@@ -536,7 +534,7 @@ namespace BarcodeGenerator
             }
         }
 
-        private void txtBarcodeContentEncode_SizeChanged(object sender, SizeChangedEventArgs e)
+        private void onTxtToEncodeSizeChanged(object sender, SizeChangedEventArgs e)
         {
             // Positive when the text box shrinks, e.g. 60 to 40 gives 20.
             var diff = e.PreviousSize.Height - e.NewSize.Height;
