@@ -69,7 +69,7 @@ public partial class App : ToolboxApplication, ISingleInstanceApp, IInitializabl
     {
         var backImage = System.Windows.Application.Current.FindResource("backImage") as System.Windows.Controls.Image;
         // The backImage resource must exist and be an Image, because the cast is forced.
-        var bmp = Utils.prepareProgressImage(_mainWnd as System.Windows.FrameworkElement, backImage!.Source, progress, 96, System.Windows.Media.Brushes.White, null);
+        var bmp = Utils.prepareProgressImage(_mainWnd, backImage!.Source, progress, 96, System.Windows.Media.Brushes.White, null);
         var packet = new ImagePacket();
         packet.asTiff(bmp!);
         _toolChannel.sendCommand(packet);
