@@ -147,9 +147,9 @@ namespace ResizeImages
 
 		private void CheckIfMaxValueReached(TextBox txtBox, int maxValue)
 		{
-			long intDummy;
-			long.TryParse(txtBox.Text, out intDummy);
-			if (intDummy != -1 && intDummy > maxValue)
+			long number;
+			long.TryParse(txtBox.Text, out number);
+			if (number != -1 && number > maxValue)
 				txtBox.Text = txtBox.ToString();
 		}
 
@@ -235,7 +235,7 @@ namespace ResizeImages
 			_loadingDots.OnTimerTicked += timerTick;
 		}
 
-		void Liw_OnAllImagesLoadCompleted()
+		void _loadImageWorker_OnAllImagesLoadCompleted()
 		{
 			this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(
 				() =>
@@ -294,8 +294,8 @@ namespace ResizeImages
 		{
 			_loadImageWorker = new LoadImage(_allFiles);
 
-			_loadImageWorker.OnImagedLoaded += Liw_OnImagedLoaded;
-			_loadImageWorker.OnAllImagesLoadCompleted += Liw_OnAllImagesLoadCompleted;
+			_loadImageWorker.OnImageLoaded += _loadImageWorker_OnImageLoaded;
+			_loadImageWorker.OnAllImagesLoadCompleted += _loadImageWorker_OnAllImagesLoadCompleted;
 			_loadImageWorker.Start();
 		}
 		
@@ -304,7 +304,7 @@ namespace ResizeImages
 			return App.Prefs.ImgFormat != ResizeImageFormat.Original ? LoadType.LoadWithNewFormat : LoadType.LoadWithOriginal;
 		}
 
-		void Liw_OnImagedLoaded(string itemPath, InputBitmap inputBitmap)
+		void _loadImageWorker_OnImageLoaded(string itemPath, InputBitmap inputBitmap)
 		{
 			// Invalid bitmaps are dropped before dispatching, so they never get a row or count
 			// toward imageCount.
@@ -394,7 +394,7 @@ namespace ResizeImages
 		{
 			Button b = (Button)sender;
 			var si = (SingleImageItem)b.CommandParameter;
-			filesList.Items.Remove((SingleImageItem)b.CommandParameter);
+			filesList.Items.Remove(si);
 
 			ResizeEngine.RemoveInputBitmap(si.ItemPath);
 
@@ -413,12 +413,11 @@ namespace ResizeImages
 			}
 			else if (filesList.Items.Count == 1)
 			{
-				var lastItem = filesList.Items[0];
-				var item = lastItem as SingleImageItem;
+				var item = filesList.Items[0] as SingleImageItem;
 				if (item != null)
 				{
-					var ii = ResizeEngine.GetInputBitmap(item.ItemPath);
-					ReCalculateResizeParameters(ii, 1);	
+					var inputBitmap = ResizeEngine.GetInputBitmap(item.ItemPath);
+					ReCalculateResizeParameters(inputBitmap, 1);	
 				}
 
 			}
@@ -426,7 +425,7 @@ namespace ResizeImages
 			// The decrement happens inside the call, so the label shows the count after removal,
 			// e.g. 3 files become "2". The empty-list branch returns earlier, and
 			// ClearResizeParameters sets the count to 0 there.
-			lblImgCount.Text = lblImgCount.Text = ToolboxCommon.Pluralize.Format("imgCountDesc", imageCount = (imageCount - 1));
+			lblImgCount.Text = ToolboxCommon.Pluralize.Format("imgCountDesc", imageCount = (imageCount - 1));
 			CheckIfMetaDataOptionShouldShow(App.Prefs.ImgFormat);
 			UpdateTotalSizes();
 		}
@@ -522,8 +521,7 @@ namespace ResizeImages
 			selectFileFromDlg();
 
 			filesList.SelectedIndex = filesList.Items.Count - 1;
-			object item = filesList.SelectedItem;
-			filesList.ScrollIntoView(item);
+			filesList.ScrollIntoView(filesList.SelectedItem);
 		}
 
 		void AddSingleItemsFromFolder(string folder)
@@ -658,7 +656,6 @@ namespace ResizeImages
 			
 			Int32.TryParse(_txtWidth.Text, out int width);
 			Int32.TryParse(_txtHeight.Text, out int height);
-			Int32.TryParse(_txtSize.Text, out int sizeInKb);
 
 			var imageFormat = App.Prefs.ImgFormat;
 			var keepProportions = App.Prefs.PreserveProportions;
@@ -689,8 +686,7 @@ namespace ResizeImages
 
 		private void AspectRatio_Click(object sender, RoutedEventArgs e)
 		{
-			bool val = App.Prefs.PreserveProportions;
-			App.Prefs.PreserveProportions = !val;
+			App.Prefs.PreserveProportions = !App.Prefs.PreserveProportions;
 
 			LoadAspectRatioButton(sender as Button);
 			SetNewSizesOfBitmaps();
@@ -754,10 +750,9 @@ namespace ResizeImages
 			}
 		}
 
-		private async void LoadAllFiles(object sender, string[] intialFiles)
+		private async void LoadAllFiles(object sender, string[] initialFiles)
 		{
 			this.EnableDisableControls(false);
-			var imageType = App.Prefs.ImgFormat;
 
 			// The folder scan runs on the thread pool, so FilesLoaded and EnableDisableControls
 			// are raised off the UI thread; both push their UI work through the Dispatcher.
@@ -765,7 +760,7 @@ namespace ResizeImages
 			(
 				() =>
 				{
-					_allFiles = ResizeHelper.ExtractImagesFromFolderRecursively(intialFiles.ToList());
+					_allFiles = ResizeHelper.ExtractImagesFromFolderRecursively(initialFiles.ToList());
 
 					if (_allFiles.Count > 0)
 					{
@@ -812,7 +807,7 @@ namespace ResizeImages
 			}
 		}
 
-		private void _txtHeight_PreviewTextInput(object sender, TextCompositionEventArgs e)
+		private void numberBox_PreviewTextInput(object sender, TextCompositionEventArgs e)
 		{
 			// Shared by the width, height and size boxes: any typed non-digit is rejected.
 			var regex = new Regex("[^0-9]+");
@@ -837,22 +832,21 @@ namespace ResizeImages
 				Int32.TryParse(_txtWidth.Text, out int width);
 				Int32.TryParse(_txtHeight.Text, out int height);
 
-				string cepLogStatus = CEP.ACTION_START;
 				CEPDictionary dictionary = new CEPDictionary();
 				dictionary.Add("ImageFormat", GetCEPFormatDescription());
 				dictionary.Add("ImageCount", ResizeEngine.BitmapCount());
 				dictionary.Add("TotalPreviousSize", ResizeEngine.GetTotalBitmapsSize());
 				dictionary.Add("ResizeMode", resizingMode);
-				CEP.log(cepLogStatus, dictionary);
+				CEP.log(CEP.ACTION_START, dictionary);
 
 				// Set before the worker, which takes the run's folder when made: the output folder; null is next to the first source (SameAsSource).
 				ResizeEngine.ConvertBaseFolder = App.FolderPrefs.getFolderPath(FolderCheckAction.CreateIfNeeded)
 					?? Path.GetDirectoryName(filesList.Items.OfType<SingleImageItem>().First().ItemPath);
 				_resizeWorker = new Resize(App.Prefs.PreserveProportions, App.Prefs.ImgFormat, width, height, App.Prefs.KeepImageMetadata, resizingMode, this.GetSizeInKB());
 
-				_resizeWorker.OnConversionCancelled += Rw_OnConversionCancelled;
+				_resizeWorker.OnConversionCancelled += _resizeWorker_OnConversionCancelled;
 				_resizeWorker.OnConversionFailed += _resizeWorker_OnConversionFailed;
-				_resizeWorker.ResizeCompleted += Rw_OnConversionCompleted;
+				_resizeWorker.ResizeCompleted += _resizeWorker_OnConversionCompleted;
 				_resizeWorker.ProgressChanged += p => Dispatcher.BeginInvoke(new Action(() => PercentValue = string.Format(Strings.processingMsg, Percent = p)));
 
 				_resizeWorker.Start();
@@ -892,7 +886,7 @@ namespace ResizeImages
 			});
 		}
 		
-		private void Rw_OnConversionCompleted()
+		private void _resizeWorker_OnConversionCompleted()
 		{
 			// After ForceClose the panel is closing; nothing is shown or opened.
 			if (_forceClose) return;
@@ -934,7 +928,7 @@ namespace ResizeImages
 			});
 		}
 
-		private void Rw_OnConversionCancelled()
+		private void _resizeWorker_OnConversionCancelled()
 		{
 			if (_forceClose) return;
 
@@ -1075,8 +1069,8 @@ namespace ResizeImages
 			if (fileFormat == ResizeImageFormat.Original)
 				return true;
 
-			var hasDifferentFileFormats = filesList.Items.OfType<SingleImageItem>().FirstOrDefault(si => ResizeEngine.getImageFormatFromFilename(si.ItemPath) != fileFormat);
-			return hasDifferentFileFormats == null;
+			var otherFormatItem = filesList.Items.OfType<SingleImageItem>().FirstOrDefault(si => ResizeEngine.getImageFormatFromFilename(si.ItemPath) != fileFormat);
+			return otherFormatItem == null;
 		}
 		
 		private void checkbox_KeyDown(object sender, KeyEventArgs e)
@@ -1223,14 +1217,14 @@ namespace ResizeImages
 				if (filesList.Items.Count == 1)
 				{
 					var item = (filesList.Items[0]) as SingleImageItem;
-					int newWidth = 0;
-					if (Int32.TryParse(_txtHeight.Text, out newWidth))
+					int newHeight = 0;
+					if (Int32.TryParse(_txtHeight.Text, out newHeight))
 					{
 
 						// Called with width 0, so the result is the width that keeps the ratio at
 						// the typed height.
-						int newHeight = ResizeEngine.CalculateAspectRatioWidthHeight(item.ItemPath, 0, newWidth);
-						_txtWidth.Text = newHeight.ToString();
+						int newWidth = ResizeEngine.CalculateAspectRatioWidthHeight(item.ItemPath, 0, newHeight);
+						_txtWidth.Text = newWidth.ToString();
 					}
 					else
 					{

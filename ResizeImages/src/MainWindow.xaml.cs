@@ -111,7 +111,6 @@ namespace ResizeImages
 
 			if (panelId == PanelIds.DropPanel && _dropPanel.HasChildren())
 			{
-				var presentationSource = PresentationSource.FromVisual(this);
 				var drop = getPanel<DropPanel>(PanelTypes.DropPanel);
 				SizeToContent = SizeToContent.Manual;
 				ResizeMode = ResizeMode.CanResize;

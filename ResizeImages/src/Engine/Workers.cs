@@ -39,7 +39,7 @@ namespace ResizeImages
 	{
 		readonly List<string> _files;
 
-		public event Action<string, InputBitmap> OnImagedLoaded;
+		public event Action<string, InputBitmap> OnImageLoaded;
 		public event Action OnAllImagesLoadCompleted;
 
 		public LoadImage(List<string> files) => _files = new List<string>(files);
@@ -51,7 +51,7 @@ namespace ResizeImages
 				if (IsCancelled)
 					return;
 				var bitmap = InputBitmaps.add(file);
-				OnImagedLoaded?.Invoke(file, bitmap);
+				OnImageLoaded?.Invoke(file, bitmap);
 			}
 			OnAllImagesLoadCompleted?.Invoke();
 		}

@@ -69,14 +69,14 @@ namespace ResizeImages.UserControls
 		{
 			if (!string.IsNullOrEmpty(ItemPath) && File.Exists(ItemPath))
 			{
-				var startInfo = new Process();
+				var process = new Process();
 				// Shell execute opens the file in the application associated with its type.
-				startInfo.StartInfo = new ProcessStartInfo()
+				process.StartInfo = new ProcessStartInfo()
 				{
 					FileName = ItemPath,
 					UseShellExecute = true
 				};
-				startInfo.Start();
+				process.Start();
 			}
 		}
 	}
