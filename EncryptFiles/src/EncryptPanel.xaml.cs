@@ -113,10 +113,10 @@ namespace EncryptFiles
 			_dropEncFile.FileIcon = _items.Count == 1 ? Utils.extractIcon(_items[0].FullPath, true) : null;
 			_dropEncFile.FileIconImg.Visibility = _items.Count == 1 ? Visibility.Visible : Visibility.Collapsed;
 
-			_dropEncFile.FileName = getformattedTotalFilesFolders();
+			_dropEncFile.FileName = getFormattedTotalFilesFolders();
 		}
 
-		private string getformattedTotalFilesFolders()
+		private string getFormattedTotalFilesFolders()
 		{
 			int	 totalFolders = 0;
 

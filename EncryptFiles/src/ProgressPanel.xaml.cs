@@ -25,12 +25,12 @@ namespace EncryptFiles
 		private int percent;
 		private SevenZWrapper Encryptor;
 		private bool progressReported;
-		private int secondsElapsed = 0;
+		private int ticksElapsed = 0;
 		/// <summary>
 		/// Counted in 0.5 s ticks. Ticks show 50% and 100%, and the third tick completes, about 1.5
 		/// s after the job finished.
 		/// </summary>
-		private const int MAX_SECONDS = 2;
+		private const int MAX_TICKS = 2;
 		private StringsKeeper Strings;
 
 		public static readonly DependencyProperty FileNameProp = DependencyProperty.Register("FileName", typeof(string), typeof(ProgressPanel), new PropertyMetadata(string.Empty));
@@ -163,7 +163,7 @@ namespace EncryptFiles
 		{
 			// The comparison uses the value before the increment, so completion comes on the tick
 			// after 100% is shown.
-			if (secondsElapsed++ == MAX_SECONDS)
+			if (ticksElapsed++ == MAX_TICKS)
 			{
 				progressReported = true;
 				App.MainWnd.reportProgress(TaskbarItemProgressState.None, 0);
@@ -173,7 +173,7 @@ namespace EncryptFiles
 			}
 
 			progressBar.IsIndeterminate = false;
-			Percent = (int)((secondsElapsed / (double)MAX_SECONDS) * 100);
+			Percent = (int)((ticksElapsed / (double)MAX_TICKS) * 100);
 			PercentValue = string.Format(Strings.getByEnum(CommonStrings.cPrcentValue), Percent);
 			App.MainWnd.reportProgress(TaskbarItemProgressState.Normal, Percent);
 		}
