@@ -43,7 +43,7 @@ public partial class MainWindow : ToolMainWindow
     {
         InitializeComponent();
 
-        Width = MaxWidth = panel == PanelTypes.Preferences ? PREFS_PANEL_MAXWIDTH : 300;
+        Width = MaxWidth = panel == PanelTypes.Preferences ? PREFS_PANEL_MAXWIDTH : MainPanel.DEFINED_MAXWIDTH;
     }
 
     public event Action OnTrackingStopped;
@@ -60,7 +60,7 @@ public partial class MainWindow : ToolMainWindow
 
 
         // At least 300, so 386 or 430 depending on culture.
-        panels.setPanelMaxWidth(_mainPanel, Math.Max(300, PREFS_PANEL_MAXWIDTH));
+        panels.setPanelMaxWidth(_mainPanel, Math.Max(MainPanel.DEFINED_MAXWIDTH, PREFS_PANEL_MAXWIDTH));
         _prefPanel.OnWorkScheduleSettingChanged += onWorkScheduleSettingChanged;
         panels.add((PanelTypes)BREAK_PANEL, _mainPanel, CommonResources["MainBreakImg"], CommonResources["MainBreakImgPressed"], Properties.Strings.tabBreakTime);
         panels.add(PanelTypes.About, new AboutPanel(), null);
@@ -79,7 +79,7 @@ public partial class MainWindow : ToolMainWindow
         }
         else
         {
-            Width = MaxWidth = 300;
+            Width = MaxWidth = MainPanel.DEFINED_MAXWIDTH;
         }
 
         SizeToContent = SizeToContent.Height;
