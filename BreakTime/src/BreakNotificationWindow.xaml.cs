@@ -19,7 +19,7 @@ namespace BreakTime
         /// The empty default makes the matching control collapse in generateNotifWindow.
         /// </summary>
         public static readonly DependencyProperty AppNameProp = DependencyProperty.Register("AppName", typeof(string), typeof(BreakNotificationWindow), new UIPropertyMetadata(""));
-        public static readonly DependencyProperty TitleProp = DependencyProperty.Register("NotifTitle", typeof(string), typeof(BreakNotificationWindow), new UIPropertyMetadata(""));
+        public static readonly DependencyProperty NotifTitleProp = DependencyProperty.Register("NotifTitle", typeof(string), typeof(BreakNotificationWindow), new UIPropertyMetadata(""));
         public static readonly DependencyProperty SubtitleProp = DependencyProperty.Register("Subtitle", typeof(string), typeof(BreakNotificationWindow), new UIPropertyMetadata(""));
         public static readonly DependencyProperty InformativeTextProp = DependencyProperty.Register("InformativeText", typeof(string), typeof(BreakNotificationWindow), new UIPropertyMetadata(""));
         public static readonly DependencyProperty ActionButtonTitleProp = DependencyProperty.Register("ActionButtonTitle", typeof(string), typeof(BreakNotificationWindow), new UIPropertyMetadata(""));
@@ -35,8 +35,8 @@ namespace BreakTime
 
         public string NotifTitle
         {
-            get { return (string)GetValue(TitleProp); }
-            set { SetValue(TitleProp, value); }
+            get { return (string)GetValue(NotifTitleProp); }
+            set { SetValue(NotifTitleProp, value); }
         }
 
         public string Subtitle

@@ -130,13 +130,12 @@ namespace BreakTime
 
             // CEP
             {
-                string action = CEP.ACTION_START;
                 CEPDictionary parameters = new CEPDictionary
                 {
                     { "WorkDuration", BreakTimePrefs.ExtractNumberFromWorkDurationString() },
                     { "BreakDuration", BreakTimePrefs.ExtractNumberFromBreakDurationString() }
                 };
-                CEP.log(action, parameters, null);
+                CEP.log(CEP.ACTION_START, parameters, null);
             }
 
             StartStopClicked?.Invoke();
@@ -152,8 +151,7 @@ namespace BreakTime
 
             // CEP
             {
-                string action = CEP.ACTION_STOP;
-                CEP.log(action, null, null);
+                CEP.log(CEP.ACTION_STOP, null, null);
             }
 
             StartStopClicked?.Invoke();

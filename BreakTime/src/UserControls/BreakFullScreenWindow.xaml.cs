@@ -119,13 +119,12 @@ public partial class BreakFullScreenWindow : Window
         }
     }
 
-    public void UpdateCountdown(int elapsedSeconds)
+    public void UpdateCountdown(int secondsLeft)
     {
-        TimeSpan timeSpan = TimeSpan.FromSeconds(elapsedSeconds);
+        TimeSpan timeSpan = TimeSpan.FromSeconds(secondsLeft);
         // Only minutes and seconds are shown. 90 gives "01:30", and hours are dropped, so 3725
         // gives "02:05".
-        string timeString = timeSpan.ToString(@"mm\:ss");
-        countdown.Text = timeString;
+        countdown.Text = timeSpan.ToString(@"mm\:ss");
     }
 
     private void Window_SourceInitialized(object sender, EventArgs e)
