@@ -239,7 +239,7 @@ namespace ResizeImages
 		{
 			foreach (var format in data.GetFormats())
 			{
-				if (format == "FileDrop")
+				if (format == DataFormats.FileDrop)
 				{
 					return true;
 				}
