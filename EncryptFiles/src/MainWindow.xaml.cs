@@ -165,7 +165,7 @@ namespace EncryptFiles
 
         private bool checkDragType(IDataObject data)
         {
-            return data.GetFormats().Contains("FileDrop");
+            return data.GetFormats().Contains(DataFormats.FileDrop);
         }
 
         private void onDragEnter(object sender, DragEventArgs e)
