@@ -606,7 +606,7 @@ namespace ResizeImages
 
 		internal void dropAction(object sender, DragEventArgs e)
 		{
-			if (!this.UserControl_PreviewDrop(sender, e))
+			if (!this.loadDroppedFiles(sender, e))
 				EnableDisableControls(true);
 
 			dropFileCanvas.stopDragAnimation();
@@ -729,7 +729,7 @@ namespace ResizeImages
 			}
 		}
 
-		private bool UserControl_PreviewDrop(object sender, DragEventArgs e)
+		private bool loadDroppedFiles(object sender, DragEventArgs e)
 		{
 			try
 			{
