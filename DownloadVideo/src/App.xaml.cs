@@ -388,7 +388,7 @@ namespace DownloadVideo
             {
                 if (uiItem != null)
                 {
-                    uiItem.updateItemThumnail();
+                    uiItem.updateItemThumbnail();
                 }
             });
         }

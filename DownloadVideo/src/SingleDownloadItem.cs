@@ -18,7 +18,7 @@ namespace DownloadVideo
     /// </summary>
     public class SingleDownloadItem : UserControl, IDisplayItem
     {
-        readonly Image _thumbnail = new Image { Width = MediaGrabber.preferedThumbWidth, Height = MediaGrabber.preferedThumbHeight, Margin = new Thickness(0, 0, 8, 0) };
+        readonly Image _thumbnail = new Image { Width = MediaGrabber.preferredThumbWidth, Height = MediaGrabber.preferredThumbHeight, Margin = new Thickness(0, 0, 8, 0) };
         readonly TextBlock _title = new TextBlock { FontWeight = FontWeights.SemiBold, TextTrimming = TextTrimming.CharacterEllipsis, MaxWidth = 300 };
         readonly TextBlock _status = new TextBlock { Foreground = Brushes.Gray };
         readonly ProgressBar _progress = new ProgressBar { Height = 4, Maximum = 100, Margin = new Thickness(0, 3, 0, 3) };
@@ -80,7 +80,7 @@ namespace DownloadVideo
         public void updatePlayListInfo()
         {
             _title.Text = Grabber.Info.title;
-            _status.Text = string.Format(Strings.playlistItems, Grabber.Info.items?.Count ?? 0) + $" ({Grabber.Info.finishedCount}/{Grabber.Info.analizedCount})";
+            _status.Text = string.Format(Strings.playlistItems, Grabber.Info.items?.Count ?? 0) + $" ({Grabber.Info.finishedCount}/{Grabber.Info.analyzedCount})";
             updateItemInfo();
         }
 
@@ -101,7 +101,7 @@ namespace DownloadVideo
             _status.Text = Strings.finished;
         }
 
-        public void updateItemThumnail() => _thumbnail.Source = Grabber.prepareThumbnail();
+        public void updateItemThumbnail() => _thumbnail.Source = Grabber.prepareThumbnail();
 
         public void stateChanged(DownloadState state, long totalBytes, int itemsCount)
         {
@@ -110,7 +110,7 @@ namespace DownloadVideo
             _progress.IsIndeterminate = state == DownloadState.Analyzing;
             _status.Text = itemsCount > 0 ? string.Format(Strings.playlistItems, itemsCount) : state.ToString();
             if (state == DownloadState.Analyzed)
-                updateItemThumnail();
+                updateItemThumbnail();
         }
 
         public void mergeProgress(int percent, long totalBytes)

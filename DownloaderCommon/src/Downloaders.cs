@@ -22,7 +22,7 @@ namespace DownloadVideo
         void CancelAsync();
         void CompleteCancellation();
         bool isCanceled { get; }
-        bool isNetworkHungs();
+        bool isNetworkHung();
     }
 
     /// <summary>Downloads a stream's own URL over HTTP(S), in chunks when the page asks for them.</summary>
@@ -50,7 +50,7 @@ namespace DownloadVideo
             _chunkSize = chunkSize;
         }
 
-        public bool isNetworkHungs() => DateTime.Now - _lastData > HungTimeout;
+        public bool isNetworkHung() => DateTime.Now - _lastData > HungTimeout;
 
         public Task DownloadFileTaskAsync(long startPos, string url, string formatId, string destPath, bool verbose)
             => _task = Task.Run(() => download(startPos, url, destPath));
@@ -164,7 +164,7 @@ namespace DownloadVideo
 
         public DLVideoDownloader(MediaInfo info) => _info = info;
 
-        public bool isNetworkHungs() => DateTime.Now - _lastData > HttpDownloader.HungTimeout;
+        public bool isNetworkHung() => DateTime.Now - _lastData > HttpDownloader.HungTimeout;
 
         public Task DownloadFileTaskAsync(long startPos, string url, string formatId, string destPath, bool verbose)
             => Task.Run(() => run(string.Format("-f {0} --no-part --continue --newline -o {1} {2}", Helpers.quote(formatId), Helpers.quote(destPath), Helpers.quote(url)), destPath));

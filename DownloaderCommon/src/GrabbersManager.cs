@@ -109,7 +109,7 @@ namespace DownloaderCommon
             grabber.DownloadCompleted += (i, ui, g) => DownloadCompleted?.Invoke(i, ui, g);
             grabber.DownloadFailed += (i, g, ui, ex) => DownloadFailed?.Invoke(i, g, ui, ex);
             grabber.MergeInProgress += (g, i, ui, percent, bytes) => MergeInProgress?.Invoke(g, i, ui, percent, bytes);
-            grabber.OnInCompleteDownload += i => PlaylistIncompleted?.Invoke(i);
+            grabber.OnIncompleteDownload += i => PlaylistIncompleted?.Invoke(i);
             grabber.PlaylistProcessed += onPlaylistProcessed;
             lock (_grabbers)
                 _grabbers.Add(grabber);

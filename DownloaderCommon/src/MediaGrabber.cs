@@ -27,7 +27,7 @@ namespace DownloaderCommon
         /// Member names must match the lowercase "protocol" strings in the format JSON, because
         /// they are matched by name. http is the default value 0.
         /// </summary>
-        internal enum Formats : int
+        internal enum Protocols : int
         {
             http,
             https,
@@ -74,7 +74,7 @@ namespace DownloaderCommon
         private long _currentPosition;
         private long _currentAudioPosition;
 
-        private Formats _videoProtocol, _audioProtocol;
+        private Protocols _videoProtocol, _audioProtocol;
         public Action<MediaGrabber> OnProcessPlaylist;
 
         string _vidExt;
@@ -83,18 +83,18 @@ namespace DownloaderCommon
         private IDisplayItem _uiItem;
         private string _audioExt;
 
-        private string[] supported_audio_formats = new string[5] { M4A , AAC, MP3 , WAV,WEBM};
+        private string[] _supportedAudioFormats = new string[5] { M4A , AAC, MP3 , WAV,WEBM};
 
-        private int _audio_bitrate;
+        private int _audioBitrate;
 
-        public event Action<MediaInfo> OnInCompleteDownload;
+        public event Action<MediaInfo> OnIncompleteDownload;
 
         /// <summary>
         /// AutoResetEvent releases one waiter per Set and then resets itself. The playlist loop
         /// relies on each item setting it after parse, failure, completion and cancel.
         /// </summary>
-        public WaitHandle parseWaiter => _event;
-        private AutoResetEvent _event = new AutoResetEvent(false);
+        public WaitHandle parseWaiter => _parseEvent;
+        private AutoResetEvent _parseEvent = new AutoResetEvent(false);
 
         // Models
         public MediaInfo Info { get; private set; }
@@ -139,8 +139,8 @@ namespace DownloaderCommon
         /// </summary>
         private static List<string> _usedFileNames = new List<string>();
 
-        public static readonly double preferedThumbWidth = 64;
-        public static readonly double preferedThumbHeight = 36;
+        public static readonly double preferredThumbWidth = 64;
+        public static readonly double preferredThumbHeight = 36;
 
         private object _uiGuard = new object();
 
@@ -358,7 +358,7 @@ namespace DownloaderCommon
                     Info.isParsed = true;
                 // Releases anyone waiting on parseWaiter as soon as analysis ends, whatever its
                 // result.
-                _event.Set();
+                _parseEvent.Set();
 
                 setState(State != DownloadState.Finished && State != DownloadState.Merging ? mediaStatus : State);
                 if (mediaStatus == DownloadState.Cancelled)
@@ -441,7 +441,7 @@ namespace DownloaderCommon
                 {
                     await downloadVideoAudio(true);
                 }
-                else if (_audioFmt == null && _audioProtocol != Formats.http && _audioProtocol != Formats.https && !supported_audio_formats.Contains(_audioExt))
+                else if (_audioFmt == null && _audioProtocol != Protocols.http && _audioProtocol != Protocols.https && !_supportedAudioFormats.Contains(_audioExt))
                 {
                     dlException = await downloadVideoAudio(false);
                     extractAudioFromVideoFile(Info.targetPath);
@@ -540,7 +540,7 @@ namespace DownloaderCommon
                         source.WriteToFile(targetPath);
                     // abr is in kbps, so 128 becomes 128000 bps. With no abr known, 192000 is
                     // used.
-                    else using (var encoder = createEncoder(source.WaveFormat, targetPath, (_audio_bitrate <= 0 ? 192000 : _audio_bitrate * 1000)))
+                    else using (var encoder = createEncoder(source.WaveFormat, targetPath, (_audioBitrate <= 0 ? 192000 : _audioBitrate * 1000)))
                     {
 
                         try
@@ -585,8 +585,7 @@ namespace DownloaderCommon
         private void convertToProperEncoding(string targetPath)
         {
             var path = Utils.getInstallLocation();
-            var targetExt = M4A;
-            var targetPath2 = Utils.GetUniqueFileName(targetExt);
+            var convertedPath = Utils.GetUniqueFileName(M4A);
             try
             {
                 using (Process process = new Process()
@@ -605,12 +604,11 @@ namespace DownloaderCommon
                 {
                     _convertProcess = process;
 
-                    var outputFile = Helpers.quote(targetPath2);
+                    var outputFile = Helpers.quote(convertedPath);
 
                     if (String.IsNullOrEmpty(_convertProcess.StartInfo.Arguments))
                       {
-                        var p = String.Format("-i {0} -c:a copy -movflags +faststart {1}", Helpers.quote(Info.targetPath), outputFile);
-                        _convertProcess.StartInfo.Arguments = p;
+                        _convertProcess.StartInfo.Arguments = String.Format("-i {0} -c:a copy -movflags +faststart {1}", Helpers.quote(Info.targetPath), outputFile);
                     }
                     Logging.LOGEXT("Choosed ext: " + _audioExt + ", used arguments: " + _convertProcess.StartInfo.Arguments);
 
@@ -641,10 +639,10 @@ namespace DownloaderCommon
                         _convertProcess.WaitForExit();                        
                         _convertProcess.Close();
                         _convertProcess = null;
-                        if (System.IO.File.Exists(targetPath2))
+                        if (System.IO.File.Exists(convertedPath))
                         {
                             FileUtils.safeDelete(Info.targetPath, false, false);
-                            Utils.moveFile(targetPath2, this.Info.targetPath);
+                            Utils.moveFile(convertedPath, this.Info.targetPath);
                         }
                         else
                         {
@@ -665,7 +663,7 @@ namespace DownloaderCommon
         /// </summary>
         private void downloadFailed(Exception ex)
         {
-            _event.Set();
+            _parseEvent.Set();
             if (DownloadFailed != null)
                 DownloadFailed(Info, this, _uiItem, ex);
         }
@@ -683,7 +681,7 @@ namespace DownloaderCommon
             {
                 var audioTmpPath = Info.audioPartialFile != null ? Info.audioPartialFile : Utils.GetUniqueFileName(M4A);
                 Info.audioPartialFile = audioTmpPath;
-                if (UseYouTubeAudioDownloader)
+                if (UseDLAudioDownloader)
                     _audioDownloader = new DownloadVideo.DLAudioDownloader(Info);
                 else
                     _audioDownloader = new DownloadVideo.HttpDownloader(Info, _audioURL,false, _chunkSize);
@@ -692,7 +690,7 @@ namespace DownloaderCommon
 
                 try
                 {
-                    if (UseYouTubeAudioDownloader)
+                    if (UseDLAudioDownloader)
                         await _audioDownloader.DownloadFileTaskAsync(Info.audioCurrentPosition, Info.url, _audioFmt, audioTmpPath, IsVerbose);
                     else
                         await _audioDownloader.DownloadFileTaskAsync(Info.audioCurrentPosition, _audioURL, _audioFmt, audioTmpPath, IsVerbose);
@@ -706,11 +704,11 @@ namespace DownloaderCommon
                 {
                     // we can lost connection and recieve socket special (01001) exception
                     //  we ignore this when we are processing `CancelAsync`
-                    if (!_audioDownloader.isCanceled || _audioDownloader.isNetworkHungs())
+                    if (!_audioDownloader.isCanceled || _audioDownloader.isNetworkHung())
                     {
                         exc = processException(ex, _videoDownloader, _audioDownloader);
                         setState(exc is DownloadVideo.DownloaderException ? DownloadState.DownloadFailed : DownloadState.ConnectionFailed);
-                        OnInCompleteDownload?.Invoke(Info);
+                        OnIncompleteDownload?.Invoke(Info);
                         throw new Exception("Incomplete download");
                     }
                 }
@@ -752,15 +750,13 @@ namespace DownloaderCommon
                     }
                 })
                 {
-                    var targetExt = M4A;
-                    var targetPath2 = Utils.GetUniqueFileName(targetExt);
+                    var convertedPath = Utils.GetUniqueFileName(M4A);
 
                     if (String.IsNullOrEmpty(process.StartInfo.Arguments))
                     {
                         // -map a keeps only audio streams and -q:a 0 asks for the highest variable
                         // quality.
-                        var p = String.Format("-i {0} -q:a 0 -map a \"{1}\"", Helpers.quote(Info.targetPath), targetPath2);
-                        process.StartInfo.Arguments = p;
+                        process.StartInfo.Arguments = String.Format("-i {0} -q:a 0 -map a \"{1}\"", Helpers.quote(Info.targetPath), convertedPath);
                     }
                     // Prepare the conversion executable
                     process.Start();
@@ -782,11 +778,11 @@ namespace DownloaderCommon
                     // Releases this target's name reservation in _usedFileNames.
                     lock (_usedFileNames)
                         _usedFileNames.Remove(Info.targetPath.ToLower());
-                    if (process.ExitCode == 0 && File.Exists(targetPath2))
+                    if (process.ExitCode == 0 && File.Exists(convertedPath))
                     {
                         processSuccess = true;
                         FileUtils.safeDelete(Info.targetPath, false, false);
-                        Utils.moveFile(targetPath2, Info.targetPath);
+                        Utils.moveFile(convertedPath, Info.targetPath);
                     }
                     process.Close();
                 }
@@ -802,13 +798,13 @@ namespace DownloaderCommon
         /// Any protocol other than http/https uses the DL downloaders, which are given the page URL
         /// (Info.url) instead of the stream URL.
         /// </summary>
-        bool UseYouTubeAudioDownloader { get { return _audioProtocol !=  Formats.http  && _audioProtocol != Formats.https;} }
-        bool UseYouTubeVideoDownloader { get { return _videoProtocol !=  Formats.http && _videoProtocol != Formats.https; } }
+        bool UseDLAudioDownloader { get { return _audioProtocol !=  Protocols.http  && _audioProtocol != Protocols.https;} }
+        bool UseDLVideoDownloader { get { return _videoProtocol !=  Protocols.http && _videoProtocol != Protocols.https; } }
 
         private void initializeDownloaders()
         {
-            _audioDownloader = UseYouTubeAudioDownloader ? (DownloadVideo.IDownloader)new DownloadVideo.DLAudioDownloader(Info) : new DownloadVideo.HttpDownloader(Info, _audioURL, false, _chunkSize);
-            _videoDownloader = UseYouTubeVideoDownloader ? (DownloadVideo.IDownloader)new DownloadVideo.DLVideoDownloader(Info) : new DownloadVideo.HttpDownloader(Info, _videoURL, true, _chunkSize);
+            _audioDownloader = UseDLAudioDownloader ? (DownloadVideo.IDownloader)new DownloadVideo.DLAudioDownloader(Info) : new DownloadVideo.HttpDownloader(Info, _audioURL, false, _chunkSize);
+            _videoDownloader = UseDLVideoDownloader ? (DownloadVideo.IDownloader)new DownloadVideo.DLVideoDownloader(Info) : new DownloadVideo.HttpDownloader(Info, _videoURL, true, _chunkSize);
             if (DownloadSubtitles)
             {
                 _subtitleDownloader = new DownloadVideo.DLVideoDownloader(Info);
@@ -823,7 +819,7 @@ namespace DownloaderCommon
         private void _audiovideoDownloader_OnIncompleteDownload(MediaInfo info)
         {
             _cancelled = true;
-            OnInCompleteDownload?.Invoke(info);
+            OnIncompleteDownload?.Invoke(info);
 
         }
 
@@ -835,7 +831,7 @@ namespace DownloaderCommon
         private async Task<Exception> downloadVideoAudio(bool reportProgress = true)
         {
             _cancelled = false;
-            Exception excptn = null;
+            Exception exception = null;
             
             // Reusing the recorded partial file lets a resumed download continue at
             // Info.currentPosition.
@@ -865,13 +861,13 @@ namespace DownloaderCommon
 
                 try
                 {
-                    string tempVideoURL = UseYouTubeVideoDownloader ? Info.url : _videoURL;
-                    string tempAudiovURL = UseYouTubeAudioDownloader ? Info.url : _audioURL;
+                    string tempVideoURL = UseDLVideoDownloader ? Info.url : _videoURL;
+                    string tempAudioURL = UseDLAudioDownloader ? Info.url : _audioURL;
 
                     List<Task> taskList = new List<Task>()
                     {
                         _videoDownloader.DownloadFileTaskAsync(Info.currentPosition, tempVideoURL, _videoFmt, videoTmpPath, IsVerbose),
-						_audioDownloader.DownloadFileTaskAsync(Info.audioCurrentPosition, tempAudiovURL, _audioFmt, audioTmpPath, IsVerbose)
+						_audioDownloader.DownloadFileTaskAsync(Info.audioCurrentPosition, tempAudioURL, _audioFmt, audioTmpPath, IsVerbose)
                     };
 
                     if (_subtitleDownloader != null)
@@ -890,18 +886,18 @@ namespace DownloaderCommon
                 {
                     // we can lost connection and recieve socket special (01001) exception
                     //  we ignore this when we are processing `CancelAsync`
-                    if (!(_videoDownloader.isCanceled || _audioDownloader.isCanceled) || (_videoDownloader.isNetworkHungs() || _audioDownloader.isNetworkHungs()))
+                    if (!(_videoDownloader.isCanceled || _audioDownloader.isCanceled) || (_videoDownloader.isNetworkHung() || _audioDownloader.isNetworkHung()))
                     {
-                        excptn = processException(ex, _videoDownloader, _audioDownloader);
-                        setState(excptn is DownloadVideo.DownloaderException ? DownloadState.DownloadFailed : DownloadState.ConnectionFailed);
+                        exception = processException(ex, _videoDownloader, _audioDownloader);
+                        setState(exception is DownloadVideo.DownloaderException ? DownloadState.DownloadFailed : DownloadState.ConnectionFailed);
                     }
                 }
                 _videoDownloader.Dispose();
                 _audioDownloader.Dispose();
                 // Pending leaves the partial files in place for a later resume.
                 if (this.State == DownloadState.Pending)
-                    return excptn;
-                if (excptn == null)
+                    return exception;
+                if (exception == null)
                 {
                     _throttleTimer.Stop();
                     _calcEstimatedTimer.Stop();
@@ -909,12 +905,12 @@ namespace DownloaderCommon
                     if (!mergeVideoAndAudio(videoTmpPath, audioTmpPath))
                     {
                         if(!_cancelled)
-                            excptn = new Exception(Properties.Strings.errVideoAudioMergeFailed);
+                            exception = new Exception(Properties.Strings.errVideoAudioMergeFailed);
                     }
                 }
                 // The temporary streams are deleted once the merge succeeded (with subtitles the
                 // state stays Merging until the subtitle folder is arranged).
-                if (Info.grabber.State == DownloadState.Finished || (DownloadSubtitles && Info.grabber.State == DownloadState.Merging && excptn == null))
+                if (Info.grabber.State == DownloadState.Finished || (DownloadSubtitles && Info.grabber.State == DownloadState.Merging && exception == null))
                 {
                     FileUtils.safeDelete(videoTmpPath, false, false);
                     FileUtils.safeDelete(audioTmpPath, false, false);
@@ -922,7 +918,7 @@ namespace DownloaderCommon
             }
             else
             {
-                _videoDownloader = UseYouTubeVideoDownloader ? (DownloadVideo.IDownloader)new DownloadVideo.DLVideoDownloader(Info) : (DownloadVideo.IDownloader)new DownloadVideo.HttpDownloader(Info, _videoURL, true, _chunkSize);
+                _videoDownloader = UseDLVideoDownloader ? (DownloadVideo.IDownloader)new DownloadVideo.DLVideoDownloader(Info) : new DownloadVideo.HttpDownloader(Info, _videoURL, true, _chunkSize);
                 this._videoDownloader.DownloadProgressChanged += videoDownloadProgressChanged;
                 _videoDownloader.OnIncompleteDownload += _audiovideoDownloader_OnIncompleteDownload;
                 
@@ -934,11 +930,11 @@ namespace DownloaderCommon
 
                 try
                 {
-                    var tempVideoURL = UseYouTubeVideoDownloader ? Info.url : _videoURL;
+                    var tempVideoURL = UseDLVideoDownloader ? Info.url : _videoURL;
                     var fmt = _videoFmt;
                     if (_videoURL == null)
                     {
-                        tempVideoURL = UseYouTubeVideoDownloader ? Info.url : _audioURL;
+                        tempVideoURL = UseDLVideoDownloader ? Info.url : _audioURL;
                         fmt = _audioFmt;
                     }
 
@@ -963,32 +959,32 @@ namespace DownloaderCommon
                 }
                 catch (Exception ex)
                 {
-                    if (!_videoDownloader.isCanceled || _videoDownloader.isNetworkHungs())
+                    if (!_videoDownloader.isCanceled || _videoDownloader.isNetworkHung())
                     {
-                        excptn = processException(ex, _videoDownloader, _audioDownloader);
-                        setState(excptn is DownloadVideo.DownloaderException ? DownloadState.DownloadFailed : DownloadState.ConnectionFailed);
+                        exception = processException(ex, _videoDownloader, _audioDownloader);
+                        setState(exception is DownloadVideo.DownloaderException ? DownloadState.DownloadFailed : DownloadState.ConnectionFailed);
                     }
                 }
                 _videoDownloader.Dispose();
 
-                if ((excptn == null) && ((_vidExt == WEBM) && (_convertOptions == ConvertOptions.ConvertToMp4)))
+                if ((exception == null) && ((_vidExt == WEBM) && (_convertOptions == ConvertOptions.ConvertToMp4)))
                 {
                     _throttleTimer.Stop();
                     _calcEstimatedTimer.Stop();
                     if (this.State == DownloadState.Pending)
-                        return excptn;
+                        return exception;
                     //All progress is send - no need to send it again
                     setState(DownloadState.Merging);
                     if (!mergeVideoAndAudio(videoTmpPath, null))
                     {
                         if (!_cancelled)
-                            excptn = new Exception(Properties.Strings.errVideoAudioMergeFailed);
+                            exception = new Exception(Properties.Strings.errVideoAudioMergeFailed);
                     }
                     FileUtils.safeDelete(videoTmpPath, false, false);
                 }
             }
             if (this.State == DownloadState.Pending)
-                return excptn;
+                return exception;
 
             // Every .vtt in the subtitle folder is converted to .srt. The media file is then moved
             // into that folder and the target path updated. With no .vtt, the folder is removed.
@@ -1026,11 +1022,11 @@ namespace DownloaderCommon
             }
 
             if (reportProgress && this.State != DownloadState.Pending)
-                downloadCompleted(excptn);
-            if (excptn != null)
-                throw excptn;
+                downloadCompleted(exception);
+            if (exception != null)
+                throw exception;
 
-            return excptn;
+            return exception;
         }
 
         private void _subtitleDownloader_DownloadProgressChanged(long received, long total)
@@ -1162,7 +1158,6 @@ namespace DownloaderCommon
                         }
                         else
                         {
-                            // MP4Lower                            
                             if ((int)_quality < 2304)
                             {
                                 // When webm is kept below the 2304 quality value, the target is
@@ -1340,7 +1335,7 @@ namespace DownloaderCommon
         {
             _throttleTimer.Stop();
             _calcEstimatedTimer.Stop();
-            _event.Set();
+            _parseEvent.Set();
             if (_cancelled || ex != null)
                 return;
             setState(DownloadState.Finished);
@@ -1367,8 +1362,8 @@ namespace DownloaderCommon
         {
             Info.thumbnailUrl = null;
             _videoURL = _audioURL = _videoFmt = _audioFmt = null;
-            _videoProtocol = Formats.http;
-            _audioProtocol = Formats.http;
+            _videoProtocol = Protocols.http;
+            _audioProtocol = Protocols.http;
             ex = new Exception(IsVideo ? Properties.Strings.videoNotFound : Properties.Strings.audioNotFound);
             _vidExt = "";
             try
@@ -1424,7 +1419,7 @@ namespace DownloaderCommon
             Info.items = new List<MediaInfo>();
 
             Uri src = new Uri(Info.url);
-            var src_args = HttpUtility.ParseQueryString(src.Query);
+            var srcArgs = HttpUtility.ParseQueryString(src.Query);
 
             foreach (var i in entries)
             {
@@ -1451,7 +1446,7 @@ namespace DownloaderCommon
                         }
                     }
                     if (m.url == null)
-                        prepareVideoUrl(src, src_args, m, Helpers.getString(item, "url"));
+                        prepareVideoUrl(src, srcArgs, m, Helpers.getString(item, "url"));
                     if (m.url != null)
                         Info.items.Add(m);
                     Logging.LOGEXT("+++ list item " + m.url);
@@ -1534,12 +1529,12 @@ namespace DownloaderCommon
                     _vidExt = Helpers.getString(videoFormat, "ext").ToLower();
                     // Enum.TryParse is case sensitive. On failure it leaves the default value
                     // http, so an unknown protocol is handled as plain http.
-                    Enum.TryParse<Formats>(Helpers.getString(videoFormat, "protocol"), out _videoProtocol);
+                    Enum.TryParse<Protocols>(Helpers.getString(videoFormat, "protocol"), out _videoProtocol);
                     this._videoURL = Helpers.getString(videoFormat, "url");
 
                     // Size is only counted for http/https. A filesize of 0 means the size is
                     // queried from the URL instead.
-                    if (_videoProtocol == Formats.http || _videoProtocol == Formats.https)
+                    if (_videoProtocol == Protocols.http || _videoProtocol == Protocols.https)
                     {
                         var size = Helpers.getInt(videoFormat, "filesize");
                         if (size == 0)
@@ -1562,10 +1557,10 @@ namespace DownloaderCommon
                     {
                         _audioExt = Helpers.getString(audioFormat, "ext").ToLower();
                     }
-                    Enum.TryParse<Formats>(Helpers.getString(audioFormat, "protocol"), out _audioProtocol);
+                    Enum.TryParse<Protocols>(Helpers.getString(audioFormat, "protocol"), out _audioProtocol);
                     this._audioCodec = ((Helpers.getString(audioFormat, "acodec")) ?? "").ToLower();
                     this._audioURL = Helpers.getString(audioFormat, "url");
-                    if (_audioProtocol == Formats.http || _audioProtocol == Formats.https)
+                    if (_audioProtocol == Protocols.http || _audioProtocol == Protocols.https)
                     {
                         var size = Helpers.getInt(audioFormat, "filesize");
                         if (size == 0)
@@ -1705,7 +1700,7 @@ namespace DownloaderCommon
                 var protocol = Helpers.getString(frmt, "protocol").ToLower();
                 // The protocol must equal an enum name after lowercasing, for example
                 // "m3u8_native". Anything else is skipped.
-                if (!Enum.GetNames(typeof(Formats)).Contains(protocol))
+                if (!Enum.GetNames(typeof(Protocols)).Contains(protocol))
                 {
                     continue;//skip not supported formats like  'ism'
                 }
@@ -1739,7 +1734,7 @@ namespace DownloaderCommon
                     ratio = currRatio;
                     // The bitrate of the winner is kept for the Media Foundation encoder. 0 means
                     // the format gave no abr.
-                    _audio_bitrate = abr;
+                    _audioBitrate = abr;
                 }
             }
         }
@@ -1767,7 +1762,7 @@ namespace DownloaderCommon
                 if (format == null) continue;
                 logFormat("+++ Found format:", format);
                 var protocol = Helpers.getString(format, "protocol").ToLower();
-                if (!Enum.GetNames(typeof(Formats)).Contains(protocol))
+                if (!Enum.GetNames(typeof(Protocols)).Contains(protocol))
                 {
                     continue;//skip not supported formats like  'ism'
                 }
@@ -1913,8 +1908,8 @@ namespace DownloaderCommon
             WebException we = ex as WebException;
             if (we != null && we.Status == WebExceptionStatus.RequestCanceled)
             {
-                if ((videoDownloader != null && videoDownloader.isNetworkHungs()) ||
-                    (audioDownloader != null && audioDownloader.isNetworkHungs()))
+                if ((videoDownloader != null && videoDownloader.isNetworkHung()) ||
+                    (audioDownloader != null && audioDownloader.isNetworkHung()))
                 {
                     e = new WebException("", we, WebExceptionStatus.UnknownError, null);
                 }
@@ -1960,7 +1955,7 @@ namespace DownloaderCommon
                         item.grabber.Cancel();
             }
 
-            _event.Set();
+            _parseEvent.Set();
 
         }
 
@@ -2003,7 +1998,7 @@ namespace DownloaderCommon
         /// </summary>
         public ImageSource prepareThumbnail()
         {
-            int maxW = IsVideo ? (int)preferedThumbWidth : 36, maxH = 36;
+            int maxW = IsVideo ? (int)preferredThumbWidth : 36, maxH = (int)preferredThumbHeight;
             if (Info.isPlaylist)
             {
                 return preparePlaylistThumbnail();
@@ -2017,7 +2012,7 @@ namespace DownloaderCommon
             {
                 BitmapImage img = new BitmapImage(new Uri(Info.thumbnailFile));
                 double w = img.Width, h = img.Height;
-                double scaleW = (double)maxW / w, scaleH = (double)maxH / h;
+                double scaleW = maxW / w, scaleH = maxH / h;
                 double scale = Math.Min(scaleW, scaleH);
                 w = w * scale;
                 h = h * scale;
@@ -2049,7 +2044,7 @@ namespace DownloaderCommon
             if (Info.thumbnailImgCount > 2 || Info.thumbnailImgCount >= Info.items.Count)
                 return Info.thumbnail;
 
-            ImageSource[] thumbs = new ImageSource[3];
+            ImageSource[] thumbs = new ImageSource[MAX_PL_THUMBS];
             int cnt = 0;
             // Collect up to 3 item thumbnails
             for (int i = 0; i < Info.items.Count && cnt < MAX_PL_THUMBS; i++)
@@ -2080,7 +2075,7 @@ namespace DownloaderCommon
                     top += 8 / (cnt - 1);
                 }
             }
-            RenderTargetBitmap bitmap = new RenderTargetBitmap((int)preferedThumbWidth, (int)preferedThumbHeight, 96, 96, PixelFormats.Pbgra32);
+            RenderTargetBitmap bitmap = new RenderTargetBitmap((int)preferredThumbWidth, (int)preferredThumbHeight, 96, 96, PixelFormats.Pbgra32);
             bitmap.Render(drawingVisual);
             Info.thumbnail = bitmap;
             if (String.IsNullOrEmpty(Info.thumbnailFile))
@@ -2091,10 +2086,10 @@ namespace DownloaderCommon
                 drawingVisual = new DrawingVisual();
                 using (DrawingContext drawingContext = drawingVisual.RenderOpen())
                 {
-                    Rect rcDest = new Rect((preferedThumbWidth - bitmap.Width) / 2, (preferedThumbWidth - bitmap.Height) / 2, bitmap.Width, bitmap.Height);
+                    Rect rcDest = new Rect((preferredThumbWidth - bitmap.Width) / 2, (preferredThumbWidth - bitmap.Height) / 2, bitmap.Width, bitmap.Height);
                     drawingContext.DrawImage(bitmap, rcDest);
                 }
-                RenderTargetBitmap img = new RenderTargetBitmap((int)preferedThumbWidth, (int)preferedThumbWidth, 96, 96, PixelFormats.Pbgra32);
+                RenderTargetBitmap img = new RenderTargetBitmap((int)preferredThumbWidth, (int)preferredThumbWidth, 96, 96, PixelFormats.Pbgra32);
                 img.Render(drawingVisual);
 
                 // The composite is also written as a PNG to Info.thumbnailFile. Failures there are
@@ -2224,7 +2219,7 @@ namespace DownloaderCommon
                 return;
 
             long total = 0, received = 0;
-            Info.analizedCount = 0;
+            Info.analyzedCount = 0;
             Info.finishedCount = 0;
             if (Info.items != null)
             {
@@ -2251,7 +2246,7 @@ namespace DownloaderCommon
                                     total += grabber.TotalBytes;
                                 }
                                 received += grabber.BytesReceived;
-                                Info.analizedCount++;
+                                Info.analyzedCount++;
                                 break;
                             default:
                                 break;
@@ -2263,7 +2258,7 @@ namespace DownloaderCommon
                     TotalBytes = total;
                 if (received > BytesReceived)
                     BytesReceived = received;
-                if (Info.analizedCount == Info.items.Count && _calcEstimatedTimer.IsEnabled==false)
+                if (Info.analyzedCount == Info.items.Count && _calcEstimatedTimer.IsEnabled==false)
                     _calcEstimatedTimer.Start();
                 if (ItemPropertiesUpdated != null)
                     ItemPropertiesUpdated(_uiItem);

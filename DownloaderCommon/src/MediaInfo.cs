@@ -48,7 +48,7 @@ namespace DownloaderCommon
         public bool isPlaylist => items != null;
         public bool isItemInPlaylist => parent != null;
 
-        public int analizedCount;
+        public int analyzedCount;
         public int finishedCount;
 
         // A playlist hears of its items through these; each recounts the playlist.

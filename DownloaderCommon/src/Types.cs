@@ -60,7 +60,7 @@ namespace DownloaderCommon
         void startDownloadPlaylistSelection();
         void downloadFailed(MediaGrabber grabber, Exception ex);
         void downloadCompleted();
-        void updateItemThumnail();
+        void updateItemThumbnail();
         void stateChanged(DownloadState state, long totalBytes, int itemsCount);
         void mergeProgress(int percent, long totalBytes);
     }
