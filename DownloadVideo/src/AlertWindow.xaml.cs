@@ -23,7 +23,7 @@ namespace DownloadVideo
 		/// Set only by a button click. Escape closes without setting it or DialogResult, so check
 		/// DialogResult before reading this.
 		/// </summary>
-		internal ConvertOptions ChoosedOption { get; private set; }
+		internal ConvertOptions ChosenOption { get; private set; }
 
 		public AlertWindow()
 		{
@@ -41,7 +41,7 @@ namespace DownloadVideo
 		private void btnClick(object sender, RoutedEventArgs e)
 		{
 			// Each button's Tag must hold a ConvertOptions value, or this cast throws.
-			ChoosedOption = (ConvertOptions)(sender as Button).Tag;
+			ChosenOption = (ConvertOptions)(sender as Button).Tag;
 			DialogResult = true;
 		}
 

@@ -78,7 +78,7 @@ namespace DownloadVideo
         {
             if (MainWnd != null && MainWnd.progressPanel != null)
             {
-                MainWnd.progressPanel.Grabber_OnInCompleteDownload(info);
+                MainWnd.progressPanel.downloadIncomplete(info);
             }
         }
 
@@ -110,7 +110,7 @@ namespace DownloadVideo
                 TaskbarItemInfo ti = new TaskbarItemInfo { ProgressState = pState, ProgressValue = progress };
                 if (Current.MainWindow != null)
                 {
-                    ((Current as App)).MainWindow.TaskbarItemInfo = ti;
+                    (Current as App).MainWindow.TaskbarItemInfo = ti;
                 }
 
                 (Current as App).sendProgressToAgent(progress);
@@ -122,21 +122,21 @@ namespace DownloadVideo
             return FolderPrefs.getFolderPath(FolderCheckAction.FullOrMinimal) ?? FolderPreferences.resolve(FolderPrefs.DefaultFolder, null);
         }
 
-        private void Downloads_DownloadAdded(MediaGrabber obj)
+        private void Downloads_DownloadAdded(MediaGrabber grabber)
         {
             // The grabber's completion and failure reach the window once, through the
             // manager-level events.
-            SingleDownloadItem sdi = new SingleDownloadItem(obj);
+            SingleDownloadItem sdi = new SingleDownloadItem(grabber);
 
             sdi.ContextMenuOpened += Sdi_ContextMenuOpened;
-            sdi.OnmenuRemoveAllClick += Sdi_OnmenuRemoveAllClick;
+            sdi.MenuRemoveAllClicked += Sdi_MenuRemoveAllClicked;
             sdi.CloseDownloadClicked += Sdi_CloseDownloadClicked;
             
 
             MainWnd.prepareDownloadItem(sdi);
             // The grabber keeps a link to its UI item, so later manager events can pass it back as
             // uiItem.
-            obj.uiItem = sdi;
+            grabber.uiItem = sdi;
         }
 
         private void Grabber_DownloadFailed(MediaInfo info, MediaGrabber grabber, IDisplayItem displayItem, Exception ex)
@@ -165,9 +165,9 @@ namespace DownloadVideo
             });
         }
 
-        private void Sdi_CloseDownloadClicked(IDisplayItem obj)
+        private void Sdi_CloseDownloadClicked(IDisplayItem item)
         {
-            SingleDownloadItem sdi = obj as SingleDownloadItem;
+            SingleDownloadItem sdi = item as SingleDownloadItem;
             // For a playlist, its child grabbers are removed before the parent. Items is null when
             // there are no children.
             MainWnd.progressPanel.removeDownloadItemFromStack(downloads, sdi);
@@ -183,11 +183,11 @@ namespace DownloadVideo
             downloads.removeGrabber(sdi.Grabber);
         }
 
-        private void Sdi_OnmenuRemoveAllClick(IDisplayItem obj)
+        private void Sdi_MenuRemoveAllClicked(IDisplayItem item)
         {
             // An item in the active list cancels every download. An item in the past list clears
             // that list instead.
-            if (MainWnd.progressPanel.SpDownloads.Children.Contains(obj as SingleDownloadItem))
+            if (MainWnd.progressPanel.SpDownloads.Children.Contains(item as SingleDownloadItem))
             {
                 MainWnd.cancelAllAction();
             }
@@ -197,12 +197,12 @@ namespace DownloadVideo
             }
         }
 
-        private void Sdi_ContextMenuOpened(IDisplayItem obj)
+        private void Sdi_ContextMenuOpened(IDisplayItem item)
         {
-            SingleDownloadItem sdi = (SingleDownloadItem)obj;
+            SingleDownloadItem sdi = (SingleDownloadItem)item;
             ProgressPanel progressPanel = MainWnd.progressPanel;
 
-            if (progressPanel.SpDownloads.Children.Contains(obj as SingleDownloadItem))
+            if (progressPanel.SpDownloads.Children.Contains(item as SingleDownloadItem))
             {
                 // The remove-all entry is only offered when more than one download is active.
                 if (progressPanel.SpDownloads.Children.Count > 1)
@@ -216,7 +216,7 @@ namespace DownloadVideo
                 }
                 sdi.MenuRemoveFromlist.Header = Strings.cancelDownload;
             }
-            else if (progressPanel.SpPastDownloads.Children.Contains(obj as SingleDownloadItem))
+            else if (progressPanel.SpPastDownloads.Children.Contains(item as SingleDownloadItem))
             {
                 sdi.MenuRemoveFromlist.Header = ToolboxCommon.Properties.Strings.removeFromList;
             }
@@ -244,7 +244,7 @@ namespace DownloadVideo
         {
             execInDispatcher(() =>
             {
-                PlaylistPanel pp = MainWnd.getPanel<PlaylistPanel>(DownloadVideo.MainWindow.PLAYLIST_PANEL);
+                MainWnd.getPanel<PlaylistPanel>(DownloadVideo.MainWindow.PLAYLIST_PANEL);
                 MainWnd.showPlaylist(true);
             });
         }

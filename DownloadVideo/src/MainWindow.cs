@@ -51,7 +51,7 @@ namespace DownloadVideo
                 var alert = new AlertWindow { Owner = this };
                 if (alert.ShowDialog() == true)
                 {
-                    App.Prefs.ConvertOptions = alert.ChoosedOption;
+                    App.Prefs.ConvertOptions = alert.ChosenOption;
                     App.Prefs.ConvertAsked = true;
                 }
             }

@@ -34,7 +34,7 @@ namespace DownloadVideo
         public void downloadFailed(MediaGrabber grabber, Exception ex) => moveToPast(grabber);
 
         /// <summary>A download that stopped before its end: it stays in the list, marked.</summary>
-        public void Grabber_OnInCompleteDownload(MediaInfo info)
+        public void downloadIncomplete(MediaInfo info)
             => (info.grabber?.uiItem as SingleDownloadItem)?.downloadFailed(info.grabber, new Exception(DownloadState.Pending.ToString()));
 
         /// <summary>The item leaves the lists, and the resume list: a removed download is not resumed.</summary>

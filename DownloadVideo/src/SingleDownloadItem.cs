@@ -28,7 +28,7 @@ namespace DownloadVideo
         public MenuItem MenuRemoveAll { get; } = new MenuItem { Header = TS.clearAll };
 
         public event Action<IDisplayItem> ContextMenuOpened;
-        public event Action<IDisplayItem> OnmenuRemoveAllClick;
+        public event Action<IDisplayItem> MenuRemoveAllClicked;
         public event Action<IDisplayItem> CloseDownloadClicked;
 
         public SingleDownloadItem(MediaGrabber grabber)
@@ -37,7 +37,7 @@ namespace DownloadVideo
             var close = new Button { Content = "✕", Padding = new Thickness(4, 0, 4, 0), VerticalAlignment = VerticalAlignment.Top, ToolTip = Strings.cancelDownload };
             close.Click += (s, e) => CloseDownloadClicked?.Invoke(this);
             MenuRemoveFromlist.Click += (s, e) => CloseDownloadClicked?.Invoke(this);
-            MenuRemoveAll.Click += (s, e) => OnmenuRemoveAllClick?.Invoke(this);
+            MenuRemoveAll.Click += (s, e) => MenuRemoveAllClicked?.Invoke(this);
             ContextMenu = new ContextMenu();
             ContextMenu.Items.Add(MenuRemoveFromlist);
             ContextMenu.Items.Add(MenuRemoveAll);
