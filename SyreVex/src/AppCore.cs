@@ -63,7 +63,7 @@ namespace SyreVex
                         break;
                     default:
                         if (arg.StartsWith(Win10Notification.PROTOCOL_PREFIX))
-                            NotificationsManager.hadleProtocolAction(arg);
+                            NotificationsManager.handleProtocolAction(arg);
                         break;
                 }
             }

@@ -18,7 +18,7 @@ namespace SyreVex
             app.InitializeComponent();
 
             // Handle multiple instances case
-            // First command line action cames with instance constructor
+            // The command line is acted on in run(), here or, through the pipe, in the first instance
             var instanceController = new InstanceController();
 
             Logging.LOGEXT($"Run with arguments: {string.Join(" ", args)}");

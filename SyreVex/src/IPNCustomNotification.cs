@@ -40,14 +40,14 @@ namespace SyreVex
         {
             var state = getStoredState();
 
-            if ((int)state.State < (int)States.Shown)
+            if (state.State < States.Shown)
                 // Never shown
                 return true;
 
             if (RemindPeriod <= 0)
                 return false;
 
-            if ((int)state.State >= (int)States.ActionButton)
+            if (state.State >= States.ActionButton)
                 // IPN is engaged
                 return false;
 

@@ -54,7 +54,7 @@ namespace SyreVex
             ReceiveIpnProperties,
             PrepareIpnRequest,
             SendIpnRequest,
-            ProcessIpnResponce,
+            ProcessIpnResponse,
         }
 
         internal static bool IsInProgress => State != States.None || CustomNotificationsQueue.IsInProgress || hasActiveOperations();
@@ -138,8 +138,8 @@ namespace SyreVex
                 else
                 {
                     // process response
-                    State = States.ProcessIpnResponce;
-                    processIpnResponce(response, forced);
+                    State = States.ProcessIpnResponse;
+                    processIpnResponse(response, forced);
                 }
             }
             catch (Exception ex)
@@ -399,7 +399,7 @@ namespace SyreVex
         #endregion
         #region results processing
 
-        static void processIpnResponce(IDictionary<string, object> resp, bool forced)
+        static void processIpnResponse(IDictionary<string, object> resp, bool forced)
         {
             object[] ipns = (resp["ipns"] as System.Collections.IEnumerable)?.Cast<object>().ToArray();   // object[] on .NET, ArrayList on Mono
 
@@ -589,14 +589,14 @@ namespace SyreVex
 
         internal static void sendCEP(long id, string ipnType, string action, params string[] prmsAndVals)
         {
-            var add = new CEPDictionary();
+            var parameters = new CEPDictionary();
             for (int i = 0; i < prmsAndVals.Length; i += 2)
-                add[prmsAndVals[i]] = prmsAndVals[i + 1];
-            add[CEPEvents.IpnIdPrmName] = id;
-            add[CEPEvents.IpnTypePrmName] = ipnType;
-            add[CEPEvents.IpnABPrmName] = getAB();
+                parameters[prmsAndVals[i]] = prmsAndVals[i + 1];
+            parameters[CEPEvents.IpnIdPrmName] = id;
+            parameters[CEPEvents.IpnTypePrmName] = ipnType;
+            parameters[CEPEvents.IpnABPrmName] = getAB();
 
-            CEP.log(action, null, add);
+            CEP.log(action, null, parameters);
         }
 
         #endregion

@@ -69,7 +69,7 @@ namespace SyreVex
                 : new IPNNotification(ipn, ipnProps);
 
         /// <summary>Shown only once.</summary>
-        internal virtual bool canShow() => (int)getStoredState().State < (int)States.Shown;
+        internal virtual bool canShow() => getStoredState().State < States.Shown;
 
         /// <summary>False while the notification waits for its time; <paramref name="condTime"/> is when to check again.</summary>
         internal bool checkAddConditions(out DateTime? condTime)

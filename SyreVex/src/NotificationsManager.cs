@@ -41,7 +41,7 @@ namespace SyreVex
         }
 
         /// <summary>Runs the action of a clicked toast: "&lt;prefix&gt;?action=&lt;base64 JSON&gt;".</summary>
-        public static void hadleProtocolAction(string url)
+        public static void handleProtocolAction(string url)
         {
             const string ACTION_PRM = "?action=";
             int idx = url.IndexOf(ACTION_PRM, StringComparison.Ordinal);

@@ -40,7 +40,7 @@ namespace SyreVex
             updateTempFilesList(tmpFiles);
             ToastNotificationManager.CreateToastNotifier(AppID).Show(toast);
 
-            processingTempFiles(AppID, Tag, tmpFiles);
+            cleanUpTempFiles(AppID, Tag, tmpFiles);
         }
 
         private XmlDocument getToastXml(List<string> tmpFiles)
@@ -164,7 +164,6 @@ namespace SyreVex
             try
             {
                 BitmapSource bmp = new BitmapImage(uri);
-                string ext = uri.AbsolutePath;
 
                 // convert to png
                 int w = (int)bmp.Width;
@@ -298,16 +297,16 @@ namespace SyreVex
             return null;
         }
 
-        private static void processingTempFiles(string appID, string tag, List<string> keepFilesInitial)
+        private static void cleanUpTempFiles(string appID, string tag, List<string> keepFilesInitial)
         {
             // Remove files from disabled notifications
-            var removedList = ToastNotificationManager.History.GetHistory(appID);
-            // Builing keep list
+            var history = ToastNotificationManager.History.GetHistory(appID);
+            // Building the keep list
             HashSet<string> keepFiles = new HashSet<string>();
             if (keepFilesInitial != null)
                 foreach (string fileToKeep in keepFilesInitial)
                     keepFiles.Add(fileToKeep);
-            foreach (var notif in removedList)
+            foreach (var notif in history)
             {
                 try
                 {
@@ -376,31 +375,31 @@ namespace SyreVex
         {
             if (string.IsNullOrEmpty(img))
                 return;
-            var logoEl = parent.OwnerDocument.CreateElement("image");
+            var imageEl = parent.OwnerDocument.CreateElement("image");
             if (!string.IsNullOrEmpty(placement))
-                logoEl.SetAttribute("placement", placement);
-            logoEl.SetAttribute("src", img);
+                imageEl.SetAttribute("placement", placement);
+            imageEl.SetAttribute("src", img);
             switch (crop)
             {
                 case ImageCrop.None:
-                    logoEl.SetAttribute("hint-crop", "none");
+                    imageEl.SetAttribute("hint-crop", "none");
                     break;
                 case ImageCrop.Circle:
-                    logoEl.SetAttribute("hint-crop", "circle");
+                    imageEl.SetAttribute("hint-crop", "circle");
                     break;
                 default:
                     break;
             }
-            parent.AppendChild(logoEl);
+            parent.AppendChild(imageEl);
         }
 
         private void appendText(XmlElement parent, string text)
         {
             if (string.IsNullOrEmpty(text))
                 return;
-            var xEl = parent.OwnerDocument.CreateElement("text");
-            xEl.InnerText = text;
-            parent.AppendChild(xEl);
+            var textEl = parent.OwnerDocument.CreateElement("text");
+            textEl.InnerText = text;
+            parent.AppendChild(textEl);
         }
 
         internal const string DEFAULT_TOASTS_GROUP = "ElratixToolbox";
@@ -520,19 +519,19 @@ namespace SyreVex
         internal static void handleActionString(string queryStr)
         {
             // Decode base64
-            byte[] bAction = Convert.FromBase64String(Uri.UnescapeDataString(queryStr));
-            string action = Encoding.UTF8.GetString(bAction);
+            byte[] actionBytes = Convert.FromBase64String(Uri.UnescapeDataString(queryStr));
+            string action = Encoding.UTF8.GetString(actionBytes);
             Logging.LOGEXT("Perform acition from string: " + action);
 
             Dictionary<string, object> dictionary = new JavaScriptSerializer().Deserialize<Dictionary<string, object>>(action);
             string appID = dictionary.get<string>("appID", null);
             string tag = dictionary.get<string>("tag", null);
 
-            var itemBA = dictionary.get<Dictionary<string, object>>("a", null);
-            var ba = ToolboxCommon.Notifications.BaseButtonAction.fromDictionary(itemBA);
-            ba.execute();
+            var actionValues = dictionary.get<Dictionary<string, object>>("a", null);
+            var buttonAction = ToolboxCommon.Notifications.BaseButtonAction.fromDictionary(actionValues);
+            buttonAction.execute();
 
-            processingTempFiles(appID, tag, null);
+            cleanUpTempFiles(appID, tag, null);
         }
 
         // sizes are taken from MS documentation

@@ -56,7 +56,7 @@ namespace Program.Tests
             Assert.StartsWith("prltoolbox-notify://", link);
             Assert.StartsWith("prltoolbox-notify://", xml.DocumentElement.GetAttribute("launch"));
 
-            NotificationsManager.hadleProtocolAction(link);
+            NotificationsManager.handleProtocolAction(link);
             for (int i = 0; i < 50 && !File.Exists(marker); i++)
                 Thread.Sleep(100);
             Assert.True(File.Exists(marker));
