@@ -681,7 +681,7 @@ namespace DownloaderCommon
             {
                 var audioTmpPath = Info.audioPartialFile != null ? Info.audioPartialFile : Utils.GetUniqueFileName(M4A);
                 Info.audioPartialFile = audioTmpPath;
-                if (UseDLAudioDownloader)
+                if (UseYouTubeAudioDownloader)
                     _audioDownloader = new DownloadVideo.DLAudioDownloader(Info);
                 else
                     _audioDownloader = new DownloadVideo.HttpDownloader(Info, _audioURL,false, _chunkSize);
@@ -690,7 +690,7 @@ namespace DownloaderCommon
 
                 try
                 {
-                    if (UseDLAudioDownloader)
+                    if (UseYouTubeAudioDownloader)
                         await _audioDownloader.DownloadFileTaskAsync(Info.audioCurrentPosition, Info.url, _audioFmt, audioTmpPath, IsVerbose);
                     else
                         await _audioDownloader.DownloadFileTaskAsync(Info.audioCurrentPosition, _audioURL, _audioFmt, audioTmpPath, IsVerbose);
@@ -798,13 +798,13 @@ namespace DownloaderCommon
         /// Any protocol other than http/https uses the DL downloaders, which are given the page URL
         /// (Info.url) instead of the stream URL.
         /// </summary>
-        bool UseDLAudioDownloader { get { return _audioProtocol !=  Protocols.http  && _audioProtocol != Protocols.https;} }
-        bool UseDLVideoDownloader { get { return _videoProtocol !=  Protocols.http && _videoProtocol != Protocols.https; } }
+        bool UseYouTubeAudioDownloader { get { return _audioProtocol !=  Protocols.http  && _audioProtocol != Protocols.https;} }
+        bool UseYouTubeVideoDownloader { get { return _videoProtocol !=  Protocols.http && _videoProtocol != Protocols.https; } }
 
         private void initializeDownloaders()
         {
-            _audioDownloader = UseDLAudioDownloader ? (DownloadVideo.IDownloader)new DownloadVideo.DLAudioDownloader(Info) : new DownloadVideo.HttpDownloader(Info, _audioURL, false, _chunkSize);
-            _videoDownloader = UseDLVideoDownloader ? (DownloadVideo.IDownloader)new DownloadVideo.DLVideoDownloader(Info) : new DownloadVideo.HttpDownloader(Info, _videoURL, true, _chunkSize);
+            _audioDownloader = UseYouTubeAudioDownloader ? (DownloadVideo.IDownloader)new DownloadVideo.DLAudioDownloader(Info) : new DownloadVideo.HttpDownloader(Info, _audioURL, false, _chunkSize);
+            _videoDownloader = UseYouTubeVideoDownloader ? (DownloadVideo.IDownloader)new DownloadVideo.DLVideoDownloader(Info) : new DownloadVideo.HttpDownloader(Info, _videoURL, true, _chunkSize);
             if (DownloadSubtitles)
             {
                 _subtitleDownloader = new DownloadVideo.DLVideoDownloader(Info);
@@ -861,8 +861,8 @@ namespace DownloaderCommon
 
                 try
                 {
-                    string tempVideoURL = UseDLVideoDownloader ? Info.url : _videoURL;
-                    string tempAudioURL = UseDLAudioDownloader ? Info.url : _audioURL;
+                    string tempVideoURL = UseYouTubeVideoDownloader ? Info.url : _videoURL;
+                    string tempAudioURL = UseYouTubeAudioDownloader ? Info.url : _audioURL;
 
                     List<Task> taskList = new List<Task>()
                     {
@@ -918,7 +918,7 @@ namespace DownloaderCommon
             }
             else
             {
-                _videoDownloader = UseDLVideoDownloader ? (DownloadVideo.IDownloader)new DownloadVideo.DLVideoDownloader(Info) : new DownloadVideo.HttpDownloader(Info, _videoURL, true, _chunkSize);
+                _videoDownloader = UseYouTubeVideoDownloader ? (DownloadVideo.IDownloader)new DownloadVideo.DLVideoDownloader(Info) : new DownloadVideo.HttpDownloader(Info, _videoURL, true, _chunkSize);
                 this._videoDownloader.DownloadProgressChanged += videoDownloadProgressChanged;
                 _videoDownloader.OnIncompleteDownload += _audiovideoDownloader_OnIncompleteDownload;
                 
@@ -930,11 +930,11 @@ namespace DownloaderCommon
 
                 try
                 {
-                    var tempVideoURL = UseDLVideoDownloader ? Info.url : _videoURL;
+                    var tempVideoURL = UseYouTubeVideoDownloader ? Info.url : _videoURL;
                     var fmt = _videoFmt;
                     if (_videoURL == null)
                     {
-                        tempVideoURL = UseDLVideoDownloader ? Info.url : _audioURL;
+                        tempVideoURL = UseYouTubeVideoDownloader ? Info.url : _audioURL;
                         fmt = _audioFmt;
                     }
 
