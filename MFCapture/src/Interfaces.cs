@@ -54,8 +54,8 @@ namespace MFCapture
 
 
 	/// <summary>
-	/// COM access. No member is called from managed code; the device is only handed back to
-	/// createCaptureDevice.
+	/// COM access. No member is called from managed code; the IID has to be the one MFCaptureCore.dll
+	/// gives its audio device (not in this repository), so the value here is a placeholder.
 	/// </summary>
 	[ComImport]
 	[Guid("4C1B7E52-9A3D-4F61-8E27-B5D0C93A6F14")]
